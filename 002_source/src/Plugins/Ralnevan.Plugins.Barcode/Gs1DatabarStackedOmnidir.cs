@@ -1,0 +1,174 @@
+using System;
+using Ralnevan.Drawing.Base;
+using System.Drawing;
+using System.ComponentModel;
+
+namespace Ralnevan.Drawing.Fields
+{
+    /// <summary>
+    /// Creates a GS1 DataBar stacked omnidirectional object
+    /// </summary>
+    [FriendlyName("GS1 Databar stacked omni")]
+    public class Gs1DatabarStackedOmnidir : BarcodeBase, IGs128DatabarXmlProperties
+    {
+        protected int _narrowWidth = 2;
+
+        public Gs1DatabarStackedOmnidir() 
+        {
+            if (FormatterFunction.FormatterTemplates.Count != 0)
+            {
+                Source = new Ralnevan.Drawing.Source.FixSource(this, "1234567890123|ABC123");
+            }
+            else
+            {
+                Source = new Ralnevan.Drawing.Source.NullSource(this, "1234567890123|ABC123");
+            }
+        }
+
+        #region "XanderForm Barcode Settings dialog supporting properties"
+
+        /// <summary>
+        /// Barcode symbology identifier
+        /// </summary>
+        /// <value>string: Symbology to be set</value>
+        /// <returns>string: actual barcode symbology</returns>
+        public override string Symbology
+        {
+            get { return base.Symbology; }
+            set { base.Symbology = value; }
+        }
+
+        /// <summary>
+        /// Barcode Width to be used.
+        /// </summary>
+        /// <value>int: Barcode width to be used.</value>
+        /// <returns>int: Barcode width to be used.</returns>
+        [DisplayName("Narrow Width")]
+        [Category("Layout")]
+        [Description("Barcode X dimension.")]
+        [DefaultValue(2)]
+        [BindableBase.PropertySortOrder(14)]
+        public virtual int NarrowWidth
+        {
+            get { return _narrowWidth; }
+            set
+            {
+                if (_narrowWidth != value)
+                {
+                    _narrowWidth = value;
+                    ResetSize();
+                    PropertyHasChanged();
+                }
+            }
+        }
+
+        #endregion
+
+        #region "XML Mapping"
+
+        [XmlNameMapping("name", "")]
+        string IStandardXmlProperties.Name
+        {
+            get { return _name; }
+            set { _name = value; }
+        }
+
+        /// <summary>
+        /// Vertical position of the barcode.
+        /// </summary>
+        /// <value>int: vertical point position to be set</value>
+        /// <returns>int: Actual vertical point position</returns>
+        [XmlNameMapping("vPos", 100)]
+        int IStandardXmlProperties.VPosition
+        {
+            get { return _location.Y; }
+            set { _location = new Point(_location.X, value); }
+        }
+
+        /// <summary>
+        /// Horizontal position of the barcode.
+        /// </summary>
+        /// <value>int: Horizontal point position to be set</value>
+        /// <returns>int: Actual horizontal  point position </returns>
+        [XmlNameMapping("hPos", 100)]
+        int IStandardXmlProperties.HPosition
+        {
+            get { return _location.X; }
+            set { _location = new Point(value, _location.Y); }
+        }
+
+        /// <summary>
+        /// FieldType. Predefined name for fieldtype "barcode"
+        /// </summary>
+        /// <value>string: Predefined constant</value>
+        /// <returns>string: Predefined constant</returns>
+        [XmlNameMapping("fieldtype", "")]
+        string IStandardXmlProperties.FieldType
+        {
+            get { return ("barcode"); }
+            set { }
+        }
+
+        [XmlNameMapping("barcode", "gs1databarSO")]
+        string IBarcodeXmlProperties.BarcodeType
+        {
+            get { return (Symbology); }
+            set { Symbology = value; }
+        }
+
+        /// <summary>
+        /// Barcode visibility.
+        /// </summary>
+        /// <value>bool: Barcode visibility</value>
+        /// <returns>bool: Barcode visibility</returns>
+        [XmlNameMapping("visible", "true")]
+        bool IStandardXmlProperties.Visible
+        {
+            get { return (_visible); }
+            set { _visible = value; }
+        }
+
+        /// <summary>
+        /// Barcode Anchor Text String representation
+        /// </summary>
+        [XmlNameMapping("anchor", "TOP_LEFT")]
+        string IBarcodeXmlProperties.Anchor
+        {
+            get { return (TranslateAnchor(_anchorStyle)); }
+            set { _anchorStyle = TranslateAnchor(value); }
+        }
+
+        /// <summary>
+        /// Barcode Direction
+        /// </summary>
+        [XmlNameMapping("dir", 0)]
+        int IBarcodeXmlProperties.Dir
+        {
+            get { return ((int)_direction); }
+            set { _direction = value; }
+        }
+
+        [XmlNameMapping("narrowWidth", 2)]
+        int IGs128DatabarXmlProperties.NarrowWidth
+        {
+            get { return _narrowWidth; }
+            set { _narrowWidth = value; }
+        }
+
+        /// <summary>
+        /// Source object.
+        /// </summary>
+        /// <value>object: Source object</value>
+        /// <returns>object: Source object</returns>
+        [XmlTraverse()]
+        SourceBase IDataXmlProperties.Source
+        {
+            get { return Source; }
+            set { Source = value; }
+        }
+
+        #endregion
+   }
+
+
+}
