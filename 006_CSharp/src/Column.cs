@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Globalization;
-using Ralnevan.SimpleDB.Resources;
 using System.Runtime.Serialization;
 
 

@@ -4,7 +4,6 @@ using System.Text;
 using Ralnevan.SimpleDB.Generics;
 using System.IO;
 using System.Xml;
-using Ralnevan.SimpleDB.Resources;
 using System.Xml.Schema;
 using Ralnevan.SimpleDB.Support;
 using System.Runtime.Serialization;

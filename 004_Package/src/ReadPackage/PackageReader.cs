@@ -638,7 +638,7 @@ namespace Ralnevan.Package
 
         public PackageReader(string path)
         {
-            if (File.Exists(path) == false)
+            if (System.IO.File.Exists(path) == false)
             {
                 throw new FileNotFoundException();
             }
@@ -651,7 +651,7 @@ namespace Ralnevan.Package
         {
             _tmpFile = true;
             _pkgPath = Path.GetTempFileName();
-            File.WriteAllBytes(_pkgPath, data);
+            System.IO.File.WriteAllBytes(_pkgPath, data);
 
             Read(new System.IO.FileStream(_pkgPath, FileMode.Open, FileAccess.Read));
         }
@@ -664,7 +664,7 @@ namespace Ralnevan.Package
         public static tocInfo[] getToc(string path)
         {
 
-            if (File.Exists(path) == false)
+            if (System.IO.File.Exists(path) == false)
             {
                 throw new FileNotFoundException();
             }
@@ -712,7 +712,7 @@ namespace Ralnevan.Package
             {
                 if (_tmpFile == true)
                 {
-                    File.Delete(_pkgPath);
+                    System.IO.File.Delete(_pkgPath);
                 }
             }
             catch
