@@ -186,6 +186,10 @@ namespace Ralnevan.SimpleDB
             if (!IsDirty) MarkDirty();
           }
         }
+        catch (ApplicationException)
+        {
+          throw;
+        }
         catch (Exception)
         {
           throw new ApplicationException(String.Format("Type mismatch - must cast {0} to {1}",

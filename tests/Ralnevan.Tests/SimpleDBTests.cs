@@ -1,0 +1,126 @@
+using System;
+using System.Data;
+using Ralnevan.SimpleDB;
+using Xunit;
+
+namespace Ralnevan.Tests
+{
+    public class SimpleDBTests
+    {
+        static Table Products()
+        {
+            var table = new Table("Products", new[]
+            {
+                new Column("Code", new Column.ColumnFormat("%10s")),
+                new Column("Price", new Column.ColumnFormat("%8.2f")),
+                new Column("Stock", new Column.ColumnFormat("%10d")),
+            });
+            table.Display = "Code";
+            AddRow(table, "A1", "1.50", 7);
+            AddRow(table, "B2", "20", 0);
+            return table;
+        }
+
+        static void AddRow(Table table, string code, string price, int stock)
+        {
+            Row row = table.NewRow();
+            row[0] = code;
+            row[1] = Table.ResolveDataType(table.Columns[1].Format, price);
+            row[2] = stock;
+            table.AddRow(row);
+        }
+
+        [Fact]
+        public void TableColumnsComeFromFormatStrings()
+        {
+            Table table = Products();
+            Assert.Equal(typeof(string), table.Columns[0].Format.DataType);
+            Assert.Equal(10, table.Columns[0].Format.MaxLength);
+            Assert.Equal(typeof(decimal), table.Columns[1].Format.DataType);
+            Assert.Equal(2, table.Columns[1].Format.MaxDigitsAfterDecimalSeparator);
+            Assert.Equal(typeof(long), table.Columns[2].Format.DataType);
+            Assert.Equal(1.5m, table.Rows[0][1]);
+            Assert.Throws<ArgumentException>(() => new Column.ColumnFormat("%x"));
+        }
+
+        [Fact]
+        public void RowBreakingAColumnRuleIsRefusedWithItsMessage()
+        {
+            Table table = Products();
+            Row row = table.NewRow();
+            var unique = Assert.Throws<ApplicationException>(() => row[0] = "A1");
+            Assert.Equal("Column 'Code' must have unique value.", unique.Message);
+            var type = Assert.Throws<ApplicationException>(() => row[2] = "many");
+            Assert.StartsWith("Type mismatch", type.Message);
+            Assert.Throws<ApplicationException>(() => table.AddRow(row));
+        }
+
+        [Fact]
+        public void TableXmlRoundTrip()
+        {
+            string xml = Products().WriteXml();
+            Assert.Contains("<row id=\"1\"><c>A1</c><c>1.50</c><c>7</c></row>", xml);
+            Table again = Table.Create(xml);
+            Assert.NotNull(again);
+            Assert.Equal("Code", again.Display);
+            Assert.Equal(new[] { "Code", "Price", "Stock" }, new[] { again.GetColumnName(0), again.GetColumnName(1), again.GetColumnName(2) });
+            Assert.Equal("%8.2f", again.GetColumnFormat(1));
+            Assert.Equal(2, again.Rows.Count);
+            Assert.Equal(20m, again.Rows[1][1]);
+            Assert.Equal(0L, again.Rows[1][2]);
+        }
+
+        [Fact]
+        public void FormatXmlRoundTrip()
+        {
+            var format = new Format("demo", "Products", 400, 300, true);
+            var field = new Field("T1");
+            field.FieldProperties.Add("fieldtype", new FieldProperty("fieldtype", "text"));
+            field.FieldProperties.Add("script", new FieldProperty("script", "return 1"));
+            format.Fields.Add(field.Name, field);
+
+            Format again = Format.Create(format.WriteXml());
+            Assert.NotNull(again);
+            Assert.Equal("Products", again.Table);
+            Assert.Equal(300f, again.Height);
+            Assert.Equal("text", again.Fields["T1"].FieldProperties["fieldtype"].Value);
+            Assert.Equal("return 1", again.Fields["T1"].FieldProperties["script"].Value);
+        }
+
+        [Fact]
+        public void FunctionXmlRoundTripReadsItsLuaDoc()
+        {
+            string script = "--- Adds two numbers\n-- @param a first\n-- @param b second\n-- @return the sum\nfunction (a, b) return a + b end";
+            Function again = Function.Create(new Function("add", script, "lua").WriteXml());
+            Assert.Equal("add(a, b)", again.Signature);
+            Assert.Equal("Adds two numbers", again.Description);
+            Assert.Equal(new[] { "a", "b" }, again.Arguments.ConvertAll(a => a.Name).ToArray());
+            Assert.Equal("the sum", again.Returns[0].Description);
+            Assert.Equal(script, again.Script);
+        }
+
+        [Fact]
+        public void DatabaseWritesItsTablesFormatsAndFunctions()
+        {
+            var db = new Database(new[] { Products() }, new[] { new Format("demo", "", 100, 50, true) },
+                                  new[] { new Function("f", "function () end", "lua") });
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(db.WriteXml());
+            Assert.NotNull(doc.SelectSingleNode("/database/tables/table[@name='Products']/row[2]"));
+            Assert.NotNull(doc.SelectSingleNode("/database/formats/format[@name='demo']"));
+            Assert.NotNull(doc.SelectSingleNode("/database/functions/function[@name='f']"));
+        }
+
+        [Fact]
+        public void TableToAndFromDataTable()
+        {
+            DataTable dt = Products().GetDataTable();
+            Assert.Equal("%8.2f", dt.Columns["Price"].ExtendedProperties["format"]);
+            Assert.Equal(1.5m, dt.Rows[0]["Price"]);
+            Table back = Table.Create(dt);
+            Assert.Equal("Code", back.Display);
+            Assert.Equal("%8.2f", back.GetColumnFormat(1));
+            Assert.Equal("B2", back.Rows[1][0]);
+        }
+    }
+}
