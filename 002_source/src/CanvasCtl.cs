@@ -692,7 +692,7 @@ namespace Ralnevan.Drawing
             {
                 SourceFieldBase sf = (SourceFieldBase)sender;
                 SourceBase src = sf.Source;
-                SourceBase newSrc = src.Source;
+                string newSrc = src.Source;
 
                 SourceBase replacement = null;
                 e.Result = replacement;

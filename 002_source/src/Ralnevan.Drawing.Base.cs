@@ -33,6 +33,14 @@ namespace Ralnevan.Drawing.Base
         TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context);
     }
 
+    internal interface IDelegatedConvertion
+    {
+        bool CanConvertTo(ITypeDescriptorContext context, Type destinationType);
+        object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType);
+        bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType);
+        object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value);
+    }
+
     public enum enumResolveType
     {
         ResolveImagePath = 0,
@@ -42,6 +50,7 @@ namespace Ralnevan.Drawing.Base
         ResolveFont = 4,
         RenderBitmap = 5,
         ResolveFieldName = 6,
+        AllowedChars = 7,
     }
 
     /// <summary>

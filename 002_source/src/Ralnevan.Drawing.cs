@@ -40,7 +40,7 @@ namespace Ralnevan.Drawing
         #endregion
     }
 
-    [Serializable, System.ComponentModel.TypeConverterAttribute(typeof(UnitEnumConverter))]
+    [Serializable, System.ComponentModel.TypeConverterAttribute(typeof(Localization.LocalizedEnumConverter))]
     public enum Unit
     {
         /// <summary>

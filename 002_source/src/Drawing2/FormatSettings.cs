@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Ralnevan.Drawing.Base;
 using System.ComponentModel;
 using System.Drawing;
+using ResolveEventArgs = Ralnevan.Drawing.Base.ResolveEventArgs;
 
 namespace Ralnevan.Drawing
 {

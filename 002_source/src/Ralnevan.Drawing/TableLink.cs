@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Ralnevan.Drawing.Base;
+using ResolveEventArgs = Ralnevan.Drawing.Base.ResolveEventArgs;
 
 namespace Ralnevan.Drawing
 {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Drawing;
 using Ralnevan.Drawing.Source;
 using Ralnevan.Scripting.Shared.Rendering;
+using ResolveEventArgs = Ralnevan.Drawing.Base.ResolveEventArgs;
 
 namespace Ralnevan.Drawing.Fields
 {

@@ -6,7 +6,7 @@ namespace Ralnevan.Drawing.Base
     /// <summary>
     /// Represent a <see cref="SourceFieldBase"/> formatter function.
     /// </summary>
-    [System.ComponentModel.TypeConverter(typeof(Localization.FormatterFunctionConverter))]
+    [System.ComponentModel.TypeConverter(typeof(FormatterFunctionConverter))]
     public class FormatterFunction : FunctionBase
     {
         private static Dictionary<string, string> _formatterTemplates = null;
@@ -90,7 +90,7 @@ namespace Ralnevan.Drawing.Base
             /// <summary>
             /// Formatter definition.
             /// </summary>
-            [System.ComponentModel.Editor(typeof(Localization.DateFormattingUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
+            [System.ComponentModel.Editor(typeof(DateFormattingUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
             [System.ComponentModel.Browsable(true)]
             [System.ComponentModel.DisplayName("Format")]
             [XmlNameMapping("dateformat", "%c")]
@@ -171,7 +171,7 @@ namespace Ralnevan.Drawing.Base
             /// Formatter definition.
             /// </summary>
             [System.ComponentModel.Browsable(true)]
-            [System.ComponentModel.Editor(typeof(Localization.DefaultFormattingUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
+            [System.ComponentModel.Editor(typeof(DefaultFormattingUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
             [XmlNameMapping("format", "%s")]
             [System.ComponentModel.DisplayName("Format")]
             public override string Format
@@ -724,12 +724,12 @@ namespace Ralnevan.Drawing.Base
             if (_localizedFriendlyNames == null)
             {
                 _localizedFriendlyNames = new Dictionary<string, string>();
-                _localizedFriendlyNames["Default"] = Ralnevan.Drawing.Localization.StringResources.Formatter_Default;
-                _localizedFriendlyNames["Currency(sign)"] = Ralnevan.Drawing.Localization.StringResources.Formatter_CurrencySign;
-                _localizedFriendlyNames["Currency(text)"] = Ralnevan.Drawing.Localization.StringResources.Formatter_CurrencyText;
-                _localizedFriendlyNames["Date&Time"] = Ralnevan.Drawing.Localization.StringResources.Formatter_DateTime;
-                _localizedFriendlyNames["Number"] = Ralnevan.Drawing.Localization.StringResources.Formatter_Number;
-                _localizedFriendlyNames["Custom"] = Ralnevan.Drawing.Localization.StringResources.Formatter_Custom;
+                _localizedFriendlyNames["Default"] = Ralnevan.Drawing.StringResources.Formatter_Default;
+                _localizedFriendlyNames["Currency(sign)"] = Ralnevan.Drawing.StringResources.Formatter_CurrencySign;
+                _localizedFriendlyNames["Currency(text)"] = Ralnevan.Drawing.StringResources.Formatter_CurrencyText;
+                _localizedFriendlyNames["Date&Time"] = Ralnevan.Drawing.StringResources.Formatter_DateTime;
+                _localizedFriendlyNames["Number"] = Ralnevan.Drawing.StringResources.Formatter_Number;
+                _localizedFriendlyNames["Custom"] = Ralnevan.Drawing.StringResources.Formatter_Custom;
             }
 
             if (_localizedFriendlyNames.ContainsKey(friendlyName))

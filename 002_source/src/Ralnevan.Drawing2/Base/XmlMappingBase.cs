@@ -9,19 +9,11 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.XPath;
 
-using Ralnevan.Drawing.Barcode;
-using Ralnevan.Drawing.Base.Progression;
 using Ralnevan.Drawing.Common;
 
 using Ralnevan.Drawing.Fields;
-using Ralnevan.Drawing.Output;
-using Ralnevan.Drawing.Output.Printing;
-using Ralnevan.Drawing.Records;
-using Ralnevan.Drawing.Records.FieldProcessing;
-using Ralnevan.Scripting.Compiler;
-using Ralnevan.Scripting.Compiler.Rendering;
 using Ralnevan.Drawing.Source;
-using Ralnevan.Drawing.Source.Text;
+using Ralnevan.SimpleDB.Support;
 
 namespace Ralnevan.Drawing.Base
 {

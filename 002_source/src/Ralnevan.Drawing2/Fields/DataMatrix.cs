@@ -65,7 +65,7 @@ namespace Ralnevan.Drawing.Fields
         #region IStandardXmlProperties Members
 
         [Base.XmlNameMapping("name", "")]
-        string Base.IStandardXmlProperties.Name
+        string IStandardXmlProperties.Name
         {
             get
             {
@@ -78,7 +78,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("vPos", 100)]
-        int Base.IStandardXmlProperties.VPosition
+        int IStandardXmlProperties.VPosition
         {
             get
             {
@@ -91,7 +91,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("hPos", 100)]
-        int Base.IStandardXmlProperties.HPosition
+        int IStandardXmlProperties.HPosition
         {
             get
             {
@@ -104,7 +104,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("fieldtype", "")]
-        string Base.IStandardXmlProperties.FieldType
+        string IStandardXmlProperties.FieldType
         {
             get
             {
@@ -116,7 +116,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("visible", "true")]
-        bool Base.IStandardXmlProperties.Visible
+        bool IStandardXmlProperties.Visible
         {
             get
             {
@@ -132,7 +132,7 @@ namespace Ralnevan.Drawing.Fields
         #region IBarcodeXmlProperties Members
 
         [Base.XmlNameMapping("dir", 0)]
-        int Base.IBarcodeXmlProperties.Dir
+        int IBarcodeXmlProperties.Dir
         {
             get
             {
@@ -145,7 +145,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("anchor", "TOP_LEFT")]
-        string Base.IBarcodeXmlProperties.Anchor
+        string IBarcodeXmlProperties.Anchor
         {
             get
             {
@@ -158,7 +158,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("barcode", "datamatrix")]
-        string Base.IBarcodeXmlProperties.BarcodeType
+        string IBarcodeXmlProperties.BarcodeType
         {
             get
             {
@@ -189,7 +189,7 @@ namespace Ralnevan.Drawing.Fields
         #region IDataXmlProperties Members
 
         [Base.XmlTraverse]
-        Base.SourceBase Base.IDataXmlProperties.Source
+        Base.SourceBase IDataXmlProperties.Source
         {
             get
             {

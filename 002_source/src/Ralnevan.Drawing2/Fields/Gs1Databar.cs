@@ -64,7 +64,7 @@ namespace Ralnevan.Drawing.Fields
         #region IStandardXmlProperties Members
 
         [Base.XmlNameMapping("name", "")]
-        string Base.IStandardXmlProperties.Name
+        string IStandardXmlProperties.Name
         {
             get
             {
@@ -77,7 +77,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("vPos", 100)]
-        int Base.IStandardXmlProperties.VPosition
+        int IStandardXmlProperties.VPosition
         {
             get
             {
@@ -90,7 +90,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("hPos", 100)]
-        int Base.IStandardXmlProperties.HPosition
+        int IStandardXmlProperties.HPosition
         {
             get
             {
@@ -103,7 +103,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("fieldtype", "")]
-        string Base.IStandardXmlProperties.FieldType
+        string IStandardXmlProperties.FieldType
         {
             get
             {
@@ -115,7 +115,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("barcode", "gs1databar")]
-        string Base.IBarcodeXmlProperties.BarcodeType
+        string IBarcodeXmlProperties.BarcodeType
         {
             get
             {
@@ -128,7 +128,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("visible", "true")]
-        bool Base.IStandardXmlProperties.Visible
+        bool IStandardXmlProperties.Visible
         {
             get
             {
@@ -144,7 +144,7 @@ namespace Ralnevan.Drawing.Fields
         #region IBarcodeXmlProperties Members
 
         [Base.XmlNameMapping("anchor", "TOP_LEFT")]
-        string Base.IBarcodeXmlProperties.Anchor
+        string IBarcodeXmlProperties.Anchor
         {
             get
             {
@@ -157,7 +157,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("dir", 0)]
-        int Base.IBarcodeXmlProperties.Dir
+        int IBarcodeXmlProperties.Dir
         {
             get
             {
@@ -188,7 +188,7 @@ namespace Ralnevan.Drawing.Fields
         #region IDataXmlProperties Members
 
         [Base.XmlTraverse]
-        Base.SourceBase Base.IDataXmlProperties.Source
+        Base.SourceBase IDataXmlProperties.Source
         {
             get
             {

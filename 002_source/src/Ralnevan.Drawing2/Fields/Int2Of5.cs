@@ -163,7 +163,7 @@ namespace Ralnevan.Drawing.Fields
         #region IStandardXmlProperties Members
 
         [Base.XmlNameMapping("name", "")]
-        string Base.IStandardXmlProperties.Name
+        string IStandardXmlProperties.Name
         {
             get
             {
@@ -176,7 +176,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("vPos", 100)]
-        int Base.IStandardXmlProperties.VPosition
+        int IStandardXmlProperties.VPosition
         {
             get
             {
@@ -189,7 +189,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("hPos", 100)]
-        int Base.IStandardXmlProperties.HPosition
+        int IStandardXmlProperties.HPosition
         {
             get
             {
@@ -202,7 +202,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("fieldtype", "")]
-        string Base.IStandardXmlProperties.FieldType
+        string IStandardXmlProperties.FieldType
         {
             get
             {
@@ -214,7 +214,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("visible", "true")]
-        bool Base.IStandardXmlProperties.Visible
+        bool IStandardXmlProperties.Visible
         {
             get
             {
@@ -230,7 +230,7 @@ namespace Ralnevan.Drawing.Fields
         #region IBarcodeXmlProperties Members
 
         [Base.XmlNameMapping("dir", 0)]
-        int Base.IBarcodeXmlProperties.Dir
+        int IBarcodeXmlProperties.Dir
         {
             get
             {
@@ -243,7 +243,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("anchor", "TOP_LEFT")]
-        string Base.IBarcodeXmlProperties.Anchor
+        string IBarcodeXmlProperties.Anchor
         {
             get
             {
@@ -256,7 +256,7 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Base.XmlNameMapping("barcode", "int2of5")]
-        string Base.IBarcodeXmlProperties.BarcodeType
+        string IBarcodeXmlProperties.BarcodeType
         {
             get
             {
@@ -326,7 +326,7 @@ namespace Ralnevan.Drawing.Fields
         #region IDataXmlProperties Members
 
         [Base.XmlTraverse]
-        Base.SourceBase Base.IDataXmlProperties.Source
+        Base.SourceBase IDataXmlProperties.Source
         {
             get
             {

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using Ralnevan.Drawing.Base;
-using Ralnevan.Drawing.Base.Progression;
 using Ralnevan.Drawing.Common;
 
 using Ralnevan.Drawing.Fields;

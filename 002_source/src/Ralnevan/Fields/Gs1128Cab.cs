@@ -4,7 +4,7 @@ using System.Drawing.Design;
 using Ralnevan.Drawing.Base;
 using Ralnevan.Drawing.Source;
 using Ralnevan.Drawing.Localization;
-using Ralnevan.Scripting.Rendering;
+using Ralnevan.Scripting.Shared.Rendering;
 
 namespace Ralnevan.Drawing.Fields
 {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using Ralnevan.Drawing.Source;
 using Ralnevan.Drawing.Base;
 using Ralnevan.Drawing.Localization;
-using Ralnevan.Scripting.Rendering;
+using Ralnevan.Scripting.Shared.Rendering;
 using Ralnevan.Drawing.Common;
 
 namespace Ralnevan.Drawing.Fields

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Drawing.Design;
-using Ralnevan.Drawing.Base.Serialize;
 using Ralnevan.Drawing.Base;
 
 namespace Ralnevan.Drawing.Fonts

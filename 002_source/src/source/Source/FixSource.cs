@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
-using Ralnevan.Drawing.Base.Serialize;
 using Ralnevan.Drawing.Base;
 
 namespace Ralnevan.Drawing.Source
@@ -37,7 +36,6 @@ namespace Ralnevan.Drawing.Source
             base(parent)
 		{
 			_text = text;
-			_name = text;
 		}
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Ralnevan.Drawing.Base;
-using Ralnevan.Drawing.Base.Serialize;
 
 namespace Ralnevan.Drawing.Source
 {

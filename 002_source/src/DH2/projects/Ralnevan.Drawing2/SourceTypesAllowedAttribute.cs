@@ -11,7 +11,7 @@ namespace Ralnevan.Drawing.Base
 		/// Specifies which source types that can be used by objects derived by FieldBase.
 		/// </summary>
 		/// <param name="sourceTypes"></param>
-		public SourceTypesAllowedAttribute(Type[] sourceTypes)
+		public SourceTypesAllowedAttribute(params Type[] sourceTypes)
 		{
 			_sourceTypes = sourceTypes;
 		}

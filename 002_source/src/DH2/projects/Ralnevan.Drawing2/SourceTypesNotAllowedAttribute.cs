@@ -12,7 +12,7 @@ namespace Ralnevan.Drawing.Base
 		/// by objects derived by FieldBase together with the -like property.
 		/// </summary>
 		/// <param name="sourceTypes"></param>
-		public SourceTypesNotAllowedAttribute(Type[] sourceTypes)
+		public SourceTypesNotAllowedAttribute(params Type[] sourceTypes)
 		{
 			_sourceTypes = sourceTypes;
 		}

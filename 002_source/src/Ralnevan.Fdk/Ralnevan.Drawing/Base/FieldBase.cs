@@ -82,7 +82,7 @@ namespace Ralnevan.Drawing.Base
         Bitmap _bitmap;
         protected Color _foreColor = Color.Black;
         protected Point _mouseOffset = new Point(0, 0);
-        protected SolidBrush _invisibleFieldBrush = new SolidBrush(Color.FromArgb(255, Color.DarkGray));
+        protected static SolidBrush _invisibleFieldBrush = new SolidBrush(Color.FromArgb(255, Color.DarkGray));
         protected string _name = string.Empty;
         protected Point _location = new Point(1, 1);
         protected bool _visible = true;

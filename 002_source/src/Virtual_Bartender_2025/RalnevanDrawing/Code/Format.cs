@@ -13,6 +13,7 @@ namespace Ralnevan.Drawing
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
     using System.Xml;
+    using Ralnevan.SimpleDB.Support;
 
     public class Format : BindingList<BindableBase> , INotifyPropertyChanged
     {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Xml.Serialization;
 using Ralnevan.Drawing.Base;
-using Ralnevan.Drawing.Barcode;
 using Ralnevan.Drawing.Source;
 
 namespace Ralnevan.Drawing.Fields

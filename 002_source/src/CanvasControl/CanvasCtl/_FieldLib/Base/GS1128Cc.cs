@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
 using Ralnevan.Drawing.Base;
-using Ralnevan.Drawing.Barcode;
 using Ralnevan.Drawing.Source;
 
 namespace Ralnevan.Drawing.Fields

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using Ralnevan.Drawing.Source;
 using Ralnevan.Drawing.Base;
-using Ralnevan.Drawing.Attributes;
 
 namespace Ralnevan.Drawing.Fields
 {
