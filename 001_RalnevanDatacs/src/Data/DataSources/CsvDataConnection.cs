@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Reflection;
 using LumenWorks.Framework.IO.Csv;
-using Ralnevan.Localization.CommonDialogs;
 
 namespace Ralnevan.Data.DataSources
 {
@@ -167,6 +166,46 @@ namespace Ralnevan.Data.DataSources
         #region ExportTable
         public override void ExportTable(DataTable dt, string tableName)
         {
+            // the file is the table: tableName is not written
+            using (StreamWriter writer = new StreamWriter(this.FileName, false, System.Text.Encoding.Default))
+            {
+                string[] fields = new string[dt.Columns.Count];
+                if (FirstRowIsHeader)
+                {
+                    for (int i = 0; i < fields.Length; i++)
+                    {
+                        fields[i] = dt.Columns[i].ColumnName;
+                    }
+                    WriteRecord(writer, fields);
+                }
+                foreach (DataRow dr in dt.Rows)
+                {
+                    for (int i = 0; i < fields.Length; i++)
+                    {
+                        fields[i] = dr[i].ToString();
+                    }
+                    WriteRecord(writer, fields);
+                }
+            }
+        }
+
+        private void WriteRecord(TextWriter writer, string[] fields)
+        {
+            for (int i = 0; i < fields.Length; i++)
+            {
+                string field = fields[i];
+                // quote what the reader would split or trim
+                if (field.IndexOfAny(new char[] { this.Delimiter, '"', '\r', '\n' }) >= 0 || field.Trim().Length != field.Length)
+                {
+                    field = "\"" + field.Replace("\"", "\"\"") + "\"";
+                }
+                if (i > 0)
+                {
+                    writer.Write(this.Delimiter);
+                }
+                writer.Write(field);
+            }
+            writer.WriteLine();
         }
         #endregion ExportTable
 

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
 
-using Ralnevan.SimpleDB.Column;
+using static Ralnevan.SimpleDB.Column;
 
 namespace Ralnevan.Data.Editors
 {

@@ -12,7 +12,7 @@ using Range=Microsoft.Office.Interop.Excel.Range;
 using System.Diagnostics;
 using Workbook=Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet=Microsoft.Office.Interop.Excel.Worksheet;
-using Ralnevan.SimpleDB.Column;
+using static Ralnevan.SimpleDB.Column;
 
 namespace Ralnevan.Data.DataSources
 {
@@ -387,6 +387,20 @@ namespace Ralnevan.Data.DataSources
                 sw.Stop();
                 Thread.CurrentThread.CurrentCulture = culture;
                 if (info.callback != null) info.callback("", false, e);
+            }
+        }
+
+        // Release only what is a COM object: Marshal throws on any other object (as on a stand-in for Excel)
+        private static class Marshal
+        {
+            public static int ReleaseComObject(object o)
+            {
+                return System.Runtime.InteropServices.Marshal.IsComObject(o) ? System.Runtime.InteropServices.Marshal.ReleaseComObject(o) : 0;
+            }
+
+            public static int FinalReleaseComObject(object o)
+            {
+                return System.Runtime.InteropServices.Marshal.IsComObject(o) ? System.Runtime.InteropServices.Marshal.FinalReleaseComObject(o) : 0;
             }
         }
 
