@@ -40,7 +40,7 @@ namespace Ralnevan.Package
             {
                 xw.WriteStartElement("item");
                 xw.WriteAttributeString("type", r.StructType.Name);
-                if (r.Path == null)
+                if (r.Path == null || r.StructType == typeof(PackageReader.LuacHeader))
                 {
                     if (r.StructType == typeof(PackageReader.LuacHeader))
                     {
@@ -106,7 +106,7 @@ namespace Ralnevan.Package
                 }
                 else
                 {
-                    filePath = Path.Combine(filePath, r.Path.Trim("/".ToCharArray()).Replace("/", @"\"));
+                    filePath = Path.Combine(filePath, r.Path.Trim("/".ToCharArray()).Replace('/', Path.DirectorySeparatorChar));
                 }
                 bool cbr = false;
                 // if it is not cancelled, will do the rest of next steps.
@@ -193,8 +193,8 @@ namespace Ralnevan.Package
             foreach (var file in files)
             {
                 string physicFile = file;
-                string virtualFile = file.Replace(folder, "");
-                if (Path.GetDirectoryName(virtualFile).Equals(@"\"))
+                string virtualFile = file.Substring(folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length);
+                if (Path.GetDirectoryName(virtualFile).Equals(Path.DirectorySeparatorChar.ToString()))
                 {
                     switch (Path.GetExtension(file))
                     {
@@ -229,7 +229,7 @@ namespace Ralnevan.Package
         public static bool IsLanBinary(string path)
         {
             byte[] data = System.IO.File.ReadAllBytes(path);
-            byte[] magic = { 0x42, 0x4F, 0x4F, 0x54 };
+            byte[] magic = { 0x4C, 0x41, 0x4E, 0x20 };
             if (data.Length < magic.Length)
             {
                 return false;

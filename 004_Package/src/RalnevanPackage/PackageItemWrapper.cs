@@ -87,7 +87,7 @@ namespace Ralnevan.Package
         {
             get
             {
-                return ( _PackageItem.Data.Length );
+                return ( _PackageItem.GetData().Length );
             }
         }
 

@@ -250,7 +250,7 @@ namespace Ralnevan.Package
                 case enumEntryType.FILE_ENT:
                     data = System.IO.File.ReadAllBytes(filename);
                     pi = new File(data, source, "0666", "user");
-                    pi.Path = _TargetPath + name;
+                    pi.Path = source;
                     pw = new PackageItemWrapperFile((File)pi);
                     break;
                 case enumEntryType.BOOT_ENT:

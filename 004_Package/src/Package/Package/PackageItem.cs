@@ -22,7 +22,7 @@ namespace Ralnevan.Package
         public virtual byte[] GetData()
         {
             byte[] data = null;
-            if (System.IO.File.Exists(_path))
+            if (_data == null && System.IO.File.Exists(_path))
             {
                 data = System.IO.File.ReadAllBytes(_path);
             }
