@@ -950,6 +950,8 @@ namespace Ralnevan.Drawing
             }
             catch
             {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    return;     // user32 exists on Windows only
                 IntPtr hWnd = GetOpenClipboardWindow();
                 if (hWnd != IntPtr.Zero)
                 {

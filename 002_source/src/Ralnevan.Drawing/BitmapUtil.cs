@@ -189,6 +189,8 @@ namespace Ralnevan.Drawing.Imaging
 		private static Bitmap CopyToBpp(Bitmap b, int bpp, Color color)
 		{
 			if (bpp != 1 && bpp != 8) throw new System.ArgumentException("1 or 8", "bpp");
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return CopyToBppManaged(b, bpp, color);		// gdi32/user32 exist on Windows only
 
 			// Plan: build a completely new Bitmap with the new pixel format.
 			// Why? Because Bitmap.LockBits doesn't support any pixel 
@@ -265,6 +267,50 @@ namespace Ralnevan.Drawing.Imaging
 			DeleteObject(hbm_copy);
 
 			return bmpretval;
+		}
+
+		//------------------------------------------------------------------------------
+		// The same copy without gdi32/user32: each pixel, laid over light grey as
+		// GetHbitmap() does, takes the nearest colour of the palette CopyToBpp describes.
+		//------------------------------------------------------------------------------
+		private static Bitmap CopyToBppManaged(Bitmap b, int bpp, Color color)
+		{
+			Bitmap ret = new Bitmap(b.Width, b.Height, bpp == 1 ? PixelFormat.Format1bppIndexed : PixelFormat.Format8bppIndexed);
+			ColorPalette pal = ret.Palette;
+			for (int k = 0; k < pal.Entries.Length; k++)
+			{
+				uint col = bpp == 1 ? (k == 0 ? MAKERGB(color.R, color.G, color.B) : MAKERGB(255,255,255)) : MAKERGB(k,k,k);
+				pal.Entries[k] = Color.FromArgb((int) (col >> 16) & 255, (int) (col >> 8) & 255, (int) col & 255);
+			}
+			ret.Palette = pal;
+
+			BitmapData data = ret.LockBits(new Rectangle(0,0,ret.Width,ret.Height),ImageLockMode.WriteOnly,ret.PixelFormat);
+			byte[] bits = new byte[data.Stride * ret.Height];
+			Color back = Color.LightGray;
+			for (int y = 0; y < ret.Height; y++)
+			{
+				for (int x = 0; x < ret.Width; x++)
+				{
+					Color c = b.GetPixel(x, y);
+					int r = (c.R * c.A + back.R * (255 - c.A)) / 255;
+					int g = (c.G * c.A + back.G * (255 - c.A)) / 255;
+					int bl = (c.B * c.A + back.B * (255 - c.A)) / 255;
+					int best = 0, bestDist = int.MaxValue;
+					for (int k = 0; k < pal.Entries.Length; k++)
+					{
+						Color e = pal.Entries[k];
+						int dist = (e.R - r) * (e.R - r) + (e.G - g) * (e.G - g) + (e.B - bl) * (e.B - bl);
+						if (dist < bestDist) { best = k; bestDist = dist; }
+					}
+					if (bpp == 8)
+						bits[y * data.Stride + x] = (byte) best;
+					else if (best == 1)
+						bits[y * data.Stride + x / 8] |= (byte) (0x80 >> (x % 8));
+				}
+			}
+			Marshal.Copy(bits, 0, data.Scan0, bits.Length);
+			ret.UnlockBits(data);
+			return ret;
 		}
 		#endregion
 

@@ -1474,7 +1474,7 @@ namespace Ralnevan.Drawing.Base
                     _anchorOffset = new Point(rr.XOffset, rr.YOffset);
                     Color c = (Color)pl["color"];
                     Bitmap bm1bpp = bm != null ? (Bitmap)bm.Clone() : null;
-                    bm1bpp = BitmapUtil.ConvertTo1Bpp(bm1bpp, c);
+                    bm1bpp = new Bitmap(BitmapUtil.ConvertTo1Bpp(bm1bpp, c));     // 32bpp copy: Mono cannot MakeTransparent an indexed bitmap
                     bm1bpp.MakeTransparent(Color.White);
                     bm = bm1bpp;
                     _bitmap = bm;
