@@ -134,7 +134,9 @@ namespace Ralnevan.Drawing.Imaging
         /// <returns>Bitmap object</returns>
         public Bitmap GetBitmap()
         {
-            return null;
+            Bitmap bitmap = new Bitmap(_image, _width, _height);
+            bitmap.SetResolution(_dpiX, _dpiY);
+            return bitmap;
         }
 
         /// <summary>
@@ -157,11 +159,11 @@ namespace Ralnevan.Drawing.Imaging
                 FieldInfo[] fiArr = GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
                 foreach (FieldInfo fi in fiArr)
                 {
-                    if (fi.GetCustomAttributes(typeof(PersistableAttribute), false) != null)
+                    if (fi.GetCustomAttributes(typeof(PersistableAttribute), false).Length > 0)
                     {
                         object val = fi.GetValue(this);
 
-                        if (val is Array && val is String)
+                        if (!(val is Array))
                         {
                             write.WriteElementString(fi.Name, val.ToString());
                         }
@@ -209,7 +211,7 @@ namespace Ralnevan.Drawing.Imaging
                         if (node != null && fi.FieldType != typeof(string[]))
                         {
                             string val = node.InnerText;
-                            fi.SetValue(f, val);
+                            fi.SetValue(f, Convert.ChangeType(val, fi.FieldType));
                         }
                     }
                 }
