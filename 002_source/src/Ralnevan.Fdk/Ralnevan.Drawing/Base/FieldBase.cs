@@ -1698,6 +1698,12 @@ namespace Ralnevan.Drawing.Base
                         case "box":
                             field = new Box();
                             break;
+                        case "circle":
+                            field = new Circle();
+                            break;
+                        case "ellipse":
+                            field = new Ellipse();
+                            break;
                     }
 
                     #endregion
@@ -1932,6 +1938,9 @@ namespace Ralnevan.Drawing.Base
                                 case "microqrcode":
                                     field = new MicroQRCode();
                                     break;
+                                case "maxicode":
+                                    field = new MaxiCode();
+                                    break;
                                 default:
                                     throw new ApplicationException(string.Format("Barcode type '{0}' not implemented.", barcode.ToLower()));
                             }
@@ -1944,6 +1953,12 @@ namespace Ralnevan.Drawing.Base
                             break;
                         case "box":
                             field = new Box();
+                            break;
+                        case "circle":
+                            field = new Circle();
+                            break;
+                        case "ellipse":
+                            field = new Ellipse();
                             break;
                     }
 
