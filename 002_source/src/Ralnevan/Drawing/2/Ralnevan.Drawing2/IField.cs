@@ -261,7 +261,7 @@ namespace Ralnevan.Drawing.Base
 					}
 					else if ( oldFont is FontBitmap)
 					{
-						AddPropertyMemento(field, "Font", new FontBitmap(oldFont.Name, ((FontBitmap)oldFont).HorizontalMag, ((FontBitmap)oldFont).VerticalMag));
+						AddPropertyMemento(field, "Font", new FontBitmap(oldFont.Name, ((FontBitmap)oldFont).VerticalMag, ((FontBitmap)oldFont).HorizontalMag));
 						if (horMag > 0 && ((FontBitmap)oldFont).HorizontalMag != horMag)
 							((FontBitmap)oldFont).HorizontalMag = horMag;
 						if (vertMag > 0 && ((FontBitmap)oldFont).VerticalMag != vertMag)
