@@ -43,6 +43,13 @@ namespace Ralnevan.Drawing.Fields
         }
 
         [Browsable(false)]
+        public Size Size
+        {
+            get { return new Size(this._diameter, this._diameter); }
+            set { this.Diameter = value.Width; }
+        }
+
+        [Browsable(false)]
         public override float Direction
         {
             get

@@ -39,6 +39,13 @@ namespace Ralnevan.Drawing.Fields
         }
 
 
+        [Browsable(false)]
+        public Size Size
+        {
+            get { return new Size(_width, _height); }
+            set { Width = value.Width; Height = value.Height; }
+        }
+
         /// <summary>
         /// Gets or sets ellipse rotation.
         /// </summary>
