@@ -491,6 +491,8 @@ namespace Ralnevan.Data {
                     this.InsertRowsAt(rowsToInsert, startIndex);
                 }
             } catch (Exception) {
+                _TransactionLog.EnableLogging();
+                currentRowNumber = 0;
             }
 
             return currentRowNumber;

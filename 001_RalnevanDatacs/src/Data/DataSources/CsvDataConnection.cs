@@ -125,6 +125,7 @@ namespace Ralnevan.Data.DataSources
                     // unterschiede in der anzahl der spalten ermoeglichen, daher haben die quellspalten per vorgabe typ string
                     // der zieldatentyp ist kein problem, da davon unabhaengig ist, ob die spalte richtig gefuellt wird
                     dt.Columns.Add(new DataColumn(column, typeof(string)));
+                    dt.Columns[dt.Columns.Count - 1].ExtendedProperties.Add("format", "%s");
                 }
                 while(csv.ReadNextRecord())
                 {

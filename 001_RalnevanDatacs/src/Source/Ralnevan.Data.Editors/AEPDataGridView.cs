@@ -499,7 +499,7 @@ namespace Ralnevan.Data {
                         SelectionMode = DataGridViewSelectionMode.RowHeaderSelect;
                         break;
                     case DataGridViewHitTestType.Cell:
-                        if (Control.ModifierKeys == Keys.ControlKey) {
+                        if (Control.ModifierKeys == Keys.Control) {
                             SelectionMode = DataGridViewSelectionMode.CellSelect;
                         }
                         break;

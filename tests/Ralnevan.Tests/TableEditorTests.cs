@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Ralnevan.Data;
+using Ralnevan.Data.DataSources;
+using Ralnevan.Data.Editors;
+using Ralnevan.SimpleDB;
+using Xunit;
+
+namespace Ralnevan.Tests
+{
+    // The jobs of examples/TableEditor, through the parts' own code
+    public class TableEditorTests
+    {
+        private const string Xml = "<table name=\"Products\" display=\"Name\" selectable=\"true\" timestamp=\"\">"
+            + "<column name=\"Code\" format=\"%6s\"/><column name=\"Name\" format=\"%20s\"/><column name=\"Price\" format=\"%8.2f\" sort=\"numeric\"/>"
+            + "<row id=\"1\"><c>A100</c><c>Apples</c><c>1.50</c></row><row id=\"2\"><c>B200</c><c>Bananas</c><c>0.99</c></row></table>";
+
+        private static AEPDataTable Products()
+        {
+            return AEPDataTable.CreateFromTable(Table.Create(Xml));
+        }
+
+        private static string[] Row(AEPDataTable t, int i)
+        {
+            return t.Rows[i].ItemArray.Select(o => o.ToString()).ToArray();
+        }
+
+        private static AEPDataTable Csv()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, "Code;Name;Price\r\nA100;Apples;1.50\r\n");
+            CsvDataConnection csv = new CsvDataConnection(file, true);
+            return csv.GetDataAsDataTable(csv.GetTables()[0]);
+        }
+
+        private static void OnStaThread(Action action)
+        {
+            Exception error = null;
+            Thread thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
+        [Fact]
+        public void OpenedTablesCheckValuesAgainstTheirColumnFormats()
+        {
+            AEPDataTable table = Products();
+            Assert.True(table.CheckIsValid("A1", 0, 0));
+            Assert.False(table.CheckIsValid("TOOLONG", 0, 0));
+            Assert.False(table.CheckIsValid("1.505", 0, 2));
+
+            AEPDataTable csv = Csv();
+            Assert.Equal("%s", csv.Columns["Price"].ExtendedProperties["format"]);
+            Assert.True(csv.CheckIsValid("any length of text", 0, 1));
+        }
+
+        [Fact]
+        public void EditsRowInsertsRemovalsAndColumnChangesAreUndoneAndRedone()
+        {
+            AEPDataTable table = Products();
+            table.Rows[0]["Name"] = "Pears";
+            DataRow added = table.NewRow();
+            added.ItemArray = new object[] { "C300", "Cherries", 4.2m };
+            table.InsertRowsAt(new List<DataRow> { added }, 1);
+            table.RemoveRows(new List<DataRow> { table.Rows[0] });
+            table.ChangeColumnProperties(table.Columns["Price"], new Column.ColumnFormat("%12s"), "Cost", false);
+            Assert.Equal(new[] { "Code", "Name", "Cost" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+
+            table.Undo();
+            Assert.Equal("%8.2f", table.Columns[2].ExtendedProperties["format"]);
+            Assert.Equal(new object[] { "Price", typeof(decimal), "numeric" }, new object[] { table.Columns[2].ColumnName, table.Columns[2].DataType, table.Columns[2].ExtendedProperties["sort"] });
+            table.Undo();
+            table.Undo();
+            table.Undo();
+            Assert.Equal(new[] { "A100", "Apples", "1.50" }, Row(table, 0));
+            Assert.Equal(2, table.Rows.Count);
+
+            for (int i = 0; i < 4; i++)
+                table.Redo();
+            Assert.Equal(new[] { "Cherries", "Bananas" }, table.Rows.Cast<DataRow>().Select(r => r["Name"]));
+            Assert.Equal("Cost", table.Columns[2].ColumnName);
+        }
+
+        [Fact]
+        public void RowsAreCopiedPastedAndCellsSetAndAPasteOfOtherColumnsLeavesUndoWorking()
+        {
+            OnStaThread(() =>
+            {
+                AEPDataTable table = Products();
+                table.CopyRowsToClipboard(new List<DataRow> { table.Rows[1] });
+                Assert.Equal(1, table.PasteAt(0));
+                Assert.Equal(new[] { "B200", "Bananas", "0.99" }, Row(table, 0));
+
+                table.SetMultipleFields(new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>(0, 1), new KeyValuePair<int, int>(2, 1) }, "Kiwis");
+                Assert.Equal(new[] { "Kiwis", "Apples", "Kiwis" }, table.Rows.Cast<DataRow>().Select(r => r["Name"]));
+                table.Undo();
+                Assert.Equal(new[] { "Bananas", "Apples", "Bananas" }, table.Rows.Cast<DataRow>().Select(r => r["Name"]));
+
+                Clipboard.SetText("only\ttwo\r\n");
+                Assert.Equal(0, table.PasteAt(0));
+                table.Rows[0]["Name"] = "Figs";
+                table.Undo();
+                Assert.Equal("Bananas", table.Rows[0]["Name"]);
+            });
+        }
+
+        [Fact]
+        public void ColumnsOfAnyTableAreAddedRenamedReformattedAndRemoved()
+        {
+            OnStaThread(() =>
+            {
+                AEPDataTable table = Csv();
+                using (new ColumnFormatProperties(table.Columns["Price"]))
+                {
+                }
+                table.ChangeColumnProperties(table.Columns["Price"], new Column.ColumnFormat("%8.2f"), "Cost", true);
+                Assert.Equal(new object[] { typeof(decimal), 1.50m, "numeric" }, new object[] { table.Columns["Cost"].DataType, table.Rows[0]["Cost"], table.Columns["Cost"].ExtendedProperties["sort"] });
+
+                table.RemoveColumn(table.Columns["Name"]);
+                table.Undo();
+                Assert.Equal(new[] { "Code", "Name", "Cost" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal("Apples", table.Rows[0]["Name"]);
+                Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Name"], new Column.ColumnFormat("%5d"), "Name", false));
+            });
+        }
+
+        [Fact]
+        public void GridFindsAndFindsNextZoomsAndSorts()
+        {
+            OnStaThread(() =>
+            {
+                using (Form form = new Form())
+                {
+                    AEPDataGridView grid = new AEPDataGridView { Dock = DockStyle.Fill };
+                    grid.SourceTable = Products();
+                    form.Controls.Add(grid);
+                    form.Show();
+                    grid.Find("an", false);
+                    grid.FindNext();
+                    Assert.Equal("Bananas", grid.CurrentCell.Value);
+                    grid.Find("a1", false);
+                    grid.FindNext();
+                    Assert.Equal("A100", grid.CurrentCell.Value);
+
+                    float size = grid.CurrentFontSize;
+                    grid.ZoomIn();
+                    Assert.True(grid.CurrentFontSize > size);
+
+                    grid.Sort(grid.Columns["Price"], System.ComponentModel.ListSortDirection.Ascending);
+                    Assert.Equal("B200", grid[0, 0].Value);
+                }
+            });
+        }
+
+        [Fact]
+        public void ACsvImportedTableIsExportedToExcel()
+        {
+            AEPDataTable table = Csv();
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+            bool success = false;
+            ManualResetEvent done = new ManualResetEvent(false);
+
+            ExcelInteropWrapper.ExportToFile(file, table, (msg, ok, ex) => { success = ok; done.Set(); });
+
+            Assert.True(done.WaitOne(30000));
+            Assert.True(success);
+            Assert.Equal(new[] { "Code\tName\tPrice", "A100\tApples\t1.50" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void ASavedTableOpensAgainWithItsColumnsFormatsAndRows()
+        {
+            AEPDataTable table = Products();
+            table.ChangeColumnProperties(table.Columns["Name"], new Column.ColumnFormat("%30s"), "Title", false);
+            table.Rows.Add("C300", "Cherries", 4.20m);
+
+            AEPDataTable again = AEPDataTable.CreateFromTable(Table.Create(Table.Create(table).WriteXml()));
+
+            Assert.Equal(new[] { "Code:%6s", "Title:%30s", "Price:%8.2f" }, again.Columns.Cast<DataColumn>().Select(c => c.ColumnName + ":" + c.ExtendedProperties["format"]));
+            Assert.Equal("numeric", again.Columns["Price"].ExtendedProperties["sort"]);
+            Assert.Equal("Title", again.DisplayColumn);
+            Assert.Equal(new[] { "C300", "Cherries", "4.20" }, Row(again, 2));
+        }
+    }
+}
