@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Ralnevan.Drawing;
+using Ralnevan.Drawing.Fields;
+
+namespace LabelDesigner
+{
+    // The label designer window: the canvas, a property grid on the selected fields (or on the label when
+    // none is selected), and menu items for what CanvasCtl offers only as calls.
+    static class Program
+    {
+        [STAThread]
+        static int Main(string[] args)
+        {
+            if (args.Length != 1)
+            {
+                Console.Error.WriteLine("usage: LabelDesigner FORMAT.xml");
+                return 2;
+            }
+            Application.EnableVisualStyles();
+            Form form = new Form { Text = "LabelDesigner - " + args[0], Width = 1000, Height = 700 };
+            CanvasCtl canvas = new CanvasCtl { Dock = DockStyle.Fill };
+            PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Right, Width = 320 };
+            Designer.Attach(canvas, args[0]);
+            EventHandler show = (s, e) => grid.SelectedObject = canvas.SelectedFields.PrimaryField != null ? (object)canvas.SelectedFields : canvas.GetFormatSetting();
+            canvas.SelectionChanged += show;
+            canvas.HistoryChanged += (s, e) => grid.Refresh();
+            show(null, null);
+
+            Func<string, Func<IField>, ToolStripItem> insert = (name, make) => new ToolStripMenuItem(name, null, (s, e) =>
+            {
+                canvas.CurrentField = make();
+                canvas.Mode = CanvasCtl.enumMode.insert;
+            });
+            MenuStrip menu = new MenuStrip();
+            menu.Items.Add(new ToolStripMenuItem("&File", null,
+                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save(), Keys.Control | Keys.S)));
+            menu.Items.Add(new ToolStripMenuItem("&Edit", null,
+                new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo(), Keys.Control | Keys.Z),
+                new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo(), Keys.Control | Keys.Y),
+                new ToolStripMenuItem("Cu&t", null, (s, e) => canvas.Cut()) { ShortcutKeyDisplayString = "Ctrl+X" },
+                new ToolStripMenuItem("&Copy", null, (s, e) => canvas.Copy()) { ShortcutKeyDisplayString = "Ctrl+C" },
+                new ToolStripMenuItem("&Paste", null, (s, e) => canvas.Paste()) { ShortcutKeyDisplayString = "Ctrl+V" },
+                new ToolStripMenuItem("&Delete", null, (s, e) => canvas.Delete()) { ShortcutKeyDisplayString = "Del" }));
+            menu.Items.Add(new ToolStripMenuItem("&View", null,
+                new ToolStripMenuItem("Zoom &in", null, (s, e) => canvas.Zoom *= 1.25f, Keys.Control | Keys.Oemplus),
+                new ToolStripMenuItem("Zoom &out", null, (s, e) => canvas.Zoom /= 1.25f, Keys.Control | Keys.OemMinus),
+                new ToolStripMenuItem("&Grid", null, (s, e) => canvas.DrawGrid = !canvas.DrawGrid) { ShortcutKeyDisplayString = "Ctrl+G" }));
+            menu.Items.Add(new ToolStripMenuItem("&Insert", null,
+                insert("&Text", () => new Text()),
+                insert("Text &box", () => new Ralnevan.Drawing.Fields.TextBox()),
+                insert("&Barcode", () => new Code128()),
+                insert("&Line", () => new Line()),
+                insert("B&ox", () => new Box()),
+                insert("&Circle", () => new Circle()),
+                insert("&Ellipse", () => new Ellipse()),
+                insert("&Image", () => new Ralnevan.Drawing.Fields.Image(ImageFile()))));
+            form.Controls.Add(canvas);
+            form.Controls.Add(new Splitter { Dock = DockStyle.Right });
+            form.Controls.Add(grid);
+            form.Controls.Add(menu);
+            form.MainMenuStrip = menu;
+            Application.Run(form);
+            return 0;
+        }
+
+        static string ImageFile()
+        {
+            using (OpenFileDialog d = new OpenFileDialog { Filter = "Images|*.png;*.bmp;*.gif;*.jpg" })
+                return d.ShowDialog() == DialogResult.OK ? d.FileName : "";
+        }
+    }
+}
