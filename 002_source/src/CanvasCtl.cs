@@ -550,7 +550,7 @@ namespace Ralnevan.Drawing
 
         internal void ResolveEventSink(object sender, ResolveEventArgs e)
         {
-            if (e.ResolveType == enumResolveType.AllowedChars)
+            if (e.ResolveType == enumResolveType.AllowedChars || e.ResolveType == enumResolveType.ResolveImagePath)
             {
                 OnResolve(sender, e);
             }
