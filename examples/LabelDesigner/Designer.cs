@@ -43,7 +43,7 @@ namespace LabelDesigner
             canvas.ResolveEvent += (s, e) => Resolve(canvas, dir, table, s, e);
             canvas.SaveRequested += (s, e) => File.WriteAllText(formatPath, canvas.FormatXml);
             canvas.FormatXml = File.ReadAllText(formatPath);
-            canvas.Refresh(true);
+            canvas.Refresh();
         }
 
         static void Resolve(CanvasCtl canvas, string dir, Func<string, Table> table, object sender, ResolveEventArgs e)
