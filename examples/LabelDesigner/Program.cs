@@ -23,9 +23,20 @@ namespace LabelDesigner
             CanvasCtl canvas = new CanvasCtl { Dock = DockStyle.Fill };
             PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Right, Width = 320 };
             Designer.Attach(canvas, args[0]);
-            EventHandler show = (s, e) => grid.SelectedObject = canvas.SelectedFields.PrimaryField != null ? (object)canvas.SelectedFields : canvas.GetFormatSetting();
+            SelectionView view = null;
+            EventHandler show = (s, e) =>
+            {
+                view = canvas.SelectedFields.PrimaryField != null ? new SelectionView(canvas.SelectedFields) : null;
+                grid.SelectedObject = view != null ? (object)view : canvas.GetFormatSetting();
+            };
             canvas.SelectionChanged += show;
-            canvas.HistoryChanged += (s, e) => grid.Refresh();
+            canvas.FormatPropertyChanged += (s, e) =>
+            {
+                if (view != null && view.Field != canvas.SelectedFields.PrimaryField)
+                    show(s, e);     // a barcode whose symbology changed was replaced by another field
+                else
+                    grid.Refresh();
+            };
             show(null, null);
 
             Func<string, Func<IField>, ToolStripItem> insert = (name, make) => new ToolStripMenuItem(name, null, (s, e) =>
