@@ -16,7 +16,7 @@ namespace Ralnevan.Drawing.Base
         #region *** Delegated converters:
         bool IDelegatedConvertion.CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            if (destinationType == typeof(SourceBase))
+            if (destinationType == typeof(SourceBase) || destinationType == typeof(string))
             {
                 return true;
             }
