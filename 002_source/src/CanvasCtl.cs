@@ -694,7 +694,7 @@ namespace Ralnevan.Drawing
                 SourceBase src = sf.Source;
                 string newSrc = src.Source;
 
-                SourceBase replacement = null;
+                SourceBase replacement = SourceBase.GetReplacementSource(src, newSrc);
                 e.Result = replacement;
             }
             else if (e.ResolveType == enumResolveType.ResolveFieldName)
