@@ -1714,9 +1714,9 @@ namespace Ralnevan.Drawing.Base
                         SourceFieldBase sfb = (SourceFieldBase)field;
 
                         attr = node.Attributes.GetNamedItem("data");
-                        if (attr != null)
+                        if (attr != null || node.SelectSingleNode("@source[.='null']") != null)
                         {
-                            string data = attr.Value;
+                            string data = attr != null ? attr.Value : "";
                             s = new NullSource(sfb, data);
                         }
                         else

@@ -363,9 +363,9 @@ namespace Ralnevan.Drawing
                             if (newfield is SourceFieldBase)
                             {
                                 item = fieldNode.Attributes.GetNamedItem("data");
-                                if (item != null)
+                                if (item != null || fieldNode.SelectSingleNode("@source[.='null']") != null)
                                 {
-                                    ((SourceFieldBase) newfield).Source = new Source.NullSource((SourceFieldBase) newfield, item.Value);
+                                    ((SourceFieldBase) newfield).Source = new Source.NullSource((SourceFieldBase) newfield, item != null ? item.Value : "");
                                 }
                                 else
                                 {
