@@ -659,7 +659,7 @@ namespace Ralnevan.Drawing.Base
 
               if (visible)
               {
-                x.WriteAttributeString ("value", sourceResolvedValue);
+                x.WriteAttributeString ("data", sourceResolvedValue);
               }
             }
           }
