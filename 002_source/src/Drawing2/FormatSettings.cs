@@ -250,7 +250,7 @@ namespace Ralnevan.Drawing
         {
             
             // TableLink <==> String
-            if (destinationType == typeof(TableLink))
+            if (destinationType == typeof(TableLink) || destinationType == typeof(string))
             {
                 return true; // string -> TableLink
             }
