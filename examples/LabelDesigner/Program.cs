@@ -37,6 +37,20 @@ namespace LabelDesigner
                 else
                     grid.Refresh();
             };
+            grid.PropertyValueChanged += (s, e) =>
+            {
+                // an edit inside an expanded property (e.g. the source's text) is undone and made again through
+                // the selection, as SelectionView makes the others
+                GridItem parent = e.ChangedItem.Parent;
+                if (view == null || parent == null || parent.GridItemType != GridItemType.Property)
+                    return;
+                string path = e.ChangedItem.PropertyDescriptor.Name;
+                object value = e.ChangedItem.Value;
+                for (GridItem p = parent; p != null && p.GridItemType == GridItemType.Property; p = p.Parent)
+                    path = p.PropertyDescriptor.Name + "." + path;
+                e.ChangedItem.PropertyDescriptor.SetValue(parent.Value, e.OldValue);
+                canvas.SelectedFields.SetValue(path, value);
+            };
             show(null, null);
 
             Func<string, Func<IField>, ToolStripItem> insert = (name, make) => new ToolStripMenuItem(name, null, (s, e) =>
