@@ -2,13 +2,136 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using LabelDesigner;
+using Ralnevan.Drawing;
+using Ralnevan.Drawing.Base;
+using Ralnevan.Drawing.Fields;
+using Ralnevan.Drawing.Fonts;
 using Ralnevan.Drawing.Imaging;
 using Xunit;
 
 namespace Ralnevan.Tests
 {
+    // The canvas jobs of examples/LabelDesigner (select, move, resize, rotate, undo, clipboard, view, names and order):
+    // the example's sample format on a CanvasCtl joined by Designer.Attach, in a shown form, driven as mouse and keys drive it.
+    [Collection("CanvasCtl")]
     public class CanvasTests
     {
+        static CanvasCtl Open()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "examples", "LabelDesigner")))
+                dir = Path.GetDirectoryName(dir);
+            CanvasCtl canvas = new CanvasCtl { Dock = DockStyle.Fill };
+            Designer.Attach(canvas, Path.Combine(dir, "examples", "LabelDesigner", "sample.xml"));
+            Form form = new Form { Width = 700, Height = 600 };
+            form.Controls.Add(canvas);
+            form.Show();
+            Application.DoEvents();
+            return canvas;
+        }
+
+        static IField Field(CanvasCtl canvas, string name)
+        {
+            return canvas.Format.Fields.Single(f => f.Name == name);
+        }
+
+        // a mouse event at a point of the label (zoom 1, not scrolled)
+        static void Mouse(CanvasCtl canvas, string what, int x, int y)
+        {
+            typeof(CanvasCtl).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, 1, canvas.LabelOffset.X + x, canvas.LabelOffset.Y + y, 0) });
+        }
+
+        static void Drag(CanvasCtl canvas, int x1, int y1, int x2, int y2)
+        {
+            Mouse(canvas, "Down", x1, y1);
+            Mouse(canvas, "Move", x1, y1);
+            Mouse(canvas, "Move", (x1 + x2) / 2, (y1 + y2) / 2);
+            Mouse(canvas, "Move", x2, y2);
+            Mouse(canvas, "Up", x2, y2);
+        }
+
+        static void Click(CanvasCtl canvas, int x, int y)
+        {
+            Mouse(canvas, "Down", x, y);
+            Mouse(canvas, "Up", x, y);
+        }
+
+        static void Key(CanvasCtl canvas, string what, Keys keys)
+        {
+            typeof(CanvasCtl).GetMethod("OnKey" + what, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(canvas, new object[] { new KeyEventArgs(keys) });
+        }
+
+        // a key the canvas takes as a command (WM_KEYDOWN through ProcessCmdKey)
+        static void Command(CanvasCtl canvas, Keys keys)
+        {
+            Message msg = Message.Create(canvas.Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
+            typeof(CanvasCtl).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(canvas, new object[] { msg, keys });
+        }
+
+        [Fact]
+        public void FieldsAreSelectedByClickCtrlClickAndRubberBandAndMovedByMouseAndArrowKeys()
+        {
+            CanvasCtl canvas = Open();
+            IField dot = Field(canvas, "Dot"), oval = Field(canvas, "Oval"), serial = Field(canvas, "Serial");
+
+            Click(canvas, 268, 82);
+            Key(canvas, "Down", Keys.ControlKey | Keys.Control);
+            Click(canvas, 370, 82);
+            Key(canvas, "Up", Keys.ControlKey);
+            Assert.Equal(new[] { dot, oval }, canvas.SelectedFields);
+
+            Drag(canvas, 268, 82, 278, 112);
+            Key(canvas, "Down", Keys.Right);
+            Assert.Equal(new Point(251, 84), dot.Location);
+            Assert.Equal(new Point(321, 90), oval.Location);
+
+            Drag(canvas, 470, 200, 255, 180);
+            Assert.Contains(serial, canvas.SelectedFields);
+            Assert.DoesNotContain(dot, canvas.SelectedFields);
+        }
+
+        [Fact]
+        public void ResizeAndRotateByMouseAreUndoneAndRedone()
+        {
+            CanvasCtl canvas = Open();
+            Circle dot = (Circle)Field(canvas, "Dot");
+            IField copy = Field(canvas, "Copy");
+
+            Click(canvas, 268, 82);
+            Drag(canvas, 298, 81, 318, 81);
+            Click(canvas, 160, 310);
+            Point ear = copy.Location + copy.Size + new Size(2, 2);
+            Drag(canvas, ear.X, ear.Y, copy.Location.X + 10, copy.Location.Y + 120);
+            Assert.Equal(76, dot.Diameter);
+            Assert.NotEqual(0f, copy.Direction);
+
+            canvas.Undo();
+            canvas.Undo();
+            Assert.Equal(0f, copy.Direction);
+            Assert.Equal(56, dot.Diameter);
+            canvas.Redo();
+            Assert.Equal(76, dot.Diameter);
+        }
+
+        [Fact]
+        public void UndoOfABitmapFontMagnificationChangeRestoresBothMagnifications()
+        {
+            CanvasCtl canvas = Open();
+            Text title = (Text)Field(canvas, "Title");
+            title.Font = new FontBitmap("8x16", 3, 1);
+
+            Click(canvas, 30, 24);
+            canvas.SelectedFields.SetFont(null, 0, 2, 2);
+            canvas.Undo();
+
+            Assert.Equal(3, ((FontBitmap)title.Font).VerticalMag);
+            Assert.Equal(1, ((FontBitmap)title.Font).HorizontalMag);
+        }
         [Fact]
         public void ImageEncapsulatedFormatIsMadeFromAnImageSavedLoadedAndGivesItsBitmap()
         {
