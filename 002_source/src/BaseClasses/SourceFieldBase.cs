@@ -27,7 +27,7 @@ namespace Ralnevan.Drawing.Base
             if (destinationType == typeof(string) && typeof(SourceBase).IsInstanceOfType(value))
             {
                 SourceBase sb = (SourceBase)value;
-                return sb.Source;
+                return sb.GetFriendlyName();
             }
             return null;
         }
