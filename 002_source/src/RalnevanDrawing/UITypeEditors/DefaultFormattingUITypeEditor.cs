@@ -144,7 +144,7 @@ namespace Ralnevan.Drawing.Base
 
     private void _editorCtl_Evaluate(object sender, EventArgs e)
     {
-      String[] s = { _parent.Formatter.DateFormat, _parent.Formatter.Prefix, _parent.Formatter.Postfix };
+      String[] s = { _parent.Formatter.Format, _parent.Formatter.Prefix, _parent.Formatter.Postfix };
       try
       {
         _parent.FirePropertyChangeEvent = false;
