@@ -1,9 +1,18 @@
 using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using System.Xml.Linq;
 using Ralnevan.Drawing;
 using Ralnevan.Drawing.Base;
+using Ralnevan.Drawing.Fields;
+using Ralnevan.Drawing.Fonts;
+using Ralnevan.Drawing.Source;
 using LabelDesigner;
 using Xunit;
 
@@ -42,6 +51,40 @@ namespace Ralnevan.Tests
             return bm;
         }
 
+        static void Mouse(CanvasCtl canvas, string handler, Point at)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(canvas, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+        }
+
+        static IField Field(CanvasCtl canvas, string name)
+        {
+            return canvas.Format.Fields.Single(f => f.Name == name);
+        }
+
+        // The grid's view of the field selected on the canvas, as the example's window shows it.
+        static PropertyDescriptorCollection Select(CanvasCtl canvas, string name)
+        {
+            canvas.CurrentField = Field(canvas, name);
+            return TypeDescriptor.GetProperties(new SelectionView(canvas.SelectedFields));
+        }
+
+        // What a property grid hands to converters and editors.
+        class Context : ITypeDescriptorContext, IServiceProvider, IWindowsFormsEditorService
+        {
+            public Context(object instance, string property) { Instance = instance; PropertyDescriptor = TypeDescriptor.GetProperties(instance)[property]; }
+            public object Instance { get; private set; }
+            public PropertyDescriptor PropertyDescriptor { get; private set; }
+            public IContainer Container { get { return null; } }
+            public Action<Control> DropDown;
+            public object GetService(Type t) { return t == typeof(IWindowsFormsEditorService) ? this : null; }
+            public bool OnComponentChanging() { return true; }
+            public void OnComponentChanged() { }
+            public void DropDownControl(Control control) { DropDown(control); }
+            public void CloseDropDown() { }
+            public DialogResult ShowDialog(Form dialog) { return DialogResult.OK; }
+        }
+
         [Fact]
         public void LoadedFormatDrawsEveryFieldAndAFailingFieldShowsItsErrorBox()
         {
@@ -54,6 +97,133 @@ namespace Ralnevan.Tests
             Assert.All(fields.Where(f => f.Name != "Lost"), f => Assert.Null(((FieldBase)f).Error));
             Assert.All(fields.Where(f => f.Name != "Lost"), f => Assert.False(f.Size.IsEmpty));
             Assert.Contains("missing.png", ((FieldBase)fields.Single(f => f.Name == "Lost")).ErrorMsg);
+        }
+    
+        [Fact]
+        public void EachFieldTypeIsPlacedWhereTheMouseClicks()
+        {
+            CanvasCtl canvas = Open(Sample());
+            IField[] made = { new Text(), new Ralnevan.Drawing.Fields.TextBox(), new Code128(), new Box(), new Circle(), new Ellipse(), new Ralnevan.Drawing.Fields.Image("logo.png"), new Line() };
+            Point click = new Point(200, 300);
+
+            foreach (IField f in made)
+            {
+                Point at = canvas.PointToLabel(canvas.PointToScreen(click));
+                canvas.CurrentField = f;
+                canvas.Mode = CanvasCtl.enumMode.insert;
+                Mouse(canvas, "OnMouseDown", click);
+                if (f is Line)
+                    Mouse(canvas, "OnMouseMove", click + new Size(40, 10));
+                Mouse(canvas, "OnMouseUp", click + new Size(40, 10));
+                Assert.Equal(at, f.Location);
+                Assert.Equal(CanvasCtl.enumMode.edit, canvas.Mode);
+            }
+            Paint(canvas);
+
+            Assert.Equal(made, canvas.Format.Fields.Skip(13));
+            Assert.Equal(new Size(40, 10), ((Line)made[7]).Delta);
+            Assert.All(made, f => Assert.Null(((FieldBase)f).Error));
+        }
+
+        [Fact]
+        public void GridEditsFieldsThroughItsValueListsConvertersAndEditors()
+        {
+            CanvasCtl canvas = Open(Sample());
+            PropertyDescriptor font = Select(canvas, "Title")["Font"];
+            Context fontContext = new Context(Field(canvas, "Title"), "Font");
+            object[] fonts = font.Converter.GetStandardValues(fontContext).Cast<object>().ToArray();
+            TableSource product = (TableSource)((ISource)Field(canvas, "Product")).Source;
+            FormatterFunction formatter = ((ISource)Field(canvas, "Title")).Source.Formatter;
+            Context formatContext = new Context(formatter, "Format") { DropDown = c => {
+                ((IEditorCtl)c).Value = "<%s>";
+                c.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Evaluate").PerformClick();
+                Assert.Equal("= <Sample label>", c.Controls.OfType<Label>().Single().Text); } };
+
+            font.SetValue(null, font.Converter.ConvertFromString(fontContext, font.Converter.ConvertToString(fontContext, fonts.Last())));
+            object edited = formatContext.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)) is System.Drawing.Design.UITypeEditor editor
+                ? editor.EditValue(formatContext, formatContext, formatter.Format) : null;
+
+            Assert.Equal(new[] { "SatoSans.ttf", "SatoSerif.ttf", "SatoMono.ttf", "8x16", "12x24", "16x32" }, fonts.Select(f => ((FontBase)f).Name));
+            Assert.Equal("16x32", ((Text)Field(canvas, "Title")).Font.Name);
+            Assert.IsType<FontBitmap>(((Text)Field(canvas, "Title")).Font);
+            Assert.Equal("<%s>", edited);
+            Assert.Equal("%s", formatter.Format);
+            Assert.Equal(new[] { "Code", "Name", "Price" }, new Context(product, "Column").PropertyDescriptor.Converter.GetStandardValues(new Context(product, "Column")).Cast<string>());
+            Assert.Equal(new[] { "Default", "Currency(sign)", "Currency(text)", "Date&Time", "Number", "Custom" },
+                new Context(product, "Formatter").PropertyDescriptor.Converter.GetStandardValues(new Context(product, "Formatter")).Cast<FormatterFunction>().Select(f => f.FriendlyName));
+        }
+
+        [Fact]
+        public void BarcodeSymbologyAndSourceTypeChangeInPlace()
+        {
+            CanvasCtl canvas = Open(Sample());
+            PropertyDescriptorCollection grid = Select(canvas, "Fix");
+            Context source = new Context(Field(canvas, "Fix"), "Source");
+            string[] sourceTypes = grid["Source"].Converter.GetStandardValues(source).Cast<object>().Select(s => grid["Source"].Converter.ConvertToString(source, s)).ToArray();
+
+            grid["Source"].SetValue(null, grid["Source"].Converter.ConvertFromString(source, "Counter"));
+            Select(canvas, "Fix")["Symbology"].SetValue(null, "code39");
+
+            Assert.Contains("Counter", sourceTypes);
+            Assert.Contains("Fixed", sourceTypes);
+            Assert.IsType<Code39>(canvas.Format[9]);
+            Assert.Equal("Fix", canvas.Format[9].Name);
+            Assert.IsType<CounterSource>(((ISource)canvas.Format[9]).Source);
+            Assert.Equal("1", canvas.Format[9].GetValue());
+        }
+
+        [Fact]
+        public void SourcesResolveIntoFieldTextAndFollowTheLinkedTablesCurrentRow()
+        {
+            CanvasCtl canvas = Open(Sample());
+            string[] before = canvas.Format.Fields.OfType<ISource>().Select(f => ((IField)f).GetValue()).ToArray();
+
+            canvas.CurrentTable.CurrentRowByIndex = "2";
+
+            Assert.Equal("Sample label", before[0]);
+            Assert.Equal("logo.png", before[2]);
+            Assert.Equal("Apples", before[3]);
+            Assert.EndsWith("1.50", before[4]);
+            Assert.Equal("ABC123", before[5]);
+            Assert.Equal("1001", before[6]);
+            Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd "), before[7]);
+            Assert.Equal("ABC123", before[8]);
+            Assert.Equal("Bananas", Field(canvas, "Product").GetValue());
+            Assert.EndsWith("0.99", Field(canvas, "Price").GetValue());
+        }
+
+        [Fact]
+        public void SavedFormatReloadsToTheSameLabel()
+        {
+            string path = Sample("<field fieldtype=\"text\" name=\"Done\" hPos=\"300\" vPos=\"360\" data=\"resolved\" />");
+            CanvasCtl canvas = Open(path);
+            canvas.CurrentField = Field(canvas, "Title");
+            canvas.SelectedFields.SetValue("Source.Text", "Saved label");
+
+            canvas.Save();
+            CanvasCtl reopened = Open(path);
+
+            Assert.Equal(File.ReadAllText(path), reopened.FormatXml);
+            Assert.Equal(canvas.Format.Fields.Select(f => f.Name), reopened.Format.Fields.Select(f => f.Name));
+            Assert.Equal("Saved label", Field(reopened, "Title").GetValue());
+            Assert.Equal("resolved", Field(reopened, "Done").GetValue());
+        }
+
+        [Fact]
+        public void ResolvedFormatForPrintingHoldsTheResolvedTextsAndNamesItsFontsAndImages()
+        {
+            CanvasCtl canvas = Open(Sample());
+
+            string resolved = canvas.GetResolvedFormat();
+            Format reloaded = Format.Create(resolved);
+
+            XElement[] fields = XDocument.Parse(resolved).Root.Elements("field").ToArray();
+            Assert.Equal("Apples", (string)fields.Single(f => (string)f.Attribute("name") == "Product").Attribute("data"));
+            Assert.Equal("1001", (string)fields.Single(f => (string)f.Attribute("name") == "Serial").Attribute("data"));
+            Assert.All(reloaded.Fields.OfType<ISource>(), f => Assert.IsType<NullSource>(f.Source));
+            Assert.Equal(canvas.Format.Fields.Select(f => f.GetValue()), reloaded.Fields.Select(f => f.GetValue()));
+            Assert.Equal(new[] { "SatoSans.ttf" }, canvas.GetScalableFontsInUse());
+            Assert.Equal(new[] { "logo.png" }, canvas.GetImagesInUse());
         }
     }
 }
