@@ -1,15 +1,17 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using Ralnevan.Data;
 using Ralnevan.Data.DataSources;
+using Ralnevan.Data.Editors;
 using Ralnevan.SimpleDB;
 
 namespace TableEditor
 {
     // The host of AEPDataGridView: opens FILE (SimpleDB table XML or .csv), saves it as SimpleDB table XML.
-    // Editing, undo/redo (Ctrl+Z/Y), copy/paste, find (Ctrl+F, F3), import/export (Ctrl+I/E),
-    // sort and the row, cell and column menus are the grid's own.
+    // Editing, copy/paste (Ctrl+C/V, Del), sort and the row, cell and column menus are the grid's own;
+    // the menu calls its public commands.
     static class Program
     {
         [STAThread]
@@ -37,6 +39,14 @@ namespace TableEditor
             Form form = new Form { Text = "TableEditor - " + file, Width = 800, Height = 500 };
             AEPDataGridView grid = new AEPDataGridView { Dock = DockStyle.Fill };
             grid.SourceTable = table;
+            // Mono's DataGridView keeps its columns when the table's columns change: the grid rebinds them
+            ((BindingSource)grid.DataSource).ListChanged += (s, e) =>
+            {
+                if (e.ListChangedType >= ListChangedType.PropertyDescriptorAdded)
+                    grid.BeginInvoke((MethodInvoker)grid.SourceTable.UpdateBinding);
+            };
+            // the grid's own Ctrl keys also start a cell edit under Mono: the menu takes them first
+            // (ShortcutKeys set as a property: Mono drops the constructor's keys)
             MenuStrip menu = new MenuStrip();
             menu.Items.Add(new ToolStripMenuItem("&File", null,
                 new ToolStripMenuItem("&Save", null, (s, e) =>
@@ -44,10 +54,23 @@ namespace TableEditor
                     grid.EndEdit();
                     File.WriteAllText(file, Table.Create(grid.SourceTable).WriteXml());
                     form.Text = "TableEditor - " + file + " (saved)";
-                }, Keys.Control | Keys.S)));
+                }) { ShortcutKeys = Keys.Control | Keys.S },
+                new ToolStripMenuItem("&Import...", null, (s, e) => grid.ShowImportDialog()) { ShortcutKeys = Keys.Control | Keys.I },
+                new ToolStripMenuItem("&Export...", null, (s, e) => grid.ShowExportDialog()) { ShortcutKeys = Keys.Control | Keys.E }));
+            menu.Items.Add(new ToolStripMenuItem("&Edit", null,
+                new ToolStripMenuItem("&Undo", null, (s, e) => grid.Undo()) { ShortcutKeys = Keys.Control | Keys.Z },
+                new ToolStripMenuItem("&Redo", null, (s, e) => grid.Redo()) { ShortcutKeys = Keys.Control | Keys.Y },
+                new ToolStripMenuItem("&Find...", null, (s, e) =>
+                {
+                    FindDialog find = new FindDialog();
+                    find.OnFirstFind += grid.Find;
+                    find.OnFindNext += (o, a) => grid.FindNext();
+                    find.ShowDialog(form);
+                }) { ShortcutKeys = Keys.Control | Keys.F },
+                new ToolStripMenuItem("Find &next", null, (s, e) => grid.FindNext()) { ShortcutKeys = Keys.F3 }));
             menu.Items.Add(new ToolStripMenuItem("&View", null,
-                new ToolStripMenuItem("Zoom &in", null, (s, e) => grid.ZoomIn(), Keys.Control | Keys.Add),
-                new ToolStripMenuItem("Zoom &out", null, (s, e) => grid.ZoomOut(), Keys.Control | Keys.Subtract)));
+                new ToolStripMenuItem("Zoom &in", null, (s, e) => grid.ZoomIn()) { ShortcutKeys = Keys.Control | Keys.Add },
+                new ToolStripMenuItem("Zoom &out", null, (s, e) => grid.ZoomOut()) { ShortcutKeys = Keys.Control | Keys.Subtract }));
             form.Controls.Add(grid);
             form.Controls.Add(menu);
             form.MainMenuStrip = menu;

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Ralnevan.Data;
 using Ralnevan.Data.DataSources;
 using Ralnevan.Data.Editors;
@@ -112,23 +114,70 @@ namespace Ralnevan.Tests
             });
         }
 
+        // The grid as the user has it: a right click on a column header opens its menu
+        private class Grid : AEPDataGridView
+        {
+            public void HeaderMenu(int column, string item)
+            {
+                Rectangle r = GetCellDisplayRectangle(column, -1, false);
+                OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0));
+                ContextMenuStrip.Items[item].PerformClick();
+            }
+        }
+
+        // Fills in the next ColumnFormatProperties dialog and presses OK
+        private static void OnColumnDialog(string name, string format)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.OfType<ColumnFormatProperties>().FirstOrDefault();
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                dialog.Controls.Find("txtColumnName", true)[0].Text = name;
+                dialog.Controls.Find("txtCustomFormatString", true)[0].Text = format;
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            timer.Start();
+        }
+
+        private static string[] Columns(AEPDataTable t)
+        {
+            return t.Columns.Cast<DataColumn>().Select(c => c.ColumnName + ":" + c.ExtendedProperties["format"]).ToArray();
+        }
+
         [Fact]
-        public void ColumnsOfAnyTableAreAddedRenamedReformattedAndRemoved()
+        public void ColumnsAreAddedChangedAndRemovedInTheirDialogAndUndoneAndRedone()
         {
             OnStaThread(() =>
             {
-                AEPDataTable table = Csv();
-                using (new ColumnFormatProperties(table.Columns["Price"]))
+                using (Form form = new Form())
                 {
-                }
-                table.ChangeColumnProperties(table.Columns["Price"], new Column.ColumnFormat("%8.2f"), "Cost", true);
-                Assert.Equal(new object[] { typeof(decimal), 1.50m, "numeric" }, new object[] { table.Columns["Cost"].DataType, table.Rows[0]["Cost"], table.Columns["Cost"].ExtendedProperties["sort"] });
+                    Grid grid = new Grid { Dock = DockStyle.Fill };
+                    AEPDataTable table = Csv();
+                    grid.SourceTable = table;
+                    form.Controls.Add(grid);
+                    form.Show();
 
-                table.RemoveColumn(table.Columns["Name"]);
-                table.Undo();
-                Assert.Equal(new[] { "Code", "Name", "Cost" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-                Assert.Equal("Apples", table.Rows[0]["Name"]);
-                Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Name"], new Column.ColumnFormat("%5d"), "Name", false));
+                    OnColumnDialog("Stock", "%5d");
+                    grid.HeaderMenu(0, "menuItemAddColumn");
+                    OnColumnDialog("Cost", "%8.2f");
+                    grid.HeaderMenu(2, "menuItemColumnFormat");
+                    grid.HeaderMenu(1, "menuItemRemoveColumn");
+                    string[] changed = { "Code:%s", "Cost:%8.2f", "Stock:%5d" };
+                    Assert.Equal(changed, Columns(table));
+                    Assert.Equal(1.50m, table.Rows[0]["Cost"]);
+
+                    for (int i = 0; i < 3; i++)
+                        grid.Undo();
+                    Assert.Equal(new[] { "Code:%s", "Name:%s", "Price:%s" }, Columns(table));
+                    Assert.Equal("Apples", table.Rows[0]["Name"]);
+                    for (int i = 0; i < 3; i++)
+                        grid.Redo();
+                    Assert.Equal(changed, Columns(table));
+                    Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Code"], new Column.ColumnFormat("%5d"), "Code", false));
+                }
             });
         }
 

@@ -290,6 +290,7 @@ namespace Ralnevan.Data
                     _sourceTable.UpdateBinding();
                     break;
                 case TransactionRecord.TransactionType.ColumnAdded:
+                    t.Column.DataColumnObject = _sourceTable.Columns[t.Column.ColumnIndex];
                     _sourceTable.RemoveColumnAt(t.Column.ColumnIndex);
                     break;
             }
