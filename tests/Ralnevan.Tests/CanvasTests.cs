@@ -133,6 +133,83 @@ namespace Ralnevan.Tests
             Assert.Equal(1, ((FontBitmap)title.Font).HorizontalMag);
         }
         [Fact]
+        public void CopyPasteCutAndDeleteGoThroughTheClipboardOneFieldALine()
+        {
+            CanvasCtl canvas = Open();
+            Click(canvas, 268, 82);
+            Command(canvas, Keys.Control | Keys.C);
+            string[] lines = Clipboard.GetText().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Single(lines);
+            Assert.StartsWith("<field ", lines[0]);
+
+            Command(canvas, Keys.Control | Keys.V);
+            Circle pasted = (Circle)Field(canvas, "Dot(1)");
+            Assert.Equal(new Point(272, 86), pasted.Location);
+            Assert.Equal(new[] { pasted }, canvas.SelectedFields);
+
+            Command(canvas, Keys.Control | Keys.X);
+            Assert.Contains("name=\"Dot(1)\"", Clipboard.GetText());
+            Click(canvas, 370, 82);
+            Command(canvas, Keys.Delete);
+            Assert.Equal(12, canvas.Format.Count);
+            Assert.DoesNotContain(canvas.Format.Fields, f => f.Name == "Dot(1)" || f.Name == "Oval");
+        }
+
+        [Fact]
+        public void ZoomGridSnapGuidesOrientationAnnotationsAndPreprintImage()
+        {
+            CanvasCtl canvas = Open();
+            string pre = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bmp");
+            using (Bitmap red = new Bitmap(448, 400))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                    g.Clear(Color.Red);
+                red.Save(pre, ImageFormat.Bmp);
+            }
+            canvas.PreprintImagePath = pre;
+            canvas.Zoom = 0.5f;
+            Bitmap bm = new Bitmap(canvas.Width, canvas.Height);
+            canvas.DrawToBitmap(bm, new Rectangle(Point.Empty, canvas.Size));
+            int y = canvas.LabelOffset.Y + 195;
+            int[] xs = Enumerable.Range(0, bm.Width).Where(x => bm.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()).ToArray();
+            Assert.InRange(xs.Last() - xs.First(), 220, 224);
+            canvas.Zoom = 1;
+
+            Click(canvas, 160, 310);
+            Drag(canvas, 160, 310, 29, 310);
+            Assert.Equal(17, Field(canvas, "Copy").Location.X);   // dropped at 19: its right edge snaps to Product's (130)
+            Command(canvas, Keys.Control | Keys.G);
+            Key(canvas, "Down", Keys.Down);
+            Assert.True(canvas.DrawGrid);
+            Assert.Equal(new Point(17, 310), Field(canvas, "Copy").Location);
+
+            Command(canvas, Keys.Control | Keys.Right);
+            Command(canvas, Keys.Control | Keys.I);
+            Assert.Equal(CanvasCtl.enumOrientation.Rotate_Right, canvas.Orientation);
+            Assert.True(canvas.ShowAnnotations);
+        }
+
+        [Fact]
+        public void FieldsAreRenamedWithDuplicateNamesRefusedAndReorderedWithUndo()
+        {
+            CanvasCtl canvas = Open();
+            IField dot = Field(canvas, "Dot"), copy = Field(canvas, "Copy");
+            Click(canvas, 268, 82);
+
+            canvas.SelectedFields.SetValue("Name", "Title");
+            Assert.Equal("Dot", dot.Name);
+            canvas.SelectedFields.SetValue("Name", "Spot");
+            Assert.Equal("Spot", dot.Name);
+
+            canvas.Format.ReOrder(new[] { copy }, Field(canvas, "Frame"));
+            Assert.Equal(0, canvas.Format.IndexOf((BindableBase)copy));
+            canvas.Undo();
+            Assert.Equal(12, canvas.Format.IndexOf((BindableBase)copy));
+            canvas.Undo();
+            Assert.Equal("Dot", dot.Name);
+        }
+
+        [Fact]
         public void ImageEncapsulatedFormatIsMadeFromAnImageSavedLoadedAndGivesItsBitmap()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
