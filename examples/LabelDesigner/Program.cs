@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Ralnevan.Drawing;
@@ -37,19 +38,22 @@ namespace LabelDesigner
                 else
                     grid.Refresh();
             };
+            object before = null;   // the value of the grid item when selected (Mono gives the new value as OldValue)
+            grid.SelectedGridItemChanged += (s, e) => before = e.NewSelection != null ? e.NewSelection.Value : null;
             grid.PropertyValueChanged += (s, e) =>
             {
                 // an edit inside an expanded property (e.g. the source's text) is undone and made again through
                 // the selection, as SelectionView makes the others
                 GridItem parent = e.ChangedItem.Parent;
+                object value = e.ChangedItem.Value;
                 if (view == null || parent == null || parent.GridItemType != GridItemType.Property)
                     return;
                 string path = e.ChangedItem.PropertyDescriptor.Name;
-                object value = e.ChangedItem.Value;
                 for (GridItem p = parent; p != null && p.GridItemType == GridItemType.Property; p = p.Parent)
                     path = p.PropertyDescriptor.Name + "." + path;
-                e.ChangedItem.PropertyDescriptor.SetValue(parent.Value, e.OldValue);
+                e.ChangedItem.PropertyDescriptor.SetValue(parent.Value, before);
                 canvas.SelectedFields.SetValue(path, value);
+                before = value;
             };
             show(null, null);
 
@@ -60,7 +64,14 @@ namespace LabelDesigner
             });
             MenuStrip menu = new MenuStrip();
             menu.Items.Add(new ToolStripMenuItem("&File", null,
-                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save(), Keys.Control | Keys.S)));
+                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save(), Keys.Control | Keys.S),
+                new ToolStripMenuItem("&Print to file", null, (s, e) =>
+                {
+                    // what a printing host hands on: the resolved format, with the fonts and images it uses
+                    File.WriteAllText(Path.ChangeExtension(args[0], ".print.xml"), canvas.GetResolvedFormat());
+                    MessageBox.Show("Written " + Path.ChangeExtension(args[0], ".print.xml") + "\nFonts: " + string.Join(", ", canvas.GetScalableFontsInUse())
+                        + "\nImages: " + string.Join(", ", canvas.GetImagesInUse()), form.Text);
+                }, Keys.Control | Keys.P)));
             menu.Items.Add(new ToolStripMenuItem("&Edit", null,
                 new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo(), Keys.Control | Keys.Z),
                 new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo(), Keys.Control | Keys.Y),
@@ -77,9 +88,9 @@ namespace LabelDesigner
                 insert("Text &box", () => new Ralnevan.Drawing.Fields.TextBox()),
                 insert("&Barcode", () => new Code128()),
                 insert("&Line", () => new Line()),
-                insert("B&ox", () => new Box()),
-                insert("&Circle", () => new Circle()),
-                insert("&Ellipse", () => new Ellipse()),
+                insert("B&ox", () => new Box(Point.Empty, new Size(120, 60), 2)),
+                insert("&Circle", () => new Circle(Point.Empty, 60, 2)),
+                insert("&Ellipse", () => new Ellipse(Point.Empty, 120, 60, 2)),
                 insert("&Image", () => new Ralnevan.Drawing.Fields.Image(ImageFile()))));
             form.Controls.Add(canvas);
             form.Controls.Add(new Splitter { Dock = DockStyle.Right });
