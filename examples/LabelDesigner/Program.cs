@@ -64,24 +64,24 @@ namespace LabelDesigner
             });
             MenuStrip menu = new MenuStrip();
             menu.Items.Add(new ToolStripMenuItem("&File", null,
-                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save(), Keys.Control | Keys.S),
+                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save()) { ShortcutKeys = Keys.Control | Keys.S },
                 new ToolStripMenuItem("&Print to file", null, (s, e) =>
                 {
                     // what a printing host hands on: the resolved format, with the fonts and images it uses
                     File.WriteAllText(Path.ChangeExtension(args[0], ".print.xml"), canvas.GetResolvedFormat());
                     MessageBox.Show("Written " + Path.ChangeExtension(args[0], ".print.xml") + "\nFonts: " + string.Join(", ", canvas.GetScalableFontsInUse())
                         + "\nImages: " + string.Join(", ", canvas.GetImagesInUse()), form.Text);
-                }, Keys.Control | Keys.P)));
+                }) { ShortcutKeys = Keys.Control | Keys.P }));
             menu.Items.Add(new ToolStripMenuItem("&Edit", null,
-                new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo(), Keys.Control | Keys.Z),
-                new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo(), Keys.Control | Keys.Y),
+                new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo()) { ShortcutKeys = Keys.Control | Keys.Z },
+                new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo()) { ShortcutKeys = Keys.Control | Keys.Y },
                 new ToolStripMenuItem("Cu&t", null, (s, e) => canvas.Cut()) { ShortcutKeyDisplayString = "Ctrl+X" },
                 new ToolStripMenuItem("&Copy", null, (s, e) => canvas.Copy()) { ShortcutKeyDisplayString = "Ctrl+C" },
                 new ToolStripMenuItem("&Paste", null, (s, e) => canvas.Paste()) { ShortcutKeyDisplayString = "Ctrl+V" },
                 new ToolStripMenuItem("&Delete", null, (s, e) => canvas.Delete()) { ShortcutKeyDisplayString = "Del" }));
             menu.Items.Add(new ToolStripMenuItem("&View", null,
-                new ToolStripMenuItem("Zoom &in", null, (s, e) => canvas.Zoom *= 1.25f, Keys.Control | Keys.Oemplus),
-                new ToolStripMenuItem("Zoom &out", null, (s, e) => canvas.Zoom /= 1.25f, Keys.Control | Keys.OemMinus),
+                new ToolStripMenuItem("Zoom &in", null, (s, e) => canvas.Zoom *= 1.25f) { ShortcutKeys = Keys.Control | Keys.Oemplus },
+                new ToolStripMenuItem("Zoom &out", null, (s, e) => canvas.Zoom /= 1.25f) { ShortcutKeys = Keys.Control | Keys.OemMinus },
                 new ToolStripMenuItem("&Grid", null, (s, e) => canvas.DrawGrid = !canvas.DrawGrid) { ShortcutKeyDisplayString = "Ctrl+G" }));
             menu.Items.Add(new ToolStripMenuItem("&Insert", null,
                 insert("&Text", () => new Text()),
