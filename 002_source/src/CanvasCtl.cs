@@ -3023,12 +3023,12 @@ namespace Ralnevan.Drawing
             {
                 foreach (FieldBase fb in this.Format)
                 {
-                    if (fb is Ralnevan.Drawing.Fields.Text)
+                    if (fb is Ralnevan.Drawing.Fields.Text || fb is Ralnevan.Drawing.Fields.TextBox)
                     {
-                        Ralnevan.Drawing.Fields.Text fBmp = fb as Ralnevan.Drawing.Fields.Text;
-                        if (fBmp.Font is FontScaleable)
+                        FontBase fBmp = fb is Ralnevan.Drawing.Fields.Text ? ((Ralnevan.Drawing.Fields.Text)fb).Font : ((Ralnevan.Drawing.Fields.TextBox)fb).Font;
+                        if (fBmp is FontScaleable)
                         {
-                            string fontname = fBmp.Font.Name;
+                            string fontname = fBmp.Name;
                             if(lst.Contains(fontname) == false)
                                 lst.Add(fontname);
                         }

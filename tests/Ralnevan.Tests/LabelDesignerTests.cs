@@ -212,7 +212,7 @@ namespace Ralnevan.Tests
         [Fact]
         public void ResolvedFormatForPrintingHoldsTheResolvedTextsAndNamesItsFontsAndImages()
         {
-            CanvasCtl canvas = Open(Sample());
+            CanvasCtl canvas = Open(Sample("<field fieldtype=\"textbox\" name=\"Small\" hPos=\"20\" vPos=\"350\" font=\"SatoSerif.ttf\" value=\"print\" />"));
 
             string resolved = canvas.GetResolvedFormat();
             Format reloaded = Format.Create(resolved);
@@ -222,7 +222,7 @@ namespace Ralnevan.Tests
             Assert.Equal("1001", (string)fields.Single(f => (string)f.Attribute("name") == "Serial").Attribute("data"));
             Assert.All(reloaded.Fields.OfType<ISource>(), f => Assert.IsType<NullSource>(f.Source));
             Assert.Equal(canvas.Format.Fields.Select(f => f.GetValue()), reloaded.Fields.Select(f => f.GetValue()));
-            Assert.Equal(new[] { "SatoSans.ttf" }, canvas.GetScalableFontsInUse());
+            Assert.Equal(new[] { "SatoSans.ttf", "SatoSerif.ttf" }, canvas.GetScalableFontsInUse());
             Assert.Equal(new[] { "logo.png" }, canvas.GetImagesInUse());
         }
     }
