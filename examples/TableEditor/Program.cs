@@ -55,11 +55,12 @@ namespace TableEditor
                     File.WriteAllText(file, Table.Create(grid.SourceTable).WriteXml());
                     form.Text = "TableEditor - " + file + " (saved)";
                 }) { ShortcutKeys = Keys.Control | Keys.S },
-                new ToolStripMenuItem("&Import...", null, (s, e) => grid.ShowImportDialog()) { ShortcutKeys = Keys.Control | Keys.I },
-                new ToolStripMenuItem("&Export...", null, (s, e) => grid.ShowExportDialog()) { ShortcutKeys = Keys.Control | Keys.E }));
+                new ToolStripMenuItem("&Import...", null, (s, e) => { grid.EndEdit(); grid.ShowImportDialog(); }) { ShortcutKeys = Keys.Control | Keys.I },
+                new ToolStripMenuItem("&Export...", null, (s, e) => { grid.EndEdit(); grid.ShowExportDialog(); }) { ShortcutKeys = Keys.Control | Keys.E }));
             menu.Items.Add(new ToolStripMenuItem("&Edit", null,
-                new ToolStripMenuItem("&Undo", null, (s, e) => grid.Undo()) { ShortcutKeys = Keys.Control | Keys.Z },
-                new ToolStripMenuItem("&Redo", null, (s, e) => grid.Redo()) { ShortcutKeys = Keys.Control | Keys.Y },
+                // Undo cancels a cell edit, after which Mono leaves the grid without keyboard focus
+                new ToolStripMenuItem("&Undo", null, (s, e) => { grid.Undo(); grid.Focus(); }) { ShortcutKeys = Keys.Control | Keys.Z },
+                new ToolStripMenuItem("&Redo", null, (s, e) => { grid.Redo(); grid.Focus(); }) { ShortcutKeys = Keys.Control | Keys.Y },
                 new ToolStripMenuItem("&Find...", null, (s, e) =>
                 {
                     FindDialog find = new FindDialog();
@@ -74,6 +75,9 @@ namespace TableEditor
             form.Controls.Add(grid);
             form.Controls.Add(menu);
             form.MainMenuStrip = menu;
+            // Mono's grid also starts a cell edit on the release of a letter key: it gets no key releases
+            form.KeyPreview = true;
+            form.KeyUp += (s, e) => e.Handled = true;
             Application.Run(form);
             return 0;
         }

@@ -114,32 +114,46 @@ namespace Ralnevan.Tests
             });
         }
 
-        // The grid as the user has it: a right click on a column header opens its menu
+        // The grid as the user has it: right clicks open its menus, left clicks on a header sort
         private class Grid : AEPDataGridView
         {
-            public void HeaderMenu(int column, string item)
+            public void Menu(int column, int row, string item)
             {
-                Rectangle r = GetCellDisplayRectangle(column, -1, false);
+                Rectangle r = GetCellDisplayRectangle(column, row, false);
                 OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0));
+                CancelEdit(); // Mono's grid starts an edit on a right click too, .NET's on a left click only
                 ContextMenuStrip.Items[item].PerformClick();
+            }
+
+            public void HeaderClick(int column)
+            {
+                OnColumnHeaderMouseClick(new DataGridViewCellMouseEventArgs(column, -1, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)));
             }
         }
 
-        // Fills in the next ColumnFormatProperties dialog and presses OK
-        private static void OnColumnDialog(string name, string format)
+        // Fills in the next dialog of type T once it is shown
+        private static void OnDialog<T>(Action<T> fill) where T : Form
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.OfType<ColumnFormatProperties>().FirstOrDefault();
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
                 if (dialog == null)
                     return;
                 timer.Stop();
+                fill(dialog);
+            };
+            timer.Start();
+        }
+
+        private static void OnColumnDialog(string name, string format)
+        {
+            OnDialog<ColumnFormatProperties>(dialog =>
+            {
                 dialog.Controls.Find("txtColumnName", true)[0].Text = name;
                 dialog.Controls.Find("txtCustomFormatString", true)[0].Text = format;
                 ((Button)dialog.AcceptButton).PerformClick();
-            };
-            timer.Start();
+            });
         }
 
         private static string[] Columns(AEPDataTable t)
@@ -161,10 +175,10 @@ namespace Ralnevan.Tests
                     form.Show();
 
                     OnColumnDialog("Stock", "%5d");
-                    grid.HeaderMenu(0, "menuItemAddColumn");
+                    grid.Menu(0, -1, "menuItemAddColumn");
                     OnColumnDialog("Cost", "%8.2f");
-                    grid.HeaderMenu(2, "menuItemColumnFormat");
-                    grid.HeaderMenu(1, "menuItemRemoveColumn");
+                    grid.Menu(2, -1, "menuItemColumnFormat");
+                    grid.Menu(1, -1, "menuItemRemoveColumn");
                     string[] changed = { "Code:%s", "Cost:%8.2f", "Stock:%5d" };
                     Assert.Equal(changed, Columns(table));
                     Assert.Equal(1.50m, table.Rows[0]["Cost"]);
@@ -182,29 +196,37 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
-        public void GridFindsAndFindsNextZoomsAndSorts()
+        public void GridFindsAndFindsNextEditsACellInItsDialogZoomsAndSorts()
         {
             OnStaThread(() =>
             {
                 using (Form form = new Form())
                 {
-                    AEPDataGridView grid = new AEPDataGridView { Dock = DockStyle.Fill };
+                    Grid grid = new Grid { Dock = DockStyle.Fill };
                     grid.SourceTable = Products();
                     form.Controls.Add(grid);
                     form.Show();
-                    grid.Find("an", false);
-                    grid.FindNext();
-                    Assert.Equal("Bananas", grid.CurrentCell.Value);
-                    grid.Find("a1", false);
-                    grid.FindNext();
-                    Assert.Equal("A100", grid.CurrentCell.Value);
+                    Func<object> next = () => { grid.FindNext(); return grid.CurrentCell.Value; };
+                    grid.Find("a", false);
+                    Assert.Equal(new object[] { "A100", "Apples", "Bananas" }, new[] { next(), next(), next() });
+
+                    grid[1, 0].ValueType = typeof(string); // Mono types bound cells as Object, .NET as their column
+                    OnDialog<CellEditDialog>(dialog =>
+                    {
+                        dialog.Controls.OfType<TextBox>().Single().Text = "Apples\r\nred";
+                        dialog.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+                    });
+                    grid.Menu(1, 0, "menuItemEditCellValue");
+                    Assert.Equal("Apples\r\nred", grid.SourceTable.Rows[0]["Name"]);
 
                     float size = grid.CurrentFontSize;
                     grid.ZoomIn();
                     Assert.True(grid.CurrentFontSize > size);
 
-                    grid.Sort(grid.Columns["Price"], System.ComponentModel.ListSortDirection.Ascending);
+                    grid.HeaderClick(2);
                     Assert.Equal("B200", grid[0, 0].Value);
+                    grid.HeaderClick(2);
+                    Assert.Equal("A100", grid[0, 0].Value);
                 }
             });
         }
