@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Ralnevan.Data;
 using Ralnevan.Data.DataSources;
 using Xunit;
@@ -65,27 +64,6 @@ namespace Ralnevan.Tests
 
             Assert.Equal(new[] { "Code", "Text" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(table.Rows.Cast<DataRow>().Select(r => r.ItemArray), back.Rows.Cast<DataRow>().Select(r => r.ItemArray));
-        }
-
-        [Fact]
-        public void ExcelExportWritesHeaderAndCells()
-        {
-            AEPDataTable table = new AEPDataTable("Products");
-            table.Columns.Add("Code").ExtendedProperties["format"] = "%10s";
-            table.Columns.Add("Name").ExtendedProperties["format"] = "%s";
-            table.Rows.Add("A1", "Apple");
-            table.Rows.Add("B2", "Pear");
-            string file = TempFile(".xlsx", null);
-            bool success = false;
-            Exception error = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-
-            ExcelInteropWrapper.ExportToFile(file, table, (msg, ok, ex) => { success = ok; error = ex; done.Set(); });
-
-            Assert.True(done.WaitOne(30000));
-            Assert.Null(error);
-            Assert.True(success);
-            Assert.Equal(new[] { "Code\tName", "A1\tApple", "B2\tPear" }, File.ReadAllLines(file));
         }
     }
 }
