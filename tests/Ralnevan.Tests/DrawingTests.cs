@@ -49,6 +49,7 @@ namespace Ralnevan.Tests
 
             Assert.Equal(PixelFormat.Format1bppIndexed, mono.PixelFormat);
             Assert.Equal(new[] { 0, 255, 0, 255, 255 }, Enumerable.Range(0, 5).Select(x => (int)mono.GetPixel(x, 0).R));
+            Assert.Equal(Color.Red.ToArgb(), BitmapUtil.ConvertTo1Bpp(source, Color.Red).Palette.Entries[0].ToArgb());
         }
     }
 }

@@ -328,7 +328,7 @@ namespace Ralnevan.Drawing.Imaging
 
 		private static uint MAKERGB(int r, int g, int b)
 		{
-			return (uint) ((b & 255) | ((r & 255) << 8) | ((g & 255) << 16));
+			return (uint) ((b & 255) | ((g & 255) << 8) | ((r & 255) << 16));
 		}
 	}
 
