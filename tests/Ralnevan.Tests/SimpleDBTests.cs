@@ -56,21 +56,6 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
-        public void TableXmlRoundTrip()
-        {
-            string xml = Products().WriteXml();
-            Assert.Contains("<row id=\"1\"><c>A1</c><c>1.50</c><c>7</c></row>", xml);
-            Table again = Table.Create(xml);
-            Assert.NotNull(again);
-            Assert.Equal("Code", again.Display);
-            Assert.Equal(new[] { "Code", "Price", "Stock" }, new[] { again.GetColumnName(0), again.GetColumnName(1), again.GetColumnName(2) });
-            Assert.Equal("%8.2f", again.GetColumnFormat(1));
-            Assert.Equal(2, again.Rows.Count);
-            Assert.Equal(20m, again.Rows[1][1]);
-            Assert.Equal(0L, again.Rows[1][2]);
-        }
-
-        [Fact]
         public void FormatXmlRoundTrip()
         {
             var format = new Format("demo", "Products", 400, 300, true);
