@@ -2511,7 +2511,7 @@ namespace Ralnevan.Drawing
                             {
                                 _toolTip = new ToolTip();
                                 _toolTip.AutomaticDelay = 500;
-                                _toolTip.AutoPopDelay = 0;
+                                _toolTip.AutoPopDelay = Environment.OSVersion.Platform == PlatformID.Win32NT ? 0 : 32767;     // Mono's timer refuses 0
                                 _toolTip.ShowAlways = true;
                             }
                             _toolTip.SetToolTip(this, fb.ErrorMsg);
@@ -3180,7 +3180,10 @@ namespace Ralnevan.Drawing
                     case Keys.Control | Keys.I:
                         this.ShowAnnotations = !this.ShowAnnotations;
                         break;
+                    default:
+                        return base.ProcessCmdKey(ref msg, keyData);
                 }
+                return true;    // handled (Mono's ProcessDialogKey would move the focus on from a Ctrl+arrow)
             }
             return base.ProcessCmdKey(ref msg, keyData);
         }

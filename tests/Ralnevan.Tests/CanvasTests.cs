@@ -103,7 +103,7 @@ namespace Ralnevan.Tests
             IField copy = Field(canvas, "Copy");
 
             Click(canvas, 268, 82);
-            Drag(canvas, 298, 81, 318, 81);
+            Drag(canvas, 238, 81, 218, 81);
             Click(canvas, 160, 310);
             Point ear = copy.Location + copy.Size + new Size(2, 2);
             Drag(canvas, ear.X, ear.Y, copy.Location.X + 10, copy.Location.Y + 120);
@@ -114,6 +114,7 @@ namespace Ralnevan.Tests
             canvas.Undo();
             Assert.Equal(0f, copy.Direction);
             Assert.Equal(56, dot.Diameter);
+            Assert.Equal(new Point(240, 54), dot.Location);
             canvas.Redo();
             Assert.Equal(76, dot.Diameter);
         }

@@ -556,6 +556,7 @@ namespace Ralnevan.Drawing.Base
 							AddPropertyMemento(field,"Delta", (field as Fields.Line).Delta);
 						else
 							AddPropertyMemento(field,"Size", field.Size);
+						AddPropertyMemento(field,"Location", field.Location);
 					}
 					field.IsSized = value;
 				}
@@ -826,6 +827,9 @@ namespace Ralnevan.Drawing.Base
             if (!_changedProperties.ContainsKey(e.PropertyName))
                 _changedProperties[e.PropertyName] = new List<PropertyMemento>();
             _changedProperties[e.PropertyName].Add(_propertyMementoStore[e.PropertyName][field]);
+            // a left or top handle moves a sized field too: its location is undone with its size
+            if (e.PropertyName != "Location" && _propertyMementoStore.ContainsKey("Location") && _propertyMementoStore["Location"].ContainsKey(field))
+                _changedProperties[e.PropertyName].Add(_propertyMementoStore["Location"][field]);
 		}
 
         #region Nested Types (1)
