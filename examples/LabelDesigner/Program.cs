@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using Ralnevan.Drawing;
 using Ralnevan.Drawing.Fields;
 
@@ -23,7 +24,15 @@ namespace LabelDesigner
             Form form = new Form { Text = "LabelDesigner - " + args[0], Width = 1000, Height = 700 };
             CanvasCtl canvas = new CanvasCtl { Dock = DockStyle.Fill };
             PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Right, Width = 320 };
-            Designer.Attach(canvas, args[0]);
+            try
+            {
+                Designer.Attach(canvas, args[0]);
+            }
+            catch (XmlException ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                return 1;
+            }
             SelectionView view = null;
             EventHandler show = (s, e) =>
             {
@@ -31,15 +40,19 @@ namespace LabelDesigner
                 grid.SelectedObject = view != null ? (object)view : canvas.GetFormatSetting();
             };
             canvas.SelectionChanged += show;
-            canvas.FormatPropertyChanged += (s, e) =>
-            {
-                if (view != null && view.Field != canvas.SelectedFields.PrimaryField)
-                    show(s, e);     // a barcode whose symbology changed was replaced by another field
-                else
-                    grid.Refresh();
-            };
+            // shown anew, not refreshed: Mono's grid.Refresh() rebuilds the rows from the field itself, not the view
+            canvas.FormatPropertyChanged += (s, e) => show(s, e);
+            canvas.HistoryChanged += show;  // a move, resize or rotation by mouse or key, undo, redo
+            canvas.ZoomChanged += show;
             object before = null;   // the value of the grid item when selected (Mono gives the new value as OldValue)
-            grid.SelectedGridItemChanged += (s, e) => before = e.NewSelection != null ? e.NewSelection.Value : null;
+            grid.SelectedGridItemChanged += (s, e) =>
+            {
+                before = e.NewSelection != null ? e.NewSelection.Value : null;
+                // after a refused value Mono's grid rebuilds its rows from the field itself: shown anew
+                if (view != null && e.NewSelection != null && e.NewSelection.PropertyDescriptor != null && e.NewSelection.Parent.GridItemType != GridItemType.Property
+                    && e.NewSelection.PropertyDescriptor.GetType().DeclaringType != typeof(SelectionView))
+                    show(s, e);
+            };
             grid.PropertyValueChanged += (s, e) =>
             {
                 // an edit inside an expanded property (e.g. the source's text) is undone and made again through
@@ -59,7 +72,10 @@ namespace LabelDesigner
 
             Func<string, Func<IField>, ToolStripItem> insert = (name, make) => new ToolStripMenuItem(name, null, (s, e) =>
             {
-                canvas.CurrentField = make();
+                IField field = make();
+                if (field == null)
+                    return;     // no image file chosen
+                canvas.CurrentField = field;
                 canvas.Mode = CanvasCtl.enumMode.insert;
             });
             MenuStrip menu = new MenuStrip();
@@ -91,7 +107,7 @@ namespace LabelDesigner
                 insert("B&ox", () => new Box(Point.Empty, new Size(120, 60), 2)),
                 insert("&Circle", () => new Circle(Point.Empty, 60, 2)),
                 insert("&Ellipse", () => new Ellipse(Point.Empty, 120, 60, 2)),
-                insert("&Image", () => new Ralnevan.Drawing.Fields.Image(ImageFile()))));
+                insert("&Image", ImageField)));
             form.Controls.Add(canvas);
             form.Controls.Add(new Splitter { Dock = DockStyle.Right });
             form.Controls.Add(grid);
@@ -101,10 +117,10 @@ namespace LabelDesigner
             return 0;
         }
 
-        static string ImageFile()
+        static IField ImageField()
         {
             using (OpenFileDialog d = new OpenFileDialog { Filter = "Images|*.png;*.bmp;*.gif;*.jpg" })
-                return d.ShowDialog() == DialogResult.OK ? d.FileName : "";
+                return d.ShowDialog() == DialogResult.OK ? new Ralnevan.Drawing.Fields.Image(d.FileName) : null;
         }
     }
 }

@@ -60,7 +60,12 @@ namespace LabelDesigner
             public override void ResetValue(object component) { }
             public override bool ShouldSerializeValue(object component) { return _pd.ShouldSerializeValue(_view.Field); }
             public override object GetValue(object component) { return _pd.GetValue(_view.Field); }
-            public override void SetValue(object component, object value) { _view._fields.SetValue(_pd.Name, value); }
+            public override void SetValue(object component, object value)
+            {
+                if (value is string && _pd.PropertyType == typeof(string))    // Mono's grid hands typed text on unconverted
+                    value = _pd.Converter.ConvertFrom(_pd.Converter.ConvertTo(value, typeof(string)));
+                _view._fields.SetValue(_pd.Name, value);
+            }
         }
     }
 }
