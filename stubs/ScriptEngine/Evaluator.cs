@@ -2,9 +2,11 @@
 // the tree). It answers CanvasCtl.ScriptingEvent from the field's source itself: fix/input text, counter start,
 // the current time for time sources, the linked table row's column for table sources, the other field's text
 // for copy sources, the list item for select sources; then runs the formatter templates it knows (below).
+// A field's text is handed on to the copy sources that name it (the answer's 7th slot, Format.PushUpdates).
 // It runs no Lua: a script source, a pre/round/post script or a custom formatter is reported as an error
 // (a ResolverException, which the field shows in its error box).
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -54,7 +56,19 @@ namespace ScriptEngine
                 values[2] = values[0];
                 values[3] = Format(src.Formatter, values[0], time);
                 values[4] = values[3];
-                e.Result = new string[] { values[4], values[0], values[1], values[2], values[3], values[4], null };
+                Hashtable copies = new Hashtable();     // the copy sources naming this field follow it (Format.PushUpdates)
+                foreach (IField f in e.Format.Fields)
+                {
+                    CopySource c = f is ISource ? ((ISource)f).Source as CopySource : null;
+                    if (c == null || c.Field != e.Field.Name || f == e.Field)
+                        continue;
+                    string text;
+                    try { text = Format(c.Formatter, values[4], time); }
+                    catch (Exception) { continue; }     // its own resolve reports the formatter's error
+                    copies[f.Name] = new ArrayList { text, 0.0, new ArrayList { values[4], values[4], values[4], text, text }, new Hashtable() };
+                }
+                string[] result = { values[4], values[0], values[1], values[2], values[3], values[4], null };
+                e.Result = copies.Count == 0 ? result : (object)new object[] { result[0], result[1], result[2], result[3], result[4], result[5], copies };   // a formatter's evaluation reads a string[]
             }
             catch (Exception ex)
             {
@@ -99,6 +113,8 @@ namespace ScriptEngine
                 int row = (int)e.Row;
                 if (row < 0 || row >= table.Rows.Count)
                     throw new ApplicationException(string.Format("No row {0} in table '{1}'.", row + 1, table.Name));
+                if (table.Columns[((TableSource)src).Column] == null)
+                    throw new ApplicationException(string.Format("No column '{0}' in table '{1}'.", ((TableSource)src).Column, table.Name));
                 return Convert.ToString(table.Rows[row][((TableSource)src).Column], CultureInfo.InvariantCulture);
             }
             throw new ApplicationException(string.Format("Source '{0}' is not run by this script engine.", src.Source));
