@@ -121,7 +121,6 @@ namespace Ralnevan.Tests
             {
                 Rectangle r = GetCellDisplayRectangle(column, row, false);
                 OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0));
-                CancelEdit(); // Mono's grid starts an edit on a right click too, .NET's on a left click only
                 ContextMenuStrip.Items[item].PerformClick();
             }
 
@@ -131,13 +130,13 @@ namespace Ralnevan.Tests
             }
         }
 
-        // Fills in the next dialog of type T once it is shown
-        private static void OnDialog<T>(Action<T> fill) where T : Form
+        // Fills in the next dialog of type T (named typeName, if given) once it is shown
+        private static void OnDialog<T>(Action<T> fill, string typeName = null) where T : Form
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => typeName == null || f.GetType().Name == typeName);
                 if (dialog == null)
                     return;
                 timer.Stop();
@@ -210,7 +209,6 @@ namespace Ralnevan.Tests
                     grid.Find("a", false);
                     Assert.Equal(new object[] { "A100", "Apples", "Bananas" }, new[] { next(), next(), next() });
 
-                    grid[1, 0].ValueType = typeof(string); // Mono types bound cells as Object, .NET as their column
                     OnDialog<CellEditDialog>(dialog =>
                     {
                         dialog.Controls.OfType<TextBox>().Single().Text = "Apples\r\nred";
@@ -227,6 +225,33 @@ namespace Ralnevan.Tests
                     Assert.Equal("B200", grid[0, 0].Value);
                     grid.HeaderClick(2);
                     Assert.Equal("A100", grid[0, 0].Value);
+                }
+            });
+        }
+
+        [Fact]
+        public void FileImportLoadsTheCsvRowsIntoTheOpenTableWithItsColumnFormats()
+        {
+            OnStaThread(() =>
+            {
+                using (Form form = new Form())
+                {
+                    Grid grid = new Grid { Dock = DockStyle.Fill };
+                    grid.SourceTable = Products();
+                    form.Controls.Add(grid);
+                    form.Show();
+                    string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+                    File.WriteAllText(file, "Code;Name;Price\r\nE500;Elderberries;2.75\r\n");
+                    OnDialog<FormImportData>(dialog =>
+                    {
+                        dialog.Controls.OfType<TextBox>().Single().Text = file;
+                        OnDialog<Form>(box => box.Close(), "MessageBoxForm");
+                        ((Button)dialog.AcceptButton).PerformClick();
+                    });
+                    grid.ShowImportDialog();
+                    Assert.Equal(new[] { "Code:%6s", "Name:%20s", "Price:%8.2f" }, Columns(grid.SourceTable));
+                    Assert.Equal(new object[] { "E500", "Elderberries", 2.75m }, grid.SourceTable.Rows.Cast<DataRow>().Single().ItemArray);
+                    Assert.Equal("Name", grid.SourceTable.DisplayColumn);
                 }
             });
         }

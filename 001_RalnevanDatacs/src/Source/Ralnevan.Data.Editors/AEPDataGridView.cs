@@ -489,6 +489,14 @@ namespace Ralnevan.Data {
             }
         }
 
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e) {
+            bool processed = base.ProcessDataGridViewKey(e);
+            if (e.KeyCode == Keys.Escape && !Focused) {
+                Focus(); // Mono's CancelEdit removes the focused edit box without giving the grid the focus back
+            }
+            return processed;
+        }
+
         protected override void OnMouseDown(MouseEventArgs e) {
             DataGridView.HitTestInfo hit = this.HitTest(e.X, e.Y);
 
@@ -510,7 +518,7 @@ namespace Ralnevan.Data {
             else if (e.Button == MouseButtons.Right) {
                 switch (hit.Type) {
                     case DataGridViewHitTestType.RowHeader:
-                        if (!SelectedRows.Contains(Rows[hit.RowIndex])) {
+                        if (!SelectedRows.Contains(Rows[hit.RowIndex]) || !SelectedRows.Contains(CurrentRow)) { // Mono's left click selects a row without making it current
                             CurrentCell = Rows[hit.RowIndex].Cells[0];
                             Rows[hit.RowIndex].Selected = true;
                         }
@@ -854,15 +862,15 @@ namespace Ralnevan.Data {
         }
 
         private void EditCellAction() {
-            if (this.CurrentCell != null && this.CurrentCell.Value != null && this.CurrentCell.ValueType == typeof(string)) {
+            if (this.CurrentCell != null && this.CurrentCell.Value != null && this.CurrentCell.OwningColumn.ValueType == typeof(string)) {
                 string str = this.CurrentCell.Value.ToString();
 
                 CellEditDialog aed = new CellEditDialog(str);
                 DialogResult result = aed.ShowDialog(this);
                 if (result == DialogResult.OK) {
+                    EndEdit(); // ends the cell edit Mono starts on the right click, which would write the old text back
                     this.CurrentCell.Value = aed.Value;
                     this.CurrentCell.ToolTipText = aed.Value;
-                    EndEdit();
                     _SourceTable.AcceptChangesWithSync();
                 }
             }
@@ -1153,8 +1161,9 @@ namespace Ralnevan.Data {
                 }
             }
 
-            // unregister event handler of old source table before replacement
-            SetSourceTable (fso.Table);
+            // load the imported rows into the open table, with its columns and formats
+            SourceTable.UpdateDataFromDataTable(fso.Table);
+            SourceTable.UpdateBinding(); // Mono's grid loses rows added while the table reloads
 
             MessageBox.Show(this, Localization.ImportData_Completed, Localization.ImportData_Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
