@@ -49,6 +49,7 @@ namespace Ralnevan.Data {
 
         private int DEFAULT_ROW_HEIGHT = 20;
         private bool _toggleExpand = false;
+        private int _currentCellChanges = 0;
 
         public bool Locked {
             get {
@@ -348,6 +349,29 @@ namespace Ralnevan.Data {
                         _SourceTable.Rows.Add(dr);
                     }
                 }
+            }
+        }
+
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCellAddress, bool throughMouseClick) {
+            _currentCellChanges++;
+            try {
+                // Mono adds the new row as soon as the current cell enters it and may keep it when the cell leaves it:
+                // left with no value typed in, it is cancelled
+                DataRowView drv = CurrentRow == null ? null : CurrentRow.DataBoundItem as DataRowView;
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT && _currentCellChanges == 1 && rowIndex != NewRowIndex && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached) {
+                    CancelEdit();
+                }
+                return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCellAddress, throughMouseClick);
+            }
+            finally {
+                _currentCellChanges--;
+            }
+        }
+
+        protected override void OnUserAddedRow(DataGridViewRowEventArgs e) {
+            // Mono's cancel of the new row enters it again while the current cell moves on: that entry adds no row
+            if (_currentCellChanges < 2) {
+                base.OnUserAddedRow(e);
             }
         }
 
