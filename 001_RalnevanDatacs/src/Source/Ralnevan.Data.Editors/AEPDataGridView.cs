@@ -1186,8 +1186,9 @@ namespace Ralnevan.Data {
             }
 
             // load the imported rows into the open table, with its columns and formats
+            this.DataSource = null; // unbound while the table reloads: Mono's grid would add a new row when its rows are cleared
             SourceTable.UpdateDataFromDataTable(fso.Table);
-            SourceTable.UpdateBinding(); // Mono's grid loses rows added while the table reloads
+            SourceTable.UpdateBinding();
 
             MessageBox.Show(this, Localization.ImportData_Completed, Localization.ImportData_Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
         }
