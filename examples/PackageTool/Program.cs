@@ -41,10 +41,12 @@ namespace PackageTool
                     case "remove":
                         PackageHandler h = new PackageHandler();
                         h.LoadPackageFile(args[1]);
-                        if (cmd == "add" && !System.IO.File.Exists(args[2]))
-                            throw new FileNotFoundException("File not found: " + args[2]);
                         if (cmd == "add")
+                        {
+                            if (!System.IO.File.Exists(args[2]))
+                                throw new FileNotFoundException("File not found: " + args[2]);
                             h.AddResource(args[2], h.TargetPath + Path.GetFileName(args[2]), enumEntryType.FILE_ENT);
+                        }
                         else
                             h.RemoveResource(h.Cast<PackageItemWrapper>().ElementAt(int.Parse(args[2])));
                         h.BuildNewPackage(args[1], true);

@@ -113,9 +113,10 @@ namespace ScriptEngine
                 int row = (int)e.Row;
                 if (row < 0 || row >= table.Rows.Count)
                     throw new ApplicationException(string.Format("No row {0} in table '{1}'.", row + 1, table.Name));
-                if (table.Columns[((TableSource)src).Column] == null)
-                    throw new ApplicationException(string.Format("No column '{0}' in table '{1}'.", ((TableSource)src).Column, table.Name));
-                return Convert.ToString(table.Rows[row][((TableSource)src).Column], CultureInfo.InvariantCulture);
+                string column = ((TableSource)src).Column;
+                if (table.Columns[column] == null)
+                    throw new ApplicationException(string.Format("No column '{0}' in table '{1}'.", column, table.Name));
+                return Convert.ToString(table.Rows[row][column], CultureInfo.InvariantCulture);
             }
             throw new ApplicationException(string.Format("Source '{0}' is not run by this script engine.", src.Source));
         }

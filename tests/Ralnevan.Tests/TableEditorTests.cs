@@ -51,6 +51,22 @@ namespace Ralnevan.Tests
                 throw new Exception(error.Message, error);
         }
 
+        // Runs test on an STA thread with a grid on table, shown in a form
+        private static void OnShownGrid(AEPDataTable table, Action<Grid> test)
+        {
+            OnStaThread(() =>
+            {
+                using (Form form = new Form())
+                {
+                    Grid grid = new Grid { Dock = DockStyle.Fill };
+                    grid.SourceTable = table;
+                    form.Controls.Add(grid);
+                    form.Show();
+                    test(grid);
+                }
+            });
+        }
+
         [Fact]
         public void OpenedTablesCheckValuesAgainstTheirColumnFormats()
         {
@@ -163,96 +179,74 @@ namespace Ralnevan.Tests
         [Fact]
         public void ColumnsAreAddedChangedAndRemovedInTheirDialogAndUndoneAndRedone()
         {
-            OnStaThread(() =>
+            AEPDataTable table = Csv();
+            OnShownGrid(table, grid =>
             {
-                using (Form form = new Form())
-                {
-                    Grid grid = new Grid { Dock = DockStyle.Fill };
-                    AEPDataTable table = Csv();
-                    grid.SourceTable = table;
-                    form.Controls.Add(grid);
-                    form.Show();
+                OnColumnDialog("Stock", "%5d");
+                grid.Menu(0, -1, "menuItemAddColumn");
+                OnColumnDialog("Cost", "%8.2f");
+                grid.Menu(2, -1, "menuItemColumnFormat");
+                grid.Menu(1, -1, "menuItemRemoveColumn");
+                string[] changed = { "Code:%s", "Cost:%8.2f", "Stock:%5d" };
+                Assert.Equal(changed, Columns(table));
+                Assert.Equal(1.50m, table.Rows[0]["Cost"]);
 
-                    OnColumnDialog("Stock", "%5d");
-                    grid.Menu(0, -1, "menuItemAddColumn");
-                    OnColumnDialog("Cost", "%8.2f");
-                    grid.Menu(2, -1, "menuItemColumnFormat");
-                    grid.Menu(1, -1, "menuItemRemoveColumn");
-                    string[] changed = { "Code:%s", "Cost:%8.2f", "Stock:%5d" };
-                    Assert.Equal(changed, Columns(table));
-                    Assert.Equal(1.50m, table.Rows[0]["Cost"]);
-
-                    for (int i = 0; i < 3; i++)
-                        grid.Undo();
-                    Assert.Equal(new[] { "Code:%s", "Name:%s", "Price:%s" }, Columns(table));
-                    Assert.Equal("Apples", table.Rows[0]["Name"]);
-                    for (int i = 0; i < 3; i++)
-                        grid.Redo();
-                    Assert.Equal(changed, Columns(table));
-                    Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Code"], new Column.ColumnFormat("%5d"), "Code", false));
-                }
+                for (int i = 0; i < 3; i++)
+                    grid.Undo();
+                Assert.Equal(new[] { "Code:%s", "Name:%s", "Price:%s" }, Columns(table));
+                Assert.Equal("Apples", table.Rows[0]["Name"]);
+                for (int i = 0; i < 3; i++)
+                    grid.Redo();
+                Assert.Equal(changed, Columns(table));
+                Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Code"], new Column.ColumnFormat("%5d"), "Code", false));
             });
         }
 
         [Fact]
         public void GridFindsAndFindsNextEditsACellInItsDialogZoomsAndSorts()
         {
-            OnStaThread(() =>
+            OnShownGrid(Products(), grid =>
             {
-                using (Form form = new Form())
+                Func<object> next = () => { grid.FindNext(); return grid.CurrentCell.Value; };
+                grid.Find("a", false);
+                Assert.Equal(new object[] { "A100", "Apples", "Bananas" }, new[] { next(), next(), next() });
+
+                OnDialog<CellEditDialog>(dialog =>
                 {
-                    Grid grid = new Grid { Dock = DockStyle.Fill };
-                    grid.SourceTable = Products();
-                    form.Controls.Add(grid);
-                    form.Show();
-                    Func<object> next = () => { grid.FindNext(); return grid.CurrentCell.Value; };
-                    grid.Find("a", false);
-                    Assert.Equal(new object[] { "A100", "Apples", "Bananas" }, new[] { next(), next(), next() });
+                    dialog.Controls.OfType<TextBox>().Single().Text = "Apples\r\nred";
+                    dialog.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+                });
+                grid.Menu(1, 0, "menuItemEditCellValue");
+                Assert.Equal("Apples\r\nred", grid.SourceTable.Rows[0]["Name"]);
 
-                    OnDialog<CellEditDialog>(dialog =>
-                    {
-                        dialog.Controls.OfType<TextBox>().Single().Text = "Apples\r\nred";
-                        dialog.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
-                    });
-                    grid.Menu(1, 0, "menuItemEditCellValue");
-                    Assert.Equal("Apples\r\nred", grid.SourceTable.Rows[0]["Name"]);
+                float size = grid.CurrentFontSize;
+                grid.ZoomIn();
+                Assert.True(grid.CurrentFontSize > size);
 
-                    float size = grid.CurrentFontSize;
-                    grid.ZoomIn();
-                    Assert.True(grid.CurrentFontSize > size);
-
-                    grid.HeaderClick(2);
-                    Assert.Equal("B200", grid[0, 0].Value);
-                    grid.HeaderClick(2);
-                    Assert.Equal("A100", grid[0, 0].Value);
-                }
+                grid.HeaderClick(2);
+                Assert.Equal("B200", grid[0, 0].Value);
+                grid.HeaderClick(2);
+                Assert.Equal("A100", grid[0, 0].Value);
             });
         }
 
         [Fact]
         public void FileImportLoadsTheCsvRowsIntoTheOpenTableWithItsColumnFormats()
         {
-            OnStaThread(() =>
+            OnShownGrid(Products(), grid =>
             {
-                using (Form form = new Form())
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+                File.WriteAllText(file, "Code;Name;Price\r\nE500;Elderberries;2.75\r\n");
+                OnDialog<FormImportData>(dialog =>
                 {
-                    Grid grid = new Grid { Dock = DockStyle.Fill };
-                    grid.SourceTable = Products();
-                    form.Controls.Add(grid);
-                    form.Show();
-                    string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
-                    File.WriteAllText(file, "Code;Name;Price\r\nE500;Elderberries;2.75\r\n");
-                    OnDialog<FormImportData>(dialog =>
-                    {
-                        dialog.Controls.OfType<TextBox>().Single().Text = file;
-                        OnDialog<Form>(box => box.Close(), "MessageBoxForm");
-                        ((Button)dialog.AcceptButton).PerformClick();
-                    });
-                    grid.ShowImportDialog();
-                    Assert.Equal(new[] { "Code:%6s", "Name:%20s", "Price:%8.2f" }, Columns(grid.SourceTable));
-                    Assert.Equal(new object[] { "E500", "Elderberries", 2.75m }, grid.SourceTable.Rows.Cast<DataRow>().Single().ItemArray);
-                    Assert.Equal("Name", grid.SourceTable.DisplayColumn);
-                }
+                    dialog.Controls.OfType<TextBox>().Single().Text = file;
+                    OnDialog<Form>(box => box.Close(), "MessageBoxForm");
+                    ((Button)dialog.AcceptButton).PerformClick();
+                });
+                grid.ShowImportDialog();
+                Assert.Equal(new[] { "Code:%6s", "Name:%20s", "Price:%8.2f" }, Columns(grid.SourceTable));
+                Assert.Equal(new object[] { "E500", "Elderberries", 2.75m }, grid.SourceTable.Rows.Cast<DataRow>().Single().ItemArray);
+                Assert.Equal("Name", grid.SourceTable.DisplayColumn);
             });
         }
 
