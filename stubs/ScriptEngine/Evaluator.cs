@@ -67,8 +67,7 @@ namespace ScriptEngine
                     catch (Exception) { continue; }     // its own resolve reports the formatter's error
                     copies[f.Name] = new ArrayList { text, 0.0, new ArrayList { values[4], values[4], values[4], text, text }, new Hashtable() };
                 }
-                string[] result = { values[4], values[0], values[1], values[2], values[3], values[4], null };
-                e.Result = copies.Count == 0 ? result : (object)new object[] { result[0], result[1], result[2], result[3], result[4], result[5], copies };   // a formatter's evaluation reads a string[]
+                e.Result = new object[] { values[4], values[0], values[1], values[2], values[3], values[4], copies };
             }
             catch (Exception ex)
             {

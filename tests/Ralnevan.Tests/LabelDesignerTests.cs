@@ -133,11 +133,11 @@ namespace Ralnevan.Tests
             Context fontContext = new Context(Field(canvas, "Title"), "Font");
             object[] fonts = font.Converter.GetStandardValues(fontContext).Cast<object>().ToArray();
             TableSource product = (TableSource)((ISource)Field(canvas, "Product")).Source;
-            FormatterFunction formatter = ((ISource)Field(canvas, "Title")).Source.Formatter;
+            FormatterFunction formatter = ((ISource)Field(canvas, "Fix")).Source.Formatter;
             Context formatContext = new Context(formatter, "Format") { DropDown = c => {
                 ((IEditorCtl)c).Value = "<%s>";
                 c.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Evaluate").PerformClick();
-                Assert.Equal("= <Sample label>", c.Controls.OfType<Label>().Single().Text); } };
+                Assert.Equal("= <ABC123>", c.Controls.OfType<Label>().Single().Text); } };
 
             font.SetValue(null, font.Converter.ConvertFromString(fontContext, font.Converter.ConvertToString(fontContext, fonts.Last())));
             object edited = formatContext.PropertyDescriptor.GetEditor(typeof(System.Drawing.Design.UITypeEditor)) is System.Drawing.Design.UITypeEditor editor

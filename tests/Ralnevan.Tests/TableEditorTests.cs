@@ -144,6 +144,21 @@ namespace Ralnevan.Tests
             {
                 OnColumnHeaderMouseClick(new DataGridViewCellMouseEventArgs(column, -1, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)));
             }
+
+            public void Type(int column, int row, string text)
+            {
+                CurrentCell = this[column, row];
+                BeginEdit(true);
+                EditingControl.Text = text;
+                EndEdit();
+            }
+
+            public readonly List<Exception> DataErrors = new List<Exception>();
+
+            protected override void OnDataError(bool displayErrorDialogIfNoHandler, DataGridViewDataErrorEventArgs e)
+            {
+                DataErrors.Add(e.Exception); // the grid's own shows it in a message box
+            }
         }
 
         // Fills in the next dialog of type T (named typeName, if given) once it is shown
@@ -199,6 +214,26 @@ namespace Ralnevan.Tests
                     grid.Redo();
                 Assert.Equal(changed, Columns(table));
                 Assert.Throws<AEPDataTableException>(() => table.ChangeColumnProperties(table.Columns["Code"], new Column.ColumnFormat("%5d"), "Code", false));
+            });
+        }
+
+        [Fact]
+        public void ValuesTypedIntoTheNewRowAddRowsAndEachTypedValueIsCheckedAgainstItsColumnFormat()
+        {
+            OnShownGrid(Products(), grid =>
+            {
+                grid.Type(1, grid.NewRowIndex, "Cherries");
+                grid.Type(0, 2, "C300-long");
+                grid.CurrentCell = grid[0, grid.NewRowIndex];
+                grid.CurrentCell = grid[1, grid.NewRowIndex];
+                grid.Type(1, grid.NewRowIndex, "Dates");
+
+                Assert.Empty(grid.DataErrors);
+                Assert.Equal(new[] { "C300-long", "Cherries", "" }, Row(grid.SourceTable, 2));
+                Assert.Equal(new[] { "", "Dates", "" }, Row(grid.SourceTable, 3));
+                Assert.Equal(new[] { 4, 5 }, new[] { grid.SourceTable.Rows.Count, grid.Rows.Count }); // and the * row
+                Assert.True(string.IsNullOrEmpty(grid[1, 2].ErrorText));
+                Assert.Equal("Invalid value", grid[0, 2].ErrorText);
             });
         }
 

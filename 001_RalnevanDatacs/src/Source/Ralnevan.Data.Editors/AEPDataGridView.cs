@@ -346,7 +346,9 @@ namespace Ralnevan.Data {
                 if (drv != null) {
                     DataRow dr = drv.Row;
                     if (dr != null && dr.RowState == DataRowState.Detached) {
+                        _BindingSource.RaiseListChangedEvents = Environment.OSVersion.Platform == PlatformID.Win32NT; // Mono's grid took the list's second ItemAdded for this row as one more row
                         _SourceTable.Rows.Add(dr);
+                        _BindingSource.RaiseListChangedEvents = true;
                     }
                 }
             }
@@ -356,9 +358,10 @@ namespace Ralnevan.Data {
             _currentCellChanges++;
             try {
                 // Mono adds the new row as soon as the current cell enters it and may keep it when the cell leaves it:
-                // left with no value typed in, it is cancelled
+                // left with no value typed in, it is cancelled (also for another of its cells: Mono's own cancel then entered the removed row)
                 DataRowView drv = CurrentRow == null ? null : CurrentRow.DataBoundItem as DataRowView;
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT && _currentCellChanges == 1 && rowIndex != NewRowIndex && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached) {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT && _currentCellChanges == 1 && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached
+                    && (rowIndex != NewRowIndex || columnIndex != CurrentCell.ColumnIndex && !IsCurrentCellInEditMode)) {
                     CancelEdit();
                 }
                 return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCellAddress, throughMouseClick);
@@ -371,6 +374,10 @@ namespace Ralnevan.Data {
         protected override void OnUserAddedRow(DataGridViewRowEventArgs e) {
             // Mono's cancel of the new row enters it again while the current cell moves on: that entry adds no row
             if (_currentCellChanges < 2) {
+                // Mono removes the * row to add the new row: a current cell still on it moved off it, cancelling the add
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT && CurrentCell != null && CurrentCell.OwningRow == e.Row && e.Row.Index > 0) {
+                    base.SetCurrentCellAddressCore(CurrentCell.ColumnIndex, e.Row.Index - 1, true, false, false);
+                }
                 base.OnUserAddedRow(e);
             }
         }
@@ -455,7 +462,10 @@ namespace Ralnevan.Data {
 
             KeyValuePair<int, int> p = new KeyValuePair<int, int>(e.ColumnIndex, e.RowIndex);
             if (_SourceTable != null) {
-                if (!_SourceTable.CheckIsValid(this[e.ColumnIndex, e.RowIndex].Value, e.RowIndex, e.ColumnIndex)) {
+                // Mono raises CellValidated before it stores the value being committed (a new row's cell has none yet)
+                DataGridViewCell cell = this[e.ColumnIndex, e.RowIndex];
+                object value = Environment.OSVersion.Platform != PlatformID.Win32NT && cell.IsInEditMode ? cell.ParseFormattedValue(cell.EditedFormattedValue, cell.InheritedStyle, null, null) : cell.Value;
+                if (!_SourceTable.CheckIsValid(value, e.RowIndex, e.ColumnIndex)) {
                     string errMsg = "Invalid value";
                     this[e.ColumnIndex, e.RowIndex].ErrorText = errMsg;
                 }

@@ -300,12 +300,12 @@ namespace Ralnevan.Drawing.Base
                     ResolveEventArgs e = new ResolveEventArgs(enumResolveType.SourceResolve);
                     OnResolve(this, e);
 
-                    if (e.Exception == null && e.Result is string[]) 
+                    if (e.Exception == null && e.Result is object[]) 
                     {
 
                        List<string> keys = new List<string>(new string[] { "", "LuaString", "PreScript", "Round", "Formatter", "PostScript" });
                         int ordinal = keys.IndexOf(propertyName);
-                        retValue = ((string[])e.Result)[ordinal];
+                        retValue = ((object[])e.Result)[ordinal] as string;
                     }
                 }
                 catch { }
