@@ -50,6 +50,7 @@ namespace Ralnevan.Data {
         private int DEFAULT_ROW_HEIGHT = 20;
         private bool _toggleExpand = false;
         private int _currentCellChanges = 0;
+        private static readonly bool _mono = Environment.OSVersion.Platform != PlatformID.Win32NT; // the grid work-arounds below are for Mono's
 
         public bool Locked {
             get {
@@ -346,7 +347,7 @@ namespace Ralnevan.Data {
                 if (drv != null) {
                     DataRow dr = drv.Row;
                     if (dr != null && dr.RowState == DataRowState.Detached) {
-                        _BindingSource.RaiseListChangedEvents = Environment.OSVersion.Platform == PlatformID.Win32NT; // Mono's grid took the list's second ItemAdded for this row as one more row
+                        _BindingSource.RaiseListChangedEvents = !_mono; // Mono's grid took the list's second ItemAdded for this row as one more row
                         _SourceTable.Rows.Add(dr);
                         _BindingSource.RaiseListChangedEvents = true;
                     }
@@ -360,7 +361,7 @@ namespace Ralnevan.Data {
                 // Mono adds the new row as soon as the current cell enters it and may keep it when the cell leaves it:
                 // left with no value typed in, it is cancelled (also for another of its cells: Mono's own cancel then entered the removed row)
                 DataRowView drv = CurrentRow == null ? null : CurrentRow.DataBoundItem as DataRowView;
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT && _currentCellChanges == 1 && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached
+                if (_mono && _currentCellChanges == 1 && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached
                     && (rowIndex != NewRowIndex || columnIndex != CurrentCell.ColumnIndex && !IsCurrentCellInEditMode)) {
                     CancelEdit();
                 }
@@ -375,7 +376,7 @@ namespace Ralnevan.Data {
             // Mono's cancel of the new row enters it again while the current cell moves on: that entry adds no row
             if (_currentCellChanges < 2) {
                 // Mono removes the * row to add the new row: a current cell still on it moved off it, cancelling the add
-                if (Environment.OSVersion.Platform != PlatformID.Win32NT && CurrentCell != null && CurrentCell.OwningRow == e.Row && e.Row.Index > 0) {
+                if (_mono && CurrentCell != null && CurrentCell.OwningRow == e.Row && e.Row.Index > 0) {
                     base.SetCurrentCellAddressCore(CurrentCell.ColumnIndex, e.Row.Index - 1, true, false, false);
                 }
                 base.OnUserAddedRow(e);
@@ -464,7 +465,7 @@ namespace Ralnevan.Data {
             if (_SourceTable != null) {
                 // Mono raises CellValidated before it stores the value being committed (a new row's cell has none yet)
                 DataGridViewCell cell = this[e.ColumnIndex, e.RowIndex];
-                object value = Environment.OSVersion.Platform != PlatformID.Win32NT && cell.IsInEditMode ? cell.ParseFormattedValue(cell.EditedFormattedValue, cell.InheritedStyle, null, null) : cell.Value;
+                object value = _mono && cell.IsInEditMode ? cell.ParseFormattedValue(cell.EditedFormattedValue, cell.InheritedStyle, null, null) : cell.Value;
                 if (!_SourceTable.CheckIsValid(value, e.RowIndex, e.ColumnIndex)) {
                     string errMsg = "Invalid value";
                     this[e.ColumnIndex, e.RowIndex].ErrorText = errMsg;
