@@ -27,15 +27,12 @@ namespace Ralnevan.Drawing.Base
             {
                 if (context != null)
                 {
-                    if (context.Instance is SourceBase)
-                    {
-                        _parent = (SourceBase)context.Instance;
-                    }
+                    _parent = context.Instance as SourceBase;
                     _propertName = context.PropertyDescriptor.Name;
                     InitiatePropertyEditorEventArgs ea = new InitiatePropertyEditorEventArgs(context, value, this);
                     OnInitPropertyEditor(this, ea);
                     _editorCtl = (IEditorCtl)ea.Editor;
-                    _editorCtl.Value = value.ToString();
+                    _editorCtl.Value = Convert.ToString(value);
                     //connecting ...
                     _editorCtl.EditorService = editorService;
                     if (_parent != null)

@@ -532,7 +532,7 @@ namespace Ralnevan.Drawing.Fields
         [XmlNameMapping("fonttype", "truetype")]
         string ITextBoxXmlProperties.FontType {
             get {
-                return _font is FontScaleable ? "truetype" : "bitmap";
+                return Font is FontScaleable ? "truetype" : "bitmap";
             }
         }
 

@@ -630,7 +630,7 @@ namespace Ralnevan.Drawing.Base
                 {
 
                     friedlyName = "Custom";
-                    result = new CustomFormatterFunction(friedlyName, script);
+                    result = new CustomFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
                 } else
                 {
 

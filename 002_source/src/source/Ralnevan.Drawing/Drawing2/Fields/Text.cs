@@ -303,7 +303,7 @@ namespace Ralnevan.Drawing.Fields
         {
             get
             {
-                if (_font is FontScaleable)
+                if (Font is FontScaleable)
                     return "truetype";
                 else
                     return "bitmap";
