@@ -906,6 +906,7 @@ namespace Ralnevan.Drawing
                 }
                 catch(Exception)
                 {
+                    throw;
                 }
             }
             else
@@ -1277,6 +1278,10 @@ namespace Ralnevan.Drawing
                     {
                         _table = new TableLink(_format.Table, null, ResolveEventSink);
                         _table.PropertyChanged += new PropertyChangedEventHandler(_table_PropertyChanged);
+                    }
+                    else
+                    {
+                        _table = null;
                     }
                 }
             }

@@ -80,14 +80,14 @@ namespace LabelDesigner
             });
             MenuStrip menu = new MenuStrip();
             menu.Items.Add(new ToolStripMenuItem("&File", null,
-                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save()) { ShortcutKeys = Keys.Control | Keys.S },
-                new ToolStripMenuItem("&Print to file", null, (s, e) =>
+                new ToolStripMenuItem("&Save", null, (s, e) => Report(form, canvas.Save)) { ShortcutKeys = Keys.Control | Keys.S },
+                new ToolStripMenuItem("&Print to file", null, (s, e) => Report(form, () =>
                 {
                     // what a printing host hands on: the resolved format, with the fonts and images it uses
                     File.WriteAllText(Path.ChangeExtension(args[0], ".print.xml"), canvas.GetResolvedFormat());
                     MessageBox.Show("Written " + Path.ChangeExtension(args[0], ".print.xml") + "\nFonts: " + string.Join(", ", canvas.GetScalableFontsInUse())
                         + "\nImages: " + string.Join(", ", canvas.GetImagesInUse()), form.Text);
-                }) { ShortcutKeys = Keys.Control | Keys.P }));
+                })) { ShortcutKeys = Keys.Control | Keys.P }));
             menu.Items.Add(new ToolStripMenuItem("&Edit", null,
                 new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo()) { ShortcutKeys = Keys.Control | Keys.Z },
                 new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo()) { ShortcutKeys = Keys.Control | Keys.Y },
@@ -115,6 +115,20 @@ namespace LabelDesigner
             form.MainMenuStrip = menu;
             Application.Run(form);
             return 0;
+        }
+
+        // A file job that fails (a disk error, a field that cannot be resolved) is shown and the designer goes on
+        // (Mono's WinForms ends the program on an exception in a menu handler).
+        static void Report(Form form, Action job)
+        {
+            try
+            {
+                job();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         static IField ImageField()

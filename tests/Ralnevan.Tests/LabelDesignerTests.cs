@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
@@ -173,6 +174,21 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void SourceTypeChangeKeepsTheRoundScript()
+        {
+            CanvasCtl canvas = Open(Sample("<field fieldtype=\"text\" name=\"Rounded\" hPos=\"300\" vPos=\"330\" source=\"counter\" round=\"return data\" />"));
+            PropertyDescriptorCollection grid = Select(canvas, "Rounded");
+            Context source = new Context(Field(canvas, "Rounded"), "Source");
+
+            object[] offered = grid["Source"].Converter.GetStandardValues(source).Cast<object>().ToArray();
+            grid["Source"].SetValue(null, grid["Source"].Converter.ConvertFromString(source, "Fixed"));
+
+            Assert.All(offered, s => Assert.Equal("return data", ((SourceBase)s).Round.Script));
+            Assert.IsType<FixSource>(((ISource)Field(canvas, "Rounded")).Source);
+            Assert.Equal("return data", ((ISource)Field(canvas, "Rounded")).Source.Round.Script);
+        }
+
+        [Fact]
         public void SourcesResolveIntoFieldTextAndFollowTheLinkedTablesCurrentRow()
         {
             CanvasCtl canvas = Open(Sample());
@@ -193,6 +209,48 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void AnEmptyEntryInTheScriptEnginesAnswerKeepsTheOthersInTheirSlots()
+        {
+            CanvasCtl canvas = Open(Sample());
+            canvas.ScriptingEvent += (s, e) => ((object[])e.Result)[2] = null;    // the pre-script gave nothing
+            SourceBase fix = ((ISource)Field(canvas, "Fix")).Source;
+
+            fix.ResolveData();
+
+            Assert.Equal("ABC123", Field(canvas, "Fix").GetValue());
+            Assert.Equal("=", fix.PreScriptValue);
+            Assert.Equal("=ABC123", fix.PostScriptValue);
+        }
+
+        [Fact]
+        public void AnUpdateOfAnotherFieldWithFewerResultsReachesIt()
+        {
+            CanvasCtl canvas = Open(Sample());
+            canvas.ScriptingEvent += (s, e) =>
+            {
+                Hashtable updates = (Hashtable)((object[])e.Result)[6];
+                if (updates.ContainsKey("Copy"))
+                    updates["Copy"] = new ArrayList { "Pushed", 0.0, new ArrayList { "Pushed" }, new Hashtable() };
+            };
+
+            ((ISource)Field(canvas, "Fix")).Source.ResolveData();
+
+            Assert.Equal("ABC123", Field(canvas, "Fix").GetValue());
+            Assert.Equal("Pushed", Field(canvas, "Copy").GetValue());
+        }
+
+        [Fact]
+        public void AFormatWithoutATableLoadedAfterOneWithATableHasNoTable()
+        {
+            CanvasCtl canvas = Open(Sample());
+
+            canvas.FormatXml = "<format name=\"plain\" design_width=\"200\" design_height=\"100\"><field fieldtype=\"text\" name=\"P\" source=\"table\" column=\"Name\" /></format>";
+
+            Assert.Null(canvas.CurrentTable);
+            Assert.Contains("No table", Assert.ThrowsAny<Exception>(() => Field(canvas, "P").GetValue()).Message);
+        }
+
+        [Fact]
         public void SavedFormatReloadsToTheSameLabel()
         {
             string path = Sample("<field fieldtype=\"text\" name=\"Done\" hPos=\"300\" vPos=\"360\" data=\"resolved\" />");
@@ -210,6 +268,16 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void ASaveThatFailsReachesTheCaller()
+        {
+            string path = Sample();
+            CanvasCtl canvas = Open(path);
+            Directory.Delete(Path.GetDirectoryName(path), true);
+
+            Assert.Throws<DirectoryNotFoundException>(() => canvas.Save());
+        }
+
+        [Fact]
         public void ResolvedFormatForPrintingHoldsTheResolvedTextsAndNamesItsFontsAndImages()
         {
             CanvasCtl canvas = Open(Sample("<field fieldtype=\"textbox\" name=\"Small\" hPos=\"20\" vPos=\"350\" font=\"SatoSerif.ttf\" value=\"print\" />"));
@@ -224,6 +292,14 @@ namespace Ralnevan.Tests
             Assert.Equal(canvas.Format.Fields.Select(f => f.GetValue()), reloaded.Fields.Select(f => f.GetValue()));
             Assert.Equal(new[] { "SatoSans.ttf", "SatoSerif.ttf" }, canvas.GetScalableFontsInUse());
             Assert.Equal(new[] { "logo.png" }, canvas.GetImagesInUse());
+        }
+
+        [Fact]
+        public void ResolvedFormatOfAFieldThatFailsToResolveReportsTheFailure()
+        {
+            CanvasCtl canvas = Open(Sample("<field fieldtype=\"text\" name=\"Weight\" hPos=\"300\" vPos=\"330\" source=\"table\" column=\"Weight\" />"));
+
+            Assert.Contains("No column 'Weight'", Assert.ThrowsAny<Exception>(() => canvas.GetResolvedFormat()).Message);
         }
     }
 }

@@ -357,7 +357,7 @@ namespace Ralnevan.Drawing.Base
 
                         foreach (object o in s)
                         {
-                            if (o is String)
+                            if (o == null || o is String)
                             {
                                 stringList.Add(o == null ? null : o.ToString());
                             }
@@ -390,7 +390,7 @@ namespace Ralnevan.Drawing.Base
                List<string> stringList = new List<string>();
                 foreach (object o in results)
                 {
-                    if (o is String)
+                    if (o == null || o is String)
                     {
                         stringList.Add(o == null ? null : o.ToString());
                     }
@@ -535,6 +535,7 @@ namespace Ralnevan.Drawing.Base
                     {
                         SourceBase replSource = (SourceBase)Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { parentField }, null);
                         replSource._preScript = currentSource._preScript;
+                        replSource._round = currentSource._round;
                         replSource._postScript = currentSource._postScript;
                         replSource._data = currentSource._data;
                         retVal.Add(replSource);
@@ -567,6 +568,7 @@ namespace Ralnevan.Drawing.Base
                         {
                             retVal = (SourceBase)Activator.CreateInstance(t, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { current._parent }, null);
                             retVal._preScript = current._preScript;
+                            retVal._round = current._round;
                             retVal._postScript = current._postScript;
                             retVal._data = current._data;
                             current.UnhookFormatter();

@@ -132,7 +132,12 @@ namespace Ralnevan.Drawing.Base
 
                   if (value != null)
                   {
-                    this.WriteXmlProperties (value, x, out scriptXml);
+                    string traversedScriptXml;
+                    this.WriteXmlProperties (value, x, out traversedScriptXml);
+                    if (traversedScriptXml.Length > 0)
+                    {
+                      scriptXml = traversedScriptXml;
+                    }
                   }
 
                   break;
@@ -143,7 +148,7 @@ namespace Ralnevan.Drawing.Base
       }
       catch (Exception)
       {
-        Debug.Assert (false);
+        throw;
       }
       finally
       {
@@ -640,7 +645,7 @@ namespace Ralnevan.Drawing.Base
               xmlPropertyValue = xmlPropertyValue.ToLower ();
             }
 
-            if (!mappingAttribute.DefaultValue.ToString ().Equals (xmlPropertyValue))
+            if (mappingAttribute.DefaultValue == null || !mappingAttribute.DefaultValue.ToString ().Equals (xmlPropertyValue))
             {
               x.WriteAttributeString (mappingAttribute.XmlAttributeName, xmlPropertyValue);
             }
@@ -667,7 +672,7 @@ namespace Ralnevan.Drawing.Base
       }
       catch (Exception)
       {
-        Debug.Assert (false);
+        throw;
       }
 
       x.WriteEndElement ();

@@ -524,7 +524,7 @@ namespace Ralnevan.Drawing
                     if (field is ISource)
                     {
                         ISource source = (ISource) field;
-                        ArrayList subValues = this.MakeArrayList(message[2]);
+                        ArrayList subValues = this.MakeArrayList(message[2], 5);
                         source.Source.PushText(new object[] { 
                         (message[0] == null) ? "" : message[0].ToString(), (subValues[0] == null) ? "" : subValues[0].ToString(), (subValues[1] == null) ? "" : subValues[1].ToString(), (subValues[2] == null) ? "" : subValues[2].ToString(), (subValues[3] == null) ? "" : subValues[3].ToString(), (subValues[4] == null) ? "" : subValues[4].ToString()
                      });
