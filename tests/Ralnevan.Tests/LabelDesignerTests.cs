@@ -154,6 +154,16 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void GridShowsInBoldOnlyTheValuesThatDifferFromTheirDefault()
+        {
+            PropertyDescriptorCollection grid = Select(Open(Sample()), "Fix");
+
+            Assert.True(grid["HPos"].ShouldSerializeValue(null));
+            Assert.False(grid["Height"].ShouldSerializeValue(null));
+            Assert.False(grid["AnchorStyle"].ShouldSerializeValue(null));
+        }
+
+        [Fact]
         public void BarcodeSymbologyAndSourceTypeChangeInPlace()
         {
             CanvasCtl canvas = Open(Sample());

@@ -166,7 +166,7 @@ namespace Ralnevan.Drawing.Localization
 			bool isDefault;
 			if (checkDefaultValue(component, out isDefault, out convertedDefValue))
 			{
-				this.SetValue(component, convertedDefValue);
+				this.SetValue(component, convertedDefValue is string ? Converter.ConvertFromInvariantString((string)convertedDefValue) : convertedDefValue);
 				return;
 			}
 
@@ -267,7 +267,7 @@ namespace Ralnevan.Drawing.Localization
 			{
 				string defVal = dva.Value.ToString();
 				// Set the return value
-				IsEqual = defVal.Equals(component.ToString());
+				IsEqual = defVal.Equals(Convert.ToString(GetValue(component)));
 
 				// Set the return value
 				convertedDefValue = dva.Value;

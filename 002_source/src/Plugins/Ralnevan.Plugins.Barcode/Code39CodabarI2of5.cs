@@ -122,7 +122,7 @@ namespace Ralnevan.Drawing.Fields
         /// <value>bool: Human readable</value>
         /// <returns>bool: Human readable</returns>
         [BindableBase.PropertySortOrder(17)]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [Category("Layout")]
         [Description("Enable human readable.")]
         [DisplayName("Human readable")]

@@ -97,7 +97,7 @@ namespace Ralnevan.Drawing.Fields
         [Description("Enable human readable.")]
         [BindableBase.PropertySortOrder(16)]
         [DisplayName("Human readable")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         public virtual bool HumanReadable
         {
             get { return _humanReadable; }

@@ -133,7 +133,7 @@ namespace Ralnevan.Drawing.Fields
         [DisplayName("Human readable")]
         [Description("Enable human readable.")]
         [Category("Layout")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [PropertySortOrder(17)]
         public virtual bool HumanReadable
         {

@@ -82,7 +82,7 @@ namespace Ralnevan.Drawing.Fields
         [PropertySortOrder(16)]
         [Category("Layout"), DisplayName("Human readable"),
         Description("Enable human readable."),
-        DefaultValue(false)]
+        DefaultValue(true)]
         public virtual bool HumanReadable
         {
             get { return _humanReadable; }

@@ -73,7 +73,7 @@ namespace Ralnevan.Drawing.Fields
       }
     }
 
-    [DefaultValue(false), DisplayName("Human readable"), Description("Enable human readable."), BindableBase.PropertySortOrder(16), Category("Layout")]
+    [DefaultValue(true), DisplayName("Human readable"), Description("Enable human readable."), BindableBase.PropertySortOrder(16), Category("Layout")]
     public virtual bool HumanReadable
     {
       get

@@ -55,7 +55,7 @@ namespace Ralnevan.Drawing.Fields
 		
 
 		protected bool _humanReadable = true;
-		[Description("Enable human readable."), Category("Layout"), DefaultValue(false), DisplayName("Human readable"), PropertySortOrder(16)]
+		[Description("Enable human readable."), Category("Layout"), DefaultValue(true), DisplayName("Human readable"), PropertySortOrder(16)]
 		public virtual bool HumanReadable
 		{
 			get

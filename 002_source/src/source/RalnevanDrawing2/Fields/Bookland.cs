@@ -53,7 +53,7 @@ namespace Ralnevan.Drawing.Fields
         [System.ComponentModel.Category("Layout")]
         [DisplayName("Human readable")]
         [Description("Enable human readable.")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [BindableBase.PropertySortOrder(16)]
         public virtual bool HumanReadable
         {

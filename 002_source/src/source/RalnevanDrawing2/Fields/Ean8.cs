@@ -60,7 +60,7 @@ namespace Ralnevan.Drawing.Fields
             set { if (_narrowWidth != value) { _narrowWidth = value; ResetSize(); PropertyHasChanged();} }
         }
 
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [System.ComponentModel.Category("Layout")]
         [DisplayName("Human readable")]
         [Description("Enable human readable.")]

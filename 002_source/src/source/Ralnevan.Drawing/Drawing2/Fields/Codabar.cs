@@ -121,7 +121,7 @@ namespace Ralnevan.Drawing.Fields
         /// Add text to barcode in plain view.
         /// </summary>
         [Category("Layout"), DisplayName("Human readable"), Description("Enable human readable.")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [BindableBase.PropertySortOrder(17)]
         public virtual bool HumanReadable
         {

@@ -77,7 +77,7 @@ namespace Ralnevan.Drawing.Fields
         [Description("Enable human readable.")]
         [DisplayName("Human readable")]
         [Category("Layout")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [global::Ralnevan.Drawing.Base.BindableBase.PropertySortOrderAttribute(16)]
         public virtual bool HumanReadable
         {

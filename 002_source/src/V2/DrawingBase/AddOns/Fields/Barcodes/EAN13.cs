@@ -93,7 +93,7 @@ namespace Ralnevan.Drawing.Fields
         /// Enable of disable human readable.
         /// </summary>
         [Description("Enable human readable.")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [Category("Layout")]
         [DisplayName("Human readable")]
         [BindableBase.PropertySortOrder(16)]
