@@ -158,7 +158,7 @@ namespace Ralnevan.Drawing.Base
 
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
         {
-            PropertyDescriptorCollection propertyDescriptorCollection = TypeDescriptor.GetProperties(GetType());
+            PropertyDescriptorCollection propertyDescriptorCollection = TypeDescriptor.GetProperties(GetType(), attributes);
             SortedDictionary<int, PropertyDescriptor> sortedDictionary = new SortedDictionary<int, PropertyDescriptor>();
             int sortIndex = propertyDescriptorCollection.Count;
             foreach (PropertyDescriptor pd in propertyDescriptorCollection)
