@@ -1,7 +1,9 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using System.Xml.Schema;
 using Ralnevan.Drawing.Imaging;
+using Ralnevan.Drawing.Localization;
 using Xunit;
 
 namespace Ralnevan.Tests
@@ -21,6 +23,15 @@ namespace Ralnevan.Tests
             Assert.Equal(PixelFormat.Format1bppIndexed, mono.PixelFormat);
             Assert.Equal(new[] { 0, 255, 0, 255, 255 }, Enumerable.Range(0, 5).Select(x => (int)mono.GetPixel(x, 0).R));
             Assert.Equal(Color.Red.ToArgb(), BitmapUtil.ConvertTo1Bpp(source, Color.Red).Palette.Entries[0].ToArgb());
+        }
+
+        [Fact]
+        public void EnumConverterReadsAMemberByItsNameOrItsXmlName()
+        {
+            LocalizedEnumConverter converter = new LocalizedEnumConverter(typeof(XmlSchemaForm));
+
+            Assert.Equal(XmlSchemaForm.Qualified, converter.ConvertFromString("Qualified"));
+            Assert.Equal(XmlSchemaForm.Unqualified, converter.ConvertFromString("unqualified"));
         }
     }
 }

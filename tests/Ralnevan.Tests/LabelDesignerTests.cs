@@ -164,6 +164,19 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void GridTakesBooleanAndEnumTextItHasNotShownYet()
+        {
+            CanvasCtl canvas = Open(Sample());
+            PropertyDescriptorCollection grid = Select(canvas, "Fix");
+
+            grid["HumanReadable"].SetValue(null, grid["HumanReadable"].Converter.ConvertFromString(new Context(Field(canvas, "Fix"), "HumanReadable"), "false"));
+            grid["AnchorStyle"].SetValue(null, grid["AnchorStyle"].Converter.ConvertFromString(new Context(Field(canvas, "Fix"), "AnchorStyle"), "MidCenter"));
+
+            Assert.False(((Code128)Field(canvas, "Fix")).HumanReadable);
+            Assert.Equal(enumAnchorStyles.MidCenter, Field(canvas, "Fix").AnchorStyle);
+        }
+
+        [Fact]
         public void BarcodeSymbologyAndSourceTypeChangeInPlace()
         {
             CanvasCtl canvas = Open(Sample());

@@ -19,7 +19,9 @@ namespace Ralnevan.Drawing.Localization
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
 		{
-			return _localLocalizations[value.ToString()];
+			if (value != null && _localLocalizations.ContainsKey(value.ToString()))
+				return _localLocalizations[value.ToString()];
+			return base.ConvertFrom(context, culture, value);
 		}
 
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)

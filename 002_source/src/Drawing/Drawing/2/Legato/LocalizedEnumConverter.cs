@@ -33,7 +33,7 @@ namespace Ralnevan.Drawing.Localization
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string && context != null)
+            if (value is string && context != null && _localLocalizations.ContainsKey(value.ToString()))
             {
                 return _localLocalizations[value.ToString()];
             }
@@ -41,7 +41,7 @@ namespace Ralnevan.Drawing.Localization
             {
                 string name = value.ToString();
                 string xmlname = name;
-                if (_enumLookupTables[EnumType].ContainsValue(name))
+                if (!Enum.IsDefined(EnumType, name) && _enumLookupTables[EnumType].ContainsValue(name))
                 {
                     foreach (KeyValuePair<string, string> kvp in _enumLookupTables[EnumType])
                     {
