@@ -177,6 +177,15 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void SourceConverterAnswersWithoutAContext()
+        {
+            TypeConverter source = Select(Open(Sample()), "Fix")["Source"].Converter;
+
+            Assert.True(source.CanConvertFrom(typeof(string)));
+            Assert.Equal("Counter", source.ConvertFromString("Counter"));
+        }
+
+        [Fact]
         public void BarcodeSymbologyAndSourceTypeChangeInPlace()
         {
             CanvasCtl canvas = Open(Sample());

@@ -45,7 +45,7 @@ namespace Ralnevan.Drawing
 
 			if (destinationType == typeof(string) && value is float)
 			{
-				return value.ToString();
+				return ((float)value).ToString(culture);
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);
@@ -59,7 +59,7 @@ namespace Ralnevan.Drawing
 				return dc.CanConvertFrom(context, sourceType);
 			}
 
-			if (sourceType == typeof(string) && context.PropertyDescriptor.PropertyType == typeof(float))
+			if (sourceType == typeof(string) && context != null && context.PropertyDescriptor != null && context.PropertyDescriptor.PropertyType == typeof(float))
 			{
 				return true;
 			}
@@ -80,9 +80,9 @@ namespace Ralnevan.Drawing
 				return dc.ConvertFrom(context, culture, value);
 			}
 
-			if (value is string && context.PropertyDescriptor.PropertyType == typeof(float))
+			if (value is string && context != null && context.PropertyDescriptor != null && context.PropertyDescriptor.PropertyType == typeof(float))
 			{
-				return float.Parse((string)value);
+				return float.Parse((string)value, culture);
 			}
 
 			if (value is string)
