@@ -27,7 +27,10 @@ namespace Ralnevan.Drawing.Localization
 
         public static string GetLocalizedString(CultureInfo culture, string key, string originalText)
         {
-            culture = Thread.CurrentThread.CurrentUICulture;
+            if (culture == null)
+            {
+                culture = Thread.CurrentThread.CurrentUICulture;
+            }
 
             // Override...
             if (_overriddenCultureChoice != null)
@@ -49,12 +52,18 @@ namespace Ralnevan.Drawing.Localization
                     embededResource = EmbeddedResourceSupport.SearchEmbeddedResourceName(name);
                 }
 
-                String local = EmbeddedResourceSupport.GetTextEmbeddedResource(embededResource);
+                String local = embededResource != null ? EmbeddedResourceSupport.GetTextEmbeddedResource(embededResource) : null;
                 if (!string.IsNullOrEmpty(local))
                 {
                     Dictionary<string, string>[] lookupTable = LoadTranslationTable(local);
                     _localizationLookup.Add(culture, lookupTable[0]);
                 }
+            }
+
+            // No translation...
+            if (!_localizationLookup.ContainsKey(culture))
+            {
+                return originalText;
             }
 
             // Convert default values...
