@@ -133,7 +133,7 @@ namespace Ralnevan.Drawing
 
         public bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
-            if (sourceType == typeof(TableLink))
+            if (sourceType == typeof(TableLink) || sourceType == typeof(string))
             {
                 return true;
             }

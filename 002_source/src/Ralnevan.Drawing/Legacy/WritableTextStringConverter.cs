@@ -88,8 +88,12 @@ namespace Ralnevan.Drawing
                             loop++;
                             break;
                         default:
-                            //Convert the three digit numeric code into its character.
-                            byte bWilltoprint = Byte.Parse(s.Substring(loop + 1, 3));
+                            //Convert the three digit numeric code into its character; any other text is kept.
+                            byte bWilltoprint;
+                            if (loop + 3 >= s.Length || !Byte.TryParse(s.Substring(loop + 1, 3), out bWilltoprint)) {
+                                construct.Append(s[loop]);
+                                break;
+                            }
                             byte[] b = new byte[2];
                             b[0] = bWilltoprint;
                             char printchar = BitConverter.ToChar(b, 0);
