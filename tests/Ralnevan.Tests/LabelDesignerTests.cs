@@ -155,6 +155,38 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void GridShowsInBoldOnlyTheValuesThatDifferFromTheirDefault()
+        {
+            PropertyDescriptorCollection grid = Select(Open(Sample()), "Fix");
+
+            Assert.True(grid["HPos"].ShouldSerializeValue(null));
+            Assert.False(grid["Height"].ShouldSerializeValue(null));
+            Assert.False(grid["AnchorStyle"].ShouldSerializeValue(null));
+        }
+
+        [Fact]
+        public void GridTakesBooleanAndEnumTextItHasNotShownYet()
+        {
+            CanvasCtl canvas = Open(Sample());
+            PropertyDescriptorCollection grid = Select(canvas, "Fix");
+
+            grid["HumanReadable"].SetValue(null, grid["HumanReadable"].Converter.ConvertFromString(new Context(Field(canvas, "Fix"), "HumanReadable"), "false"));
+            grid["AnchorStyle"].SetValue(null, grid["AnchorStyle"].Converter.ConvertFromString(new Context(Field(canvas, "Fix"), "AnchorStyle"), "MidCenter"));
+
+            Assert.False(((Code128)Field(canvas, "Fix")).HumanReadable);
+            Assert.Equal(enumAnchorStyles.MidCenter, Field(canvas, "Fix").AnchorStyle);
+        }
+
+        [Fact]
+        public void SourceConverterAnswersWithoutAContext()
+        {
+            TypeConverter source = Select(Open(Sample()), "Fix")["Source"].Converter;
+
+            Assert.True(source.CanConvertFrom(typeof(string)));
+            Assert.Equal("Counter", source.ConvertFromString("Counter"));
+        }
+
+        [Fact]
         public void BarcodeSymbologyAndSourceTypeChangeInPlace()
         {
             CanvasCtl canvas = Open(Sample());
