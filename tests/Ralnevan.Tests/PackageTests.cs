@@ -62,6 +62,19 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void KernelStartingLikeAByteOrderMarkIsPackedWhole()
+        {
+            byte[] kernel = Image("", 400);
+            kernel[0] = 0xff;
+            kernel[1] = 0xfe;
+            PackageBuilder b = new PackageBuilder();
+            b.Add(new Kernel("k.bin") { Data = kernel });
+            string pkg = Path.Combine(TempDir(), "k.pkg");
+            b.Write(pkg);
+            Assert.Equal(kernel, new PackageReader(pkg)[0].GetData());
+        }
+
+        [Fact]
         public void HandlerAddsUpdatesRemovesAndRebuilds()
         {
             string dir = TempDir();

@@ -29,7 +29,8 @@ namespace Ralnevan.Package
             else
                 data = _data;
 
-            return RemoveBOM(data);
+            // only text items carry a byte order mark; a firmware image is kept as it is
+            return this is File || this is Luac ? RemoveBOM(data) : data;
         }
 
         private byte[] RemoveBOM(byte[] data)
@@ -40,10 +41,10 @@ namespace Ralnevan.Package
             byte[] LEUTF16 = new byte[] { 0xff, 0xfe };
             byte[] UTF8 = new byte[] { 0xef, 0xbb, 0xbf };
             List<byte[]> boms = new List<byte[]>();
-            boms.Add(BEUTF16);
-            boms.Add(LEUTF16);
             boms.Add(BEUTF32);
             boms.Add(LEUTF32);
+            boms.Add(BEUTF16);
+            boms.Add(LEUTF16);
             boms.Add(UTF8);
 
             foreach (byte[] bom in boms)
