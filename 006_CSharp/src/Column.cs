@@ -389,13 +389,13 @@ namespace Ralnevan.SimpleDB
 					case "int32":
 					case "int16":
 					case "int":
-						netFormatStr = string.Format("F{0}",_length <= 0 ? "" : _length.ToString());
+						netFormatStr = string.Format("F0",_length <= 0 ? "" : _length.ToString());
 						break;
 					case "uint64":
 					case "uint32":
 					case "uint16":
 					case "uint":
-						netFormatStr = string.Format("F{0}",_length <= 0 ? "" : _length.ToString());
+						netFormatStr = string.Format("F0",_length <= 0 ? "" : _length.ToString());
 						break;
 					case "single":
 					case "float":
@@ -585,7 +585,7 @@ namespace Ralnevan.SimpleDB
 
 					string strValue = value.ToString();
 					strValue = strValue.Replace(".", nfs);
-					if (strValue == "-"+nfs || strValue == nfs || strValue == "-")
+					if (strValue == "-"+nfs || strValue == nfs || strValue == "-" || strValue == "")
 					{
 						strValue = "0";
 					}

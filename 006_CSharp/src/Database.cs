@@ -306,7 +306,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch (Exception)
 			{
-				// this method never throws Exception
+				throw;
 			}
 			
 			

@@ -56,6 +56,73 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void NullableColumnIsSetToNullThroughEitherIndexer()
+        {
+            Row row = Products().NewRow();
+            row[2] = null;
+            row["Price"] = null;
+            Assert.Null(row[2]);
+            Assert.Null(row["Price"]);
+            var refused = Assert.Throws<ApplicationException>(() => row["Code"] = null);
+            Assert.Equal("Column 'Code' do not allow null value.", refused.Message);
+        }
+
+        [Fact]
+        public void RowChangedThroughTheColumnNameIsDirty()
+        {
+            Row row = Products().NewRow();
+            row["Price"] = 2.5m;
+            Assert.True(row.IsDirty);
+        }
+
+        [Fact]
+        public void EmptyDecimalValueResolvesLikeAPartialOne()
+        {
+            Assert.Equal(0m, Table.ResolveDataType(new Column.ColumnFormat("%8.2f"), ""));
+        }
+
+        [Fact]
+        public void IntegerColumnFormatsWithoutDecimals()
+        {
+            Assert.Equal("120", 120.ToString(new Column.ColumnFormat("%5d").CreateManagedFormatStr()));
+        }
+
+        const string ProductsXml = "<table name=\"Products\"><column name=\"Code\" format=\"%10s\" /><column name=\"Price\" format=\"%8.2f\" />"
+            + "<row id=\"1\"><c>A1</c><c>1.50</c></row><row id=\"2\"><c>B2</c><c>PRICE</c></row></table>";
+
+        [Fact]
+        public void TableXmlWithABadNumberReportsIt()
+        {
+            Assert.Throws<FormatException>(() => Table.Create(ProductsXml.Replace("PRICE", "cheap")));
+        }
+
+        [Fact]
+        public void TableRowLoadedByAMissingKeyIsReported()
+        {
+            var missing = Assert.Throws<ArgumentException>(() => Table.CreateFromPK(ProductsXml.Replace("PRICE", "20"), 5));
+            Assert.Equal("No matching row in table.", missing.Message);
+        }
+
+        [Fact]
+        public void TableWithoutFormatIsWrittenWithItsRows()
+        {
+            Table table = Products();
+            table.Format = null;
+            Table again = Table.Create(table.WriteXml());
+            Assert.Equal(2, again.Rows.Count);
+            Assert.False(again.Selectable);
+        }
+
+        [Fact]
+        public void TableThatFailsToBeWrittenReportsItInsteadOfCutXml()
+        {
+            Table table = Products();
+            AddRow(table, "C\uD83D", "3", 1);
+            Assert.Throws<ArgumentException>(() => table.WriteXml());
+            Assert.Throws<ArgumentException>(() => new Database(new[] { table }, new Format[0], new Function[0]).WriteXml());
+        }
+
+        [Fact]
         public void FormatXmlRoundTrip()
         {
             var format = new Format("demo", "Products", 400, 300, true);
@@ -73,6 +140,12 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void FormatXmlWithABadSizeReportsIt()
+        {
+            Assert.Throws<Database.XmlValidationException>(() => Format.Create("<format name=\"demo\" design_width=\"wide\" />"));
+        }
+
+        [Fact]
         public void FunctionXmlRoundTripReadsItsLuaDoc()
         {
             string script = "--- Adds two numbers\n-- @param a first\n-- @param b second\n-- @return the sum\nfunction (a, b) return a + b end";
@@ -82,6 +155,20 @@ namespace Ralnevan.Tests
             Assert.Equal(new[] { "a", "b" }, again.Arguments.ConvertAll(a => a.Name).ToArray());
             Assert.Equal("the sum", again.Returns[0].Description);
             Assert.Equal(script, again.Script);
+        }
+
+        [Fact]
+        public void FunctionXmlWithoutAFunctionReportsIt()
+        {
+            var invalid = Assert.Throws<Database.XmlValidationException>(() => Function.Create("<functions />"));
+            Assert.Contains("'functions'", invalid.Message);
+        }
+
+        [Fact]
+        public void FunctionScriptHoldingTheCDataEndIsWrittenWhole()
+        {
+            string script = "function (t, k) return t[k[1]]>0 end";
+            Assert.Equal(script, Function.Create(new Function("gt", script, "lua").WriteXml()).Script);
         }
 
         [Fact]
@@ -106,6 +193,16 @@ namespace Ralnevan.Tests
             Assert.Equal("Code", back.Display);
             Assert.Equal("%8.2f", back.GetColumnFormat(1));
             Assert.Equal("B2", back.Rows[1][0]);
+        }
+
+        [Fact]
+        public void DoubleColumnFromDataTableKeepsItsPrecision()
+        {
+            DataTable dt = new DataTable("Weights");
+            dt.Columns.Add("Code", typeof(string));
+            dt.Columns.Add("Weight", typeof(double));
+            dt.Rows.Add("A1", 1.23456789);
+            Assert.Equal(1.23456789m, Table.Create(dt).GetDataTable().Rows[0]["Weight"]);
         }
     }
 }

@@ -257,11 +257,12 @@ namespace Ralnevan.SimpleDB
         x.WriteAttributeString("name", this._name);
         x.WriteAttributeString("type", this._functionType);
         if (this.Locked) x.WriteAttributeString("locked", this._locked.ToString().ToLower());
-        x.WriteCData(this._script);
+        foreach (string cdata in Regex.Split(this._script ?? String.Empty, @"(?<=\]\])(?=>)")) x.WriteCData(cdata);
         x.WriteEndElement();
       }
       catch (Exception)
       {
+        throw;
       }
     }
 
@@ -278,6 +279,7 @@ namespace Ralnevan.SimpleDB
       }
       catch (Exception)
       {
+        throw;
       }
       string xmlResultString = sr.ToString();
       x.Close();
@@ -333,6 +335,7 @@ namespace Ralnevan.SimpleDB
       }
       catch (Exception)
       {
+        throw;
       }
 
       return functionCollection.ToArray()[0];

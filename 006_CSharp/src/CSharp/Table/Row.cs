@@ -129,12 +129,17 @@ namespace Ralnevan.SimpleDB
       set
       {
         Type type = GetColumnByName(_columns, key).Format.DataType;
-        if (!value.GetType().Equals(type))
+        //Check if column allow null
+        if (value == null && !GetColumnByName(_columns, key).AllowNull)
+          throw new ApplicationException(String.Format("Column '{0}' do not allow null value.", key));
+        if (value != null && !value.GetType().Equals(type))
         {
           throw new ApplicationException(String.Format("Type mismatch - must cast {0} to {1}", value.GetType().Name, type.Name));
         }
         //Set the value
         _row[key] = value;
+        //Mark the row if it was modified
+        if (!IsDirty) MarkDirty();
 
       }
     }
@@ -174,7 +179,7 @@ namespace Ralnevan.SimpleDB
             throw new ApplicationException(String.Format("Column '{0}' must have unique value.", GetColumnName(index)));
 
           //Convert for column type
-          if (type != value.GetType())
+          if (value != null && type != value.GetType())
             value = Convert.ChangeType(value, type);
 
           //Only mark dirty if the new value is differente
@@ -236,7 +241,7 @@ namespace Ralnevan.SimpleDB
 
       //Cast the value
       Type type = _parent.Columns[columnName].Format.DataType;
-      if (type != value.GetType()) value = Convert.ChangeType(value, type);
+      if (value != null && type != value.GetType()) value = Convert.ChangeType(value, type);
 
       //check if column exits
       foreach (Row row in _parent.Rows)

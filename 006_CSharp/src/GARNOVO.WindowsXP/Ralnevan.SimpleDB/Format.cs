@@ -362,6 +362,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return returnFormat;
 		}

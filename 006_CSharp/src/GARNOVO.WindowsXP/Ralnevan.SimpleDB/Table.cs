@@ -287,6 +287,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			string s = sw.ToString();
 			xw.Close();
@@ -324,7 +325,7 @@ namespace Ralnevan.SimpleDB
 
 				// Attributes
 				x.WriteAttributeString("name", this.Name);
-				if (this.Format.Length > 0)
+				if (!string.IsNullOrEmpty(this.Format))
 				{
 					x.WriteAttributeString("format", this.Format);
 				}
@@ -409,6 +410,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 
@@ -549,6 +551,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			return table;
 		}
@@ -635,7 +638,7 @@ namespace Ralnevan.SimpleDB
 					// Load only one row from database with a primary key
 					pk++;
 					XmlNode rowNode = tableNode.SelectSingleNode(string.Format("row[@id='{0}'][1]", pk));
-					if (rowNode.Attributes.GetNamedItem("id") == null || rowNode.Attributes["id"].Value.Equals(pk.ToString()) != true)
+					if (rowNode == null || rowNode.Attributes.GetNamedItem("id") == null || rowNode.Attributes["id"].Value.Equals(pk.ToString()) != true)
 						throw new ArgumentException("No matching row in table.");
 
 					// Create rows
@@ -663,6 +666,7 @@ namespace Ralnevan.SimpleDB
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			return table;
 		}
@@ -798,7 +802,7 @@ namespace Ralnevan.SimpleDB
 				case "single":
 				case "double":
 				case "decimal":
-					returnFormat = new Column.ColumnFormat(typeof(float), dataColumn.MaxLength);
+					returnFormat = new Column.ColumnFormat(typeof(decimal), dataColumn.MaxLength);
 					break;
 				default:
 					returnFormat = new Column.ColumnFormat(typeof(string));
