@@ -389,13 +389,13 @@ namespace Ralnevan.SimpleDB
 					case "int32":
 					case "int16":
 					case "int":
-						netFormatStr = string.Format("F0",_length <= 0 ? "" : _length.ToString());
+						netFormatStr = "F0";
 						break;
 					case "uint64":
 					case "uint32":
 					case "uint16":
 					case "uint":
-						netFormatStr = string.Format("F0",_length <= 0 ? "" : _length.ToString());
+						netFormatStr = "F0";
 						break;
 					case "single":
 					case "float":
