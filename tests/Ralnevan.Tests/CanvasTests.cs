@@ -211,6 +211,18 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void AFieldDeletedASecondTimeIsLeftDeleted()
+        {
+            CanvasCtl canvas = Open();
+            IField dot = Field(canvas, "Dot");
+
+            canvas.Delete(dot);
+            canvas.Delete(dot);
+
+            Assert.DoesNotContain(dot, canvas.Format.Fields);
+        }
+
+        [Fact]
         public void ImageEncapsulatedFormatIsMadeFromAnImageSavedLoadedAndGivesItsBitmap()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
+using Ralnevan.Drawing;
+using Ralnevan.Drawing.Base;
+using Ralnevan.Drawing.Fields;
 using Ralnevan.Drawing.Imaging;
 using Xunit;
 

@@ -119,7 +119,7 @@ namespace Ralnevan.Drawing
                 _yAxis.Remove(_boundingBoxes[obj].YMax);
                 _xOrigins.Remove(_boundingBoxes[obj].XOrigin);
                 _yOrigins.Remove(_boundingBoxes[obj].YOrigin);
-                _boundingBoxes[obj] = null;
+                _boundingBoxes.Remove(obj);
 
                 obj.LocationChanged -= new EventHandler<LocationChangedEventArgs>(obj_LocationChanged);
 
