@@ -26,5 +26,31 @@ namespace Ralnevan.Tests
             Assert.Equal(new[] { 0, 255, 0, 255, 255 }, Enumerable.Range(0, 5).Select(x => (int)mono.GetPixel(x, 0).R));
             Assert.Equal(Color.Red.ToArgb(), BitmapUtil.ConvertTo1Bpp(source, Color.Red).Palette.Entries[0].ToArgb());
         }
+
+        static Bitmap White(int width, int height, params Point[] black)
+        {
+            Bitmap bitmap = new Bitmap(width, height);
+            bitmap.SetResolution(96, 96);       // Mono's new bitmap has 0 dpi, which GraphicalCompare's SetResolution refuses
+            using (Graphics g = Graphics.FromImage(bitmap))
+                g.Clear(Color.White);
+            foreach (Point p in black)
+                bitmap.SetPixel(p.X, p.Y, Color.Black);
+            return bitmap;
+        }
+
+        [Fact]
+        public void CropTightKeepsTheLastColumnAndRowOfContent()
+        {
+            Bitmap cropped = BitmapUtil.CropTight(White(10, 10, new Point(2, 3), new Point(6, 8)));
+
+            Assert.Equal(new Size(5, 6), cropped.Size);
+            Assert.Equal(Color.Black.ToArgb(), cropped.GetPixel(4, 5).ToArgb());
+        }
+
+        [Fact]
+        public void CropTightOfABlankBitmapKeepsItWhole()
+        {
+            Assert.Equal(new Size(8, 5), BitmapUtil.CropTight(White(8, 5)).Size);
+        }
     }
 }

@@ -116,18 +116,23 @@ namespace Ralnevan.Drawing.Imaging
 							Top = y;
 
 						if (Bottom <= y) 
-							Bottom = y;
+							Bottom = y + 1;
 
 						if (Left >= x) 
 							Left = x;
 
 						if (Right <= x) 
-							Right = x;
+							Right = x + 1;
 					}
 				}
 			}
 			
 			bmp.UnlockBits(data);
+
+			if (Right == 0)		// no content: nothing to crop
+			{
+				Left = 0; Top = 0; Right = bmp.Width; Bottom = bmp.Height;
+			}
 
 			if (left > -1) Left = left;
 			if (top > -1) Top = top;
