@@ -133,6 +133,41 @@ namespace Ralnevan.Tests
             Assert.Equal(3, ((FontBitmap)title.Font).VerticalMag);
             Assert.Equal(1, ((FontBitmap)title.Font).HorizontalMag);
         }
+
+        [Fact]
+        public void AFittedTextBoxWithMarginsGrowsByWhatItsBottomHandleIsDraggedDown()
+        {
+            CanvasCtl canvas = Open();
+            Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
+            note.Rows = 0;
+            note.Fit = true;
+            note.Margin = new Ralnevan.Drawing.Fields.TextBox.MarginObject(10, 10, 0, 0);
+            canvas.Refresh();
+            int height = note.Size.Height;
+
+            Click(canvas, 100, 100);
+            Drag(canvas, 16 + note.Size.Width / 2, 54 + height + 3, 16 + note.Size.Width / 2, 54 + height + 33);
+
+            Assert.Equal(height + 30, note.Height);
+        }
+
+        [Fact]
+        public void AFittedTextBoxWithMarginsTakesAWidthAndHeightEqualToItsInnerOnes()
+        {
+            CanvasCtl canvas = Open();
+            Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
+            note.Rows = 0;
+            note.Fit = true;
+            note.Margin = new Ralnevan.Drawing.Fields.TextBox.MarginObject(10, 10, 5, 5);
+            note.Height = 120;
+
+            Click(canvas, 100, 100);
+            canvas.SelectedFields.SetValue("Width", 200);
+            canvas.SelectedFields.SetValue("Height", 100);
+
+            Assert.Equal(200, note.Width);
+            Assert.Equal(100, note.Height);
+        }
         [Fact]
         public void CopyPasteCutAndDeleteGoThroughTheClipboardOneFieldALine()
         {

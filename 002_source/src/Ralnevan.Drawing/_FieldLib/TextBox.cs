@@ -166,7 +166,7 @@ namespace Ralnevan.Drawing.Fields
                 return _width + Margin.Left + Margin.Right;
             }
             set {
-                if(_width != value) {
+                if(Width != value) {
                     _width=value - Margin.Left - Margin.Right;
                     PropertyHasChanged();
                 }
@@ -189,7 +189,7 @@ namespace Ralnevan.Drawing.Fields
                 return FieldSize.Height;
             }
             set {
-                if (_height != value && Fit && Rows == 0)
+                if (Height != value && Fit && Rows == 0)
                 {
                     _height = value - Margin.Top - Margin.Bottom;
                     PropertyHasChanged();
@@ -410,7 +410,7 @@ namespace Ralnevan.Drawing.Fields
             }
             _location=new Point(Convert.ToInt32(rect.Location.X), Convert.ToInt32(rect.Location.Y));
             _width=size.Width - Margin.Left - Margin.Right;
-            Height = size.Height - Margin.Top - Margin.Bottom;
+            Height = size.Height;
             ResetSize();
         }
 
