@@ -246,6 +246,22 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void TheBoundingRegionOfTwoSelectedFieldsCoversThemOnly()
+        {
+            CanvasCtl canvas = Open();
+            Click(canvas, 268, 82);
+            Key(canvas, "Down", Keys.ControlKey | Keys.Control);
+            Click(canvas, 370, 82);
+            Key(canvas, "Up", Keys.ControlKey);
+
+            Region region = canvas.SelectedFields.BoundingRegion;
+
+            Assert.True(region.IsVisible(268, 82));
+            Assert.True(region.IsVisible(370, 82));
+            Assert.False(region.IsVisible(30, 360));
+        }
+
+        [Fact]
         public void AFieldDeletedASecondTimeIsLeftDeleted()
         {
             CanvasCtl canvas = Open();

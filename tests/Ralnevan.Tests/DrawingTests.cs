@@ -52,5 +52,13 @@ namespace Ralnevan.Tests
         {
             Assert.Equal(new Size(8, 5), BitmapUtil.CropTight(White(8, 5)).Size);
         }
+
+        [Fact]
+        public void FieldsThatDisagreeOnAPropertyGiveAnEmptyValueAlsoWhenOneValueIsNull()
+        {
+            FieldComposite fields = new FieldComposite(new List<IField> { new TextBox(), new TextBox { Delimiter = null } });
+
+            Assert.Equal(string.Empty, fields.GetValue("Delimiter"));
+        }
     }
 }

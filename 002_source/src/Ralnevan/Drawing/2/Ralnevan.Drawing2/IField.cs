@@ -131,7 +131,7 @@ namespace Ralnevan.Drawing.Base
 						break;
 					}
 
-					if (answer != null && answer.ToString() != candidate.ToString())
+					if (answer != null && (candidate == null || answer.ToString() != candidate.ToString()))
 					{
 						answer = String.Empty;		// we could also do null
 					}
@@ -463,7 +463,7 @@ namespace Ralnevan.Drawing.Base
 		{
 			get
 			{
-				Region result = new Region();
+				Region result = new Region(Rectangle.Empty);
 				foreach(IField field in _fieldList)
 				{
 					result.Union(field.BoundingRegion);
