@@ -1857,6 +1857,8 @@ namespace Ralnevan.Drawing
 
             if (_dragging == false && _sizing == false && _rotating == false)
             {
+                if (_bitmapDrawingArea != null)
+                    _bitmapDrawingArea.Dispose();
                 _bitmapDrawingArea = (Bitmap)_bitmapOriginalDrawingArea.Clone();
                 gr = Graphics.FromImage(_bitmapDrawingArea);
 
@@ -1892,6 +1894,7 @@ namespace Ralnevan.Drawing
                     p.DashStyle = DashStyle.Custom;
                     p.DashPattern = new float[] { 5f, 2f, 2f, 2f };
                     gr.DrawRectangle(p, _selectRect.X, _selectRect.Y, _selectRect.Width, _selectRect.Height);
+                    p.Dispose();
                 }
 
                 DrawAnnotations(gr, false);
@@ -1900,6 +1903,8 @@ namespace Ralnevan.Drawing
             }
 
             
+            if (_bitmapTmp != null)
+                _bitmapTmp.Dispose();
             _bitmapTmp = (Bitmap)_bitmapDrawingArea.Clone();
 
             if (hasSelected || _dragging || _sizing || _rotating)

@@ -262,6 +262,22 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void APaintReleasesTheBitmapsOfThePaintBefore()
+        {
+            CanvasCtl canvas = Open();
+            Bitmap bm = new Bitmap(canvas.Width, canvas.Height);
+            canvas.DrawToBitmap(bm, new Rectangle(Point.Empty, canvas.Size));
+            FieldInfo[] fields = { typeof(CanvasCtl).GetField("_bitmapDrawingArea", BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(CanvasCtl).GetField("_bitmapTmp", BindingFlags.NonPublic | BindingFlags.Instance) };
+            Bitmap[] before = fields.Select(f => (Bitmap)f.GetValue(canvas)).ToArray();
+
+            canvas.DrawToBitmap(bm, new Rectangle(Point.Empty, canvas.Size));
+
+            foreach (Bitmap b in before)
+                Assert.Throws<ArgumentException>(() => b.Width);
+        }
+
+        [Fact]
         public void AFieldDeletedASecondTimeIsLeftDeleted()
         {
             CanvasCtl canvas = Open();
