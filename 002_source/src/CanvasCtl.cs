@@ -199,8 +199,9 @@ namespace Ralnevan.Drawing
                 if (!string.IsNullOrEmpty(_PrePrintImgPath) && File.Exists(_PrePrintImgPath))
                 {
                     using (Stream stream = File.OpenRead(_PrePrintImgPath))
+                    using (Bitmap image = new Bitmap(stream))
                     {
-                        _labelObject.PrePrintImage = new Bitmap(stream);
+                        _labelObject.PrePrintImage = new Bitmap(image);     // a copy: a bitmap needs its stream for its whole life
                     }
                 }
                 else

@@ -59,9 +59,8 @@ namespace Ralnevan.Drawing.Imaging
             {
                 try
                 {
-                    FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                    _image = Image.FromStream(fs);
-                    fs.Close();
+                    // the image reads its stream as long as it lives: a stream in memory, not the open file
+                    _image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
 
                     _imagePath = path;
                     _width = _image.Width;
@@ -96,10 +95,8 @@ namespace Ralnevan.Drawing.Imaging
 
                     if (File.Exists(iefObject._imagePath))
                     {
-                        // get image from image file
-                        FileStream fs = new FileStream(iefObject._imagePath, FileMode.Open, FileAccess.Read);
-                        iefObject._image = Image.FromStream(fs);
-                        fs.Close();
+                        // get image from image file (kept in memory: the image reads its stream as long as it lives)
+                        iefObject._image = Image.FromStream(new MemoryStream(File.ReadAllBytes(iefObject._imagePath)));
                     }
                     else if (iefObject._imageData == null || iefObject._imageData.Length == 0)
                     {
