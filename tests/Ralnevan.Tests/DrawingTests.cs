@@ -54,6 +54,21 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void GraphicalCompareShowsThePixelsOfEachBitmapAndOfBothInTheirColours()
+        {
+            Bitmap first = White(8, 8, new Point(3, 3));
+            first.SetPixel(1, 1, Color.Blue);
+            BitmapCompare compare = new BitmapCompare(first, White(8, 8, new Point(3, 3), new Point(5, 5)));
+
+            Bitmap diff = compare.GraphicalCompare();
+
+            Assert.Equal(Color.Red.ToArgb(), diff.GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), diff.GetPixel(5, 5).ToArgb());
+            Assert.Equal(Color.LightGray.ToArgb(), diff.GetPixel(3, 3).ToArgb());
+            Assert.Equal(Color.WhiteSmoke.ToArgb(), diff.GetPixel(2, 6).ToArgb());
+        }
+
+        [Fact]
         public void FieldsThatDisagreeOnAPropertyGiveAnEmptyValueAlsoWhenOneValueIsNull()
         {
             FieldComposite fields = new FieldComposite(new List<IField> { new TextBox(), new TextBox { Delimiter = null } });

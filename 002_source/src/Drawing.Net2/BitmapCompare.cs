@@ -266,36 +266,36 @@ namespace Ralnevan.Drawing.Imaging
 					{
 						for (int x=0;x<bitmapData3.Width;x++)
 						{
-							int bitIndex = x % 8;
 							int pixelResult = 0;
-							if ((x < bitmapData1.Width  && y < bitmapData1.Height) && (	(byte)(255 - (*(byte*)(pb1+offset1))) & (byte)(Math.Pow(2,(7-bitIndex)))) > 0)
+							// a pixel is there where it is not white (3 bytes a pixel)
+							if ((x < bitmapData1.Width  && y < bitmapData1.Height) && (	*(pb1+offset1) & *(pb1+offset1+1) & *(pb1+offset1+2)) != 255)
 								pixelResult += 1;
 
-							if ((x < bitmapData2.Width  && y < bitmapData2.Height) && (	(byte)(255 - (*(byte*)(pb2+offset2))) & (byte)(Math.Pow(2,(7-bitIndex)))) > 0)
+							if ((x < bitmapData2.Width  && y < bitmapData2.Height) && (	*(pb2+offset2) & *(pb2+offset2+1) & *(pb2+offset2+2)) != 255)
 								pixelResult += 2;
 
-							switch (pixelResult)
+							switch (pixelResult)		// 24 bpp is stored blue, green, red
 							{
 								case 0:
 									// background
-									*(byte*)(pb3+offset3) = this._bitmapBackgroundColor.R;
+									*(byte*)(pb3+offset3) = this._bitmapBackgroundColor.B;
 									*(byte*)(pb3+offset3+1) = this._bitmapBackgroundColor.G;
-									*(byte*)(pb3+offset3+2) = this._bitmapBackgroundColor.B;
+									*(byte*)(pb3+offset3+2) = this._bitmapBackgroundColor.R;
 									break;
 								case 	1:
-									*(byte*)(pb3+offset3) = this._bitmap1Color.R;
+									*(byte*)(pb3+offset3) = this._bitmap1Color.B;
 									*(byte*)(pb3+offset3+1) = this._bitmap1Color.G;
-									*(byte*)(pb3+offset3+2) = this._bitmap1Color.B;
+									*(byte*)(pb3+offset3+2) = this._bitmap1Color.R;
 									break;
 								case 	2:
-									*(byte*)(pb3+offset3) = this._bitmap2Color.R;
+									*(byte*)(pb3+offset3) = this._bitmap2Color.B;
 									*(byte*)(pb3+offset3+1) = this._bitmap2Color.G;
-									*(byte*)(pb3+offset3+2) = this._bitmap2Color.B;
+									*(byte*)(pb3+offset3+2) = this._bitmap2Color.R;
 									break;
 								case	3:
-									*(byte*)(pb3+offset3) = this._bitmapBothColor.R;
+									*(byte*)(pb3+offset3) = this._bitmapBothColor.B;
 									*(byte*)(pb3+offset3+1) = this._bitmapBothColor.G;
-									*(byte*)(pb3+offset3+2) = this._bitmapBothColor.B;
+									*(byte*)(pb3+offset3+2) = this._bitmapBothColor.R;
 									break;
 							}
 							// Compute the byte offsets from the row stride and the bytes per pixel.
