@@ -215,6 +215,7 @@ namespace Ralnevan.Drawing.Imaging
             }
             catch (Exception)
             {
+                throw;
             }
             return f;
         }

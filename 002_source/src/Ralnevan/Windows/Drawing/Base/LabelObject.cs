@@ -132,6 +132,8 @@ namespace Ralnevan.Drawing.Base
 							g.InterpolationMode = InterpolationMode.HighQualityBilinear;
 							Image img = new Bitmap(PrePrintImage);
 							g.DrawImage(img, new Rectangle(PrePrintImage.Width / 2, PrePrintImage.Height / 2, PrePrintImage.Width, PrePrintImage.Height), 0, 0, PrePrintImage.Width, PrePrintImage.Height, GraphicsUnit.Pixel, ia);
+							img.Dispose();
+							ia.Dispose();
 						}
 					}
 					dc.PixelOffsetMode = PixelOffsetMode.Half;
