@@ -199,8 +199,9 @@ namespace Ralnevan.Drawing
                 if (!string.IsNullOrEmpty(_PrePrintImgPath) && File.Exists(_PrePrintImgPath))
                 {
                     using (Stream stream = File.OpenRead(_PrePrintImgPath))
+                    using (Bitmap image = new Bitmap(stream))
                     {
-                        _labelObject.PrePrintImage = new Bitmap(stream);
+                        _labelObject.PrePrintImage = new Bitmap(image);     // a copy: a bitmap needs its stream for its whole life
                     }
                 }
                 else
@@ -1862,6 +1863,8 @@ namespace Ralnevan.Drawing
 
             if (_dragging == false && _sizing == false && _rotating == false)
             {
+                if (_bitmapDrawingArea != null)
+                    _bitmapDrawingArea.Dispose();
                 _bitmapDrawingArea = (Bitmap)_bitmapOriginalDrawingArea.Clone();
                 gr = Graphics.FromImage(_bitmapDrawingArea);
 
@@ -1897,6 +1900,7 @@ namespace Ralnevan.Drawing
                     p.DashStyle = DashStyle.Custom;
                     p.DashPattern = new float[] { 5f, 2f, 2f, 2f };
                     gr.DrawRectangle(p, _selectRect.X, _selectRect.Y, _selectRect.Width, _selectRect.Height);
+                    p.Dispose();
                 }
 
                 DrawAnnotations(gr, false);
@@ -1905,6 +1909,8 @@ namespace Ralnevan.Drawing
             }
 
             
+            if (_bitmapTmp != null)
+                _bitmapTmp.Dispose();
             _bitmapTmp = (Bitmap)_bitmapDrawingArea.Clone();
 
             if (hasSelected || _dragging || _sizing || _rotating)

@@ -133,6 +133,41 @@ namespace Ralnevan.Tests
             Assert.Equal(3, ((FontBitmap)title.Font).VerticalMag);
             Assert.Equal(1, ((FontBitmap)title.Font).HorizontalMag);
         }
+
+        [Fact]
+        public void AFittedTextBoxWithMarginsGrowsByWhatItsBottomHandleIsDraggedDown()
+        {
+            CanvasCtl canvas = Open();
+            Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
+            note.Rows = 0;
+            note.Fit = true;
+            note.Margin = new Ralnevan.Drawing.Fields.TextBox.MarginObject(10, 10, 0, 0);
+            canvas.Refresh();
+            int height = note.Size.Height;
+
+            Click(canvas, 100, 100);
+            Drag(canvas, 16 + note.Size.Width / 2, 54 + height + 3, 16 + note.Size.Width / 2, 54 + height + 33);
+
+            Assert.Equal(height + 30, note.Height);
+        }
+
+        [Fact]
+        public void AFittedTextBoxWithMarginsTakesAWidthAndHeightEqualToItsInnerOnes()
+        {
+            CanvasCtl canvas = Open();
+            Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
+            note.Rows = 0;
+            note.Fit = true;
+            note.Margin = new Ralnevan.Drawing.Fields.TextBox.MarginObject(10, 10, 5, 5);
+            note.Height = 120;
+
+            Click(canvas, 100, 100);
+            canvas.SelectedFields.SetValue("Width", 200);
+            canvas.SelectedFields.SetValue("Height", 100);
+
+            Assert.Equal(200, note.Width);
+            Assert.Equal(100, note.Height);
+        }
         [Fact]
         public void CopyPasteCutAndDeleteGoThroughTheClipboardOneFieldALine()
         {
@@ -208,6 +243,50 @@ namespace Ralnevan.Tests
             Assert.Equal(12, canvas.Format.IndexOf((BindableBase)copy));
             canvas.Undo();
             Assert.Equal("Dot", dot.Name);
+        }
+
+        [Fact]
+        public void TheBoundingRegionOfTwoSelectedFieldsCoversThemOnly()
+        {
+            CanvasCtl canvas = Open();
+            Click(canvas, 268, 82);
+            Key(canvas, "Down", Keys.ControlKey | Keys.Control);
+            Click(canvas, 370, 82);
+            Key(canvas, "Up", Keys.ControlKey);
+
+            Region region = canvas.SelectedFields.BoundingRegion;
+
+            Assert.True(region.IsVisible(268, 82));
+            Assert.True(region.IsVisible(370, 82));
+            Assert.False(region.IsVisible(30, 360));
+        }
+
+        [Fact]
+        public void APaintReleasesTheBitmapsOfThePaintBefore()
+        {
+            CanvasCtl canvas = Open();
+            Bitmap bm = new Bitmap(canvas.Width, canvas.Height);
+            canvas.DrawToBitmap(bm, new Rectangle(Point.Empty, canvas.Size));
+            FieldInfo[] fields = { typeof(CanvasCtl).GetField("_bitmapDrawingArea", BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(CanvasCtl).GetField("_bitmapTmp", BindingFlags.NonPublic | BindingFlags.Instance) };
+            Bitmap[] before = fields.Select(f => (Bitmap)f.GetValue(canvas)).ToArray();
+
+            canvas.DrawToBitmap(bm, new Rectangle(Point.Empty, canvas.Size));
+
+            foreach (Bitmap b in before)
+                Assert.Throws<ArgumentException>(() => b.Width);
+        }
+
+        [Fact]
+        public void AFieldDeletedASecondTimeIsLeftDeleted()
+        {
+            CanvasCtl canvas = Open();
+            IField dot = Field(canvas, "Dot");
+
+            canvas.Delete(dot);
+            canvas.Delete(dot);
+
+            Assert.DoesNotContain(dot, canvas.Format.Fields);
         }
 
         [Fact]
