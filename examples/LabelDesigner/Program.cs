@@ -21,6 +21,9 @@ namespace LabelDesigner
                 return 2;
             }
             Application.EnableVisualStyles();
+            // a failing menu or grid action (a disk error, a field that cannot be resolved) is shown and the designer
+            // goes on, as on Windows (Mono's WinForms ends the program when no handler is set)
+            Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, "LabelDesigner", MessageBoxButtons.OK, MessageBoxIcon.Error);
             Form form = new Form { Text = "LabelDesigner - " + args[0], Width = 1000, Height = 700 };
             CanvasCtl canvas = new CanvasCtl { Dock = DockStyle.Fill };
             PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Right, Width = 320 };
@@ -80,14 +83,14 @@ namespace LabelDesigner
             });
             MenuStrip menu = new MenuStrip();
             menu.Items.Add(new ToolStripMenuItem("&File", null,
-                new ToolStripMenuItem("&Save", null, (s, e) => Report(form, canvas.Save)) { ShortcutKeys = Keys.Control | Keys.S },
-                new ToolStripMenuItem("&Print to file", null, (s, e) => Report(form, () =>
+                new ToolStripMenuItem("&Save", null, (s, e) => canvas.Save()) { ShortcutKeys = Keys.Control | Keys.S },
+                new ToolStripMenuItem("&Print to file", null, (s, e) =>
                 {
                     // what a printing host hands on: the resolved format, with the fonts and images it uses
                     File.WriteAllText(Path.ChangeExtension(args[0], ".print.xml"), canvas.GetResolvedFormat());
                     MessageBox.Show("Written " + Path.ChangeExtension(args[0], ".print.xml") + "\nFonts: " + string.Join(", ", canvas.GetScalableFontsInUse())
                         + "\nImages: " + string.Join(", ", canvas.GetImagesInUse()), form.Text);
-                })) { ShortcutKeys = Keys.Control | Keys.P }));
+                }) { ShortcutKeys = Keys.Control | Keys.P }));
             menu.Items.Add(new ToolStripMenuItem("&Edit", null,
                 new ToolStripMenuItem("&Undo", null, (s, e) => canvas.Undo()) { ShortcutKeys = Keys.Control | Keys.Z },
                 new ToolStripMenuItem("&Redo", null, (s, e) => canvas.Redo()) { ShortcutKeys = Keys.Control | Keys.Y },
@@ -115,20 +118,6 @@ namespace LabelDesigner
             form.MainMenuStrip = menu;
             Application.Run(form);
             return 0;
-        }
-
-        // A file job that fails (a disk error, a field that cannot be resolved) is shown and the designer goes on
-        // (Mono's WinForms ends the program on an exception in a menu handler).
-        static void Report(Form form, Action job)
-        {
-            try
-            {
-                job();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
         }
 
         static IField ImageField()
