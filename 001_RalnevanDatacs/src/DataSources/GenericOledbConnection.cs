@@ -106,9 +106,11 @@ namespace Ralnevan.Data.DataSources
                 }
                 catch(DbException)
                 {
+                    throw;
                 }
                 catch(Exception)
                 {
+                    throw;
                 }
 				finally
 				{
@@ -195,9 +197,11 @@ namespace Ralnevan.Data.DataSources
 				}
 				catch(DbException)
 				{
+					throw;
 				}
 				catch(Exception)
 				{
+					throw;
 				}
 				finally
 				{

@@ -65,6 +65,8 @@ namespace Ralnevan.Data.DataSources
             String decimalSeparator;
             decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            _Application app = null;
+            Workbook newWorkbook = null;
             try
             {
                 sw.Start();
@@ -86,7 +88,6 @@ namespace Ralnevan.Data.DataSources
                 }
 
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-                _Application app = null;
                 try
                 {
                     app = new ApplicationClass();
@@ -111,7 +112,6 @@ namespace Ralnevan.Data.DataSources
                 }
 
                 Workbooks wbs = app.Workbooks;
-                Workbook newWorkbook = null;
                 if (fileExists)
                 {
                     if (File.Exists(filename))
@@ -296,7 +296,10 @@ namespace Ralnevan.Data.DataSources
                 Marshal.ReleaseComObject(vend);
                 vstart = null;
                 vend = null;
-                writeRange.Value2 = valueArray;
+                if (rows > 0) // no rows: the range would be the header row
+                {
+                    writeRange.Value2 = valueArray;
+                }
 
                 //format columns
                 for (int j = 1; j <= valueArray.GetLength(1); j++)
@@ -385,6 +388,16 @@ namespace Ralnevan.Data.DataSources
             catch (Exception e)
             {
                 sw.Stop();
+                try
+                {
+                    // Excel keeps running hidden unless it quits; an unsaved workbook would stop it with a question
+                    if (newWorkbook != null) ((_Workbook)newWorkbook).Close(false, Missing.Value, Missing.Value);
+                    if (app != null) app.Quit();
+                }
+                catch (COMException)
+                {
+                }
+                if (app != null) Marshal.FinalReleaseComObject(app);
                 Thread.CurrentThread.CurrentCulture = culture;
                 if (info.callback != null) info.callback("", false, e);
             }

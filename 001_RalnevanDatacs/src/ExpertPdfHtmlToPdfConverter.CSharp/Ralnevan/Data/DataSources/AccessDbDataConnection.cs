@@ -77,6 +77,7 @@ namespace Ralnevan.Data.DataSources
                 Logger.WriteLineVerbose(string.Format("Connection string: {0}", this.ConnectionString));
                 Logger.WriteLineVerbose(string.Format("Select command: {0}", selectCommand));
                 Logger.WriteLineVerbose(ex.StackTrace);
+                dt = null;
             }
             catch (Exception ex)
             {
@@ -85,6 +86,7 @@ namespace Ralnevan.Data.DataSources
                 Logger.WriteLineVerbose(string.Format("Connection string: {0}", this.ConnectionString));
                 Logger.WriteLineVerbose(string.Format("Select command: {0}", selectCommand));
                 Logger.WriteLineVerbose(ex.StackTrace);
+                dt = null;
             }
             finally
             {
@@ -191,7 +193,7 @@ namespace Ralnevan.Data.DataSources
                     {
                         insertCommand += "?,";
 
-                        object value = dr[c].ToString();
+                        object value = dr[c];
 
                         if (value.ToString() == string.Empty)
                         {
@@ -231,6 +233,7 @@ namespace Ralnevan.Data.DataSources
                 Logger.WriteLine(string.Format("AccessDbDataConnection - An error occurred. Message: {0}", ex.Message));
                 Logger.WriteLineInfo(string.Format("ConnectionString: '{0}'", this.ConnectionString));
                 Logger.WriteLineInfo(ex.StackTrace);
+                throw;
             }
             finally
             {
