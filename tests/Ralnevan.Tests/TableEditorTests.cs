@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -74,6 +75,8 @@ namespace Ralnevan.Tests
             Assert.True(table.CheckIsValid("A1", 0, 0));
             Assert.False(table.CheckIsValid("TOOLONG", 0, 0));
             Assert.False(table.CheckIsValid("1.505", 0, 2));
+            AEPDataTable ids = AEPDataTable.CreateFromTable(Table.Create("<table name=\"Ids\"><column name=\"Id\" format=\"%12d\"/></table>"));
+            Assert.True(ids.CheckIsValid("12345678901", 0, 0));
 
             AEPDataTable csv = Csv();
             Assert.Equal("%s", csv.Columns["Price"].ExtendedProperties["format"]);
@@ -105,6 +108,11 @@ namespace Ralnevan.Tests
                 table.Redo();
             Assert.Equal(new[] { "Cherries", "Bananas" }, table.Rows.Cast<DataRow>().Select(r => r["Name"]));
             Assert.Equal("Cost", table.Columns[2].ColumnName);
+
+            table.Undo();
+            table.RemoveColumn(table.Columns["Code"]);
+            table.Redo(); // nothing left to redo: the undone step was for the columns before
+            Assert.Equal(new[] { "Name", "Price" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
         [Fact]
@@ -138,6 +146,11 @@ namespace Ralnevan.Tests
                 Rectangle r = GetCellDisplayRectangle(column, row, false);
                 OnMouseDown(new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0));
                 ContextMenuStrip.Items[item].PerformClick();
+            }
+
+            public void Key(Keys key)
+            {
+                OnKeyDown(new KeyEventArgs(key));
             }
 
             public void HeaderClick(int column)
@@ -238,6 +251,38 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
+        public void TheCursorMovesAlongTheNewRowOfATableWithNoRows()
+        {
+            OnShownGrid(AEPDataTable.CreateFromTable(Table.Create("<table name=\"T\"><column name=\"Code\" format=\"%6s\"/><column name=\"Name\" format=\"%20s\"/></table>")), grid =>
+            {
+                grid.CurrentCell = grid[0, 0];
+                grid.CurrentCell = grid[1, 0];
+                Assert.Equal(new[] { 0, 1 }, new[] { grid.SourceTable.Rows.Count, grid.Rows.Count });
+            });
+        }
+
+        [Fact]
+        public void DelPassesOverTheNewRowAndCopyRowsTakesTheRowsSelected()
+        {
+            OnShownGrid(Products(), grid =>
+            {
+                grid.CurrentCell = grid[1, 0];
+                grid[1, grid.NewRowIndex].Selected = true;
+                grid.Key(Keys.Delete);
+                Assert.Equal(new[] { "A100", "", "1.50" }, Row(grid.SourceTable, 0));
+                grid.SourceTable.Rows.Add("C300", "Cherries", 4.20m);
+
+                grid.CurrentCell = grid[0, 1];
+                grid.Rows[1].Selected = true;
+                grid.Rows[2].Selected = true;
+                grid.Rows[grid.NewRowIndex].Selected = true;
+                grid.Menu(-1, 1, "menuItemCopyRows");
+                string[] copied = Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(new[] { "B200\tBananas\t0.99", "C300\tCherries\t4.20" }, copied.OrderBy(l => l));
+            });
+        }
+
+        [Fact]
         public void GridFindsAndFindsNextEditsACellInItsDialogZoomsAndSorts()
         {
             OnShownGrid(Products(), grid =>
@@ -260,9 +305,31 @@ namespace Ralnevan.Tests
 
                 grid.HeaderClick(2);
                 Assert.Equal("B200", grid[0, 0].Value);
+                grid.Find("a", false); // the first row is shown second now
+                Assert.Equal(new object[] { "A100", "Apples\r\nred", "Bananas" }, new[] { next(), next(), next() });
                 grid.HeaderClick(2);
                 Assert.Equal("A100", grid[0, 0].Value);
+
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                grid.Find("0,99", false);
+                Assert.Equal(0.99m, next());
             });
+        }
+
+        // Imports a CSV file of text through File > Import; gives the title of the message shown then
+        private static string Import(Grid grid, string text)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(file, text);
+            string title = null;
+            OnDialog<FormImportData>(dialog =>
+            {
+                dialog.Controls.OfType<TextBox>().Single().Text = file;
+                OnDialog<Form>(box => { title = box.Text; box.Close(); }, "MessageBoxForm");
+                ((Button)dialog.AcceptButton).PerformClick();
+            });
+            grid.ShowImportDialog();
+            return title;
         }
 
         [Fact]
@@ -270,18 +337,21 @@ namespace Ralnevan.Tests
         {
             OnShownGrid(Products(), grid =>
             {
-                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
-                File.WriteAllText(file, "Code;Name;Price\r\nE500;Elderberries;2.75\r\n");
-                OnDialog<FormImportData>(dialog =>
-                {
-                    dialog.Controls.OfType<TextBox>().Single().Text = file;
-                    OnDialog<Form>(box => box.Close(), "MessageBoxForm");
-                    ((Button)dialog.AcceptButton).PerformClick();
-                });
-                grid.ShowImportDialog();
+                Import(grid, "Code;Name;Price\r\nE500;Elderberries;2.75\r\n");
                 Assert.Equal(new[] { "Code:%6s", "Name:%20s", "Price:%8.2f" }, Columns(grid.SourceTable));
                 Assert.Equal(new object[] { "E500", "Elderberries", 2.75m }, grid.SourceTable.Rows.Cast<DataRow>().Single().ItemArray);
                 Assert.Equal("Name", grid.SourceTable.DisplayColumn);
+            });
+        }
+
+        [Fact]
+        public void AFileImportOfAValueTheColumnRefusesIsReportedAsFailed()
+        {
+            OnShownGrid(Products(), grid =>
+            {
+                Assert.Equal("Error", Import(grid, "Code;Name;Price\r\nE500;Elderberries;2.75\r\nF600;Figs;cheap\r\n"));
+                Assert.Equal(new[] { "A100", "B200" }, grid.SourceTable.Rows.Cast<DataRow>().Select(r => r["Code"]));
+                Assert.Same(grid.SourceTable, ((BindingSource)grid.DataSource).DataSource);
             });
         }
 

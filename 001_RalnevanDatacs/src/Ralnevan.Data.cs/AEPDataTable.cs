@@ -352,8 +352,8 @@ namespace Ralnevan.Data {
             if (value.ToString().Length == 0) {
                 return true;
             }
-            int v;
-            if (!Int32.TryParse(value.ToString(), out v)) {
+            decimal v;
+            if (!Decimal.TryParse(value.ToString(), out v)) {
                 return false;
             }
             if (cf.IsUnsigned && v < 0) {
@@ -431,12 +431,12 @@ namespace Ralnevan.Data {
                 foreach (DataRow row in dt.Rows) {
                     ImportRow(row);
                 }
-            } catch (Exception) {
+            } finally {
+                _isUpdating = false;
+                _TransactionLog.EnableLogging();
+                _TransactionLog.ClearLog();
+                EndLoadData(); // throws on rows breaking a constraint: the log is in use again before
             }
-            _isUpdating = false;
-            EndLoadData();
-            _TransactionLog.EnableLogging();
-            _TransactionLog.ClearLog();
         }
 
         public void CopyRowsToClipboard(List<DataRow> rowsToCopy) {

@@ -196,8 +196,6 @@ namespace Ralnevan.Data
             if (_undoStack.Count == 0)
                 throw new System.Exception("Nothing to undo.");
 
-            SuspendLogging();
-
             if (CollectUncommitedRows())
             {
                 return;
@@ -206,6 +204,7 @@ namespace Ralnevan.Data
             if (_undoStack.Count == 0)
                 return;
 
+            SuspendLogging();
             TransactionRecord t = _undoStack.Pop();
             switch (t.Type)
             {
@@ -261,6 +260,8 @@ namespace Ralnevan.Data
                             col.ExtendedProperties.Remove(t.Column.PropertyName);
                         else if (!col.ExtendedProperties.Contains(t.Column.PropertyName))
                             col.ExtendedProperties.Add(t.Column.PropertyName, t.Column.OldPropertyValue);
+                        else
+                            col.ExtendedProperties[t.Column.PropertyName] = t.Column.OldPropertyValue;
                     }
                     break;
                 case TransactionRecord.TransactionType.ColumnRemoved:
@@ -354,6 +355,8 @@ namespace Ralnevan.Data
                             col.ExtendedProperties.Remove(t.Column.PropertyName);
                         else if (!col.ExtendedProperties.Contains(t.Column.PropertyName))
                             col.ExtendedProperties.Add(t.Column.PropertyName, t.Column.NewPropertyValue);
+                        else
+                            col.ExtendedProperties[t.Column.PropertyName] = t.Column.NewPropertyValue;
                     }
                     break;
                 case TransactionRecord.TransactionType.ColumnRemoved:
@@ -562,6 +565,7 @@ namespace Ralnevan.Data
 
             TransactionRecord t = new TransactionRecord(newCol, newCol.Table.Columns.IndexOf(newCol), null, TransactionRecord.TransactionType.ColumnAdded);
             _undoStack.Push(t);
+            _redoStack.Clear();
         }
 
         void OnColumnRemoving(DataColumn col, int index)
@@ -577,6 +581,7 @@ namespace Ralnevan.Data
 
             TransactionRecord t = new TransactionRecord(col, index, items.ToArray(), TransactionRecord.TransactionType.ColumnRemoved);
             _undoStack.Push(t);
+            _redoStack.Clear();
         }
         #endregion Logging event handlers
     }

@@ -8,6 +8,7 @@ namespace Ralnevan.Data
     public class TransactionRecord
     {
         static int _transactionID;
+        int _id;
 
         static TransactionRecord()
         {
@@ -15,7 +16,7 @@ namespace Ralnevan.Data
 
         public int TransactionID
         {
-            get { return _transactionID; }
+            get { return _id; }
         }
 
         public enum TransactionType
@@ -109,7 +110,7 @@ namespace Ralnevan.Data
 
         private TransactionRecord()
         {
-            _transactionID++;
+            _id = ++_transactionID;
         }
 
         public TransactionRecord(List<DataRow> affectedRows)

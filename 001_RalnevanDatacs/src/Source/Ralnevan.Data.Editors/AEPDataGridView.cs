@@ -363,7 +363,11 @@ namespace Ralnevan.Data {
                 DataRowView drv = CurrentRow == null ? null : CurrentRow.DataBoundItem as DataRowView;
                 if (_mono && _currentCellChanges == 1 && drv != null && CurrentRow.IsNewRow && drv.IsNew && drv.Row.RowState == DataRowState.Detached
                     && (rowIndex != NewRowIndex || columnIndex != CurrentCell.ColumnIndex && !IsCurrentCellInEditMode)) {
-                    CancelEdit();
+                    try {
+                        CancelEdit();
+                    }
+                    catch (NullReferenceException) { // Mono's CancelEdit loses its current cell with the new row when that was the only row: it is cancelled all the same
+                    }
                 }
                 return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCellAddress, throughMouseClick);
             }
@@ -558,6 +562,9 @@ namespace Ralnevan.Data {
                             Rows[hit.RowIndex].Selected = true;
                         }
                         this.ContextMenuStrip = _mnuRowHeaderContextMenu;
+                        if (_mono) {
+                            return; // Mono's grid would select the clicked row alone: the menu acts on the rows selected, as on Windows
+                        }
                         break;
                     case DataGridViewHitTestType.ColumnHeader:
                         if (Locked) {
@@ -887,7 +894,11 @@ namespace Ralnevan.Data {
             }
             else {
                 foreach (DataGridViewCell cell in SelectedCells) {
-                    int rowIndex = _SourceTable.Rows.IndexOf(((DataRowView)cell.OwningRow.DataBoundItem).Row);
+                    DataRowView drv = cell.OwningRow.DataBoundItem as DataRowView;
+                    if (drv == null || drv.Row.RowState == DataRowState.Detached) {
+                        continue; // the new (*) row: no row of the table yet
+                    }
+                    int rowIndex = _SourceTable.Rows.IndexOf(drv.Row);
                     int columnIndex = _SourceTable.Columns.IndexOf(cell.OwningColumn.Name);
                     KeyValuePair<int, int> coord = new KeyValuePair<int, int>(rowIndex, columnIndex);
                     fieldsToDelete.Add(coord);
@@ -921,7 +932,11 @@ namespace Ralnevan.Data {
         private void CopyRowAction() {
             List<DataRow> rowsToCopy = new List<DataRow>();
             foreach (DataGridViewRow row in SelectedRows) {
-                DataRow dataRow = ((DataRowView)row.DataBoundItem).Row;
+                DataRowView drv = row.DataBoundItem as DataRowView;
+                if (drv == null || drv.Row.RowState == DataRowState.Detached) {
+                    continue; // the new (*) row: no row of the table yet
+                }
+                DataRow dataRow = drv.Row;
                 rowsToCopy.Add(dataRow);
             }
             _SourceTable.CopyRowsToClipboard(rowsToCopy);
@@ -1027,17 +1042,17 @@ namespace Ralnevan.Data {
                         case "decimal":
                             decimal numd = 0;
                             if (decimal.TryParse(strSearch, out numd))
-                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numd.ToString());
+                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numd.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case "double":
                             double numdb = 0;
                             if (double.TryParse(strSearch, out numdb))
-                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numdb.ToString());
+                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numdb.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case "float":
                             double numf = 0;
                             if (double.TryParse(strSearch, out numf))
-                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numf.ToString());
+                                rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] = " + numf.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         default:
                             rowsFound = _SourceTable.Select("[" + dc.ColumnName + "] LIKE '%" + EscapeLikeValue(strSearch) + "%'");
@@ -1113,7 +1128,7 @@ namespace Ralnevan.Data {
                 DataRow dataRow = _matchEnumerator.Current.Key;
 
                 if (dataRow != null) {
-                    for (int i = _findRowOffset; i < _SourceTable.Rows.Count; i++) {
+                    for (int i = 0; i < _SourceTable.Rows.Count; i++) {
                         if (i >= Rows.Count) {
                             break;
                         }
@@ -1198,7 +1213,16 @@ namespace Ralnevan.Data {
 
             // load the imported rows into the open table, with its columns and formats
             this.DataSource = null; // unbound while the table reloads: Mono's grid would add a new row when its rows are cleared
-            SourceTable.UpdateDataFromDataTable(fso.Table);
+            DataTable rowsBefore = SourceTable.Copy();
+            try {
+                SourceTable.UpdateDataFromDataTable(fso.Table);
+            }
+            catch (Exception) { // a value or row the table's columns refuse: the table gets its rows back
+                SourceTable.UpdateDataFromDataTable(rowsBefore);
+                SourceTable.UpdateBinding();
+                MessageBox.Show(this, Localization.ImportData_Failed, Localization.MsgBoxTitle_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             SourceTable.UpdateBinding();
 
             MessageBox.Show(this, Localization.ImportData_Completed, Localization.ImportData_Title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
