@@ -67,6 +67,7 @@ namespace TableEditor
                     find.OnFirstFind += grid.Find;
                     find.OnFindNext += (o, a) => grid.FindNext();
                     find.ShowDialog(form);
+                    find.Dispose();
                 }) { ShortcutKeys = Keys.Control | Keys.F },
                 new ToolStripMenuItem("Find &next", null, (s, e) => grid.FindNext()) { ShortcutKeys = Keys.F3 }));
             menu.Items.Add(new ToolStripMenuItem("&View", null,

@@ -401,6 +401,7 @@ namespace Ralnevan.Data.Editors
             {
                 // some unknown exception...
                 MessageBox.Show(this, ex.Message, Localization.MsgBoxTitle_Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             this.DialogResult = DialogResult.OK;
