@@ -56,23 +56,17 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
-        public void NullableColumnIsSetToNullThroughEitherIndexer()
+        public void NullableColumnIsSetToNullThroughEitherIndexerAndANamedChangeMarksTheRowDirty()
         {
             Row row = Products().NewRow();
             row[2] = null;
-            row["Price"] = null;
             Assert.Null(row[2]);
+            Assert.False(row.IsDirty);
+            row["Price"] = null;
             Assert.Null(row["Price"]);
+            Assert.True(row.IsDirty);
             var refused = Assert.Throws<ApplicationException>(() => row["Code"] = null);
             Assert.Equal("Column 'Code' do not allow null value.", refused.Message);
-        }
-
-        [Fact]
-        public void RowChangedThroughTheColumnNameIsDirty()
-        {
-            Row row = Products().NewRow();
-            row["Price"] = 2.5m;
-            Assert.True(row.IsDirty);
         }
 
         [Fact]
@@ -91,16 +85,14 @@ namespace Ralnevan.Tests
             + "<row id=\"1\"><c>A1</c><c>1.50</c></row><row id=\"2\"><c>B2</c><c>PRICE</c></row></table>";
 
         [Fact]
-        public void TableXmlWithABadNumberReportsIt()
+        public void XmlThatCannotBeReadIsReportedWithItsCause()
         {
             Assert.Throws<FormatException>(() => Table.Create(ProductsXml.Replace("PRICE", "cheap")));
-        }
-
-        [Fact]
-        public void TableRowLoadedByAMissingKeyIsReported()
-        {
             var missing = Assert.Throws<ArgumentException>(() => Table.CreateFromPK(ProductsXml.Replace("PRICE", "20"), 5));
             Assert.Equal("No matching row in table.", missing.Message);
+            Assert.Throws<Database.XmlValidationException>(() => Format.Create("<format name=\"demo\" design_width=\"wide\" />"));
+            var invalid = Assert.Throws<Database.XmlValidationException>(() => Function.Create("<functions />"));
+            Assert.Contains("'functions'", invalid.Message);
         }
 
         [Fact]
@@ -140,12 +132,6 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
-        public void FormatXmlWithABadSizeReportsIt()
-        {
-            Assert.Throws<Database.XmlValidationException>(() => Format.Create("<format name=\"demo\" design_width=\"wide\" />"));
-        }
-
-        [Fact]
         public void FunctionXmlRoundTripReadsItsLuaDoc()
         {
             string script = "--- Adds two numbers\n-- @param a first\n-- @param b second\n-- @return the sum\nfunction (a, b) return a + b end";
@@ -155,13 +141,6 @@ namespace Ralnevan.Tests
             Assert.Equal(new[] { "a", "b" }, again.Arguments.ConvertAll(a => a.Name).ToArray());
             Assert.Equal("the sum", again.Returns[0].Description);
             Assert.Equal(script, again.Script);
-        }
-
-        [Fact]
-        public void FunctionXmlWithoutAFunctionReportsIt()
-        {
-            var invalid = Assert.Throws<Database.XmlValidationException>(() => Function.Create("<functions />"));
-            Assert.Contains("'functions'", invalid.Message);
         }
 
         [Fact]
