@@ -135,24 +135,7 @@ namespace Ralnevan.Tests
         }
 
         [Fact]
-        public void AFittedTextBoxWithMarginsGrowsByWhatItsBottomHandleIsDraggedDown()
-        {
-            CanvasCtl canvas = Open();
-            Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
-            note.Rows = 0;
-            note.Fit = true;
-            note.Margin = new Ralnevan.Drawing.Fields.TextBox.MarginObject(10, 10, 0, 0);
-            canvas.Refresh();
-            int height = note.Size.Height;
-
-            Click(canvas, 100, 100);
-            Drag(canvas, 16 + note.Size.Width / 2, 54 + height + 3, 16 + note.Size.Width / 2, 54 + height + 33);
-
-            Assert.Equal(height + 30, note.Height);
-        }
-
-        [Fact]
-        public void AFittedTextBoxWithMarginsTakesAWidthAndHeightEqualToItsInnerOnes()
+        public void AFittedTextBoxWithMarginsIsSizedByItsOuterWidthAndHeight()
         {
             CanvasCtl canvas = Open();
             Ralnevan.Drawing.Fields.TextBox note = (Ralnevan.Drawing.Fields.TextBox)Field(canvas, "Note");
@@ -162,12 +145,17 @@ namespace Ralnevan.Tests
             note.Height = 120;
 
             Click(canvas, 100, 100);
-            canvas.SelectedFields.SetValue("Width", 200);
+            canvas.SelectedFields.SetValue("Width", 200);      // equal to the inner width and height
             canvas.SelectedFields.SetValue("Height", 100);
-
             Assert.Equal(200, note.Width);
             Assert.Equal(100, note.Height);
+
+            canvas.Refresh();
+            int height = note.Size.Height;
+            Drag(canvas, 16 + note.Size.Width / 2, 54 + height + 3, 16 + note.Size.Width / 2, 54 + height + 33);
+            Assert.Equal(height + 30, note.Height);
         }
+
         [Fact]
         public void CopyPasteCutAndDeleteGoThroughTheClipboardOneFieldALine()
         {
