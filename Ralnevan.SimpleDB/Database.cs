@@ -348,7 +348,7 @@ namespace Ralnevan.SimpleDB
 				using (StringReader schemaReader = new StringReader(xmlSchemaText))
 				{
 					XmlReader schema = XmlReader.Create(schemaReader);
-					settings.Schemas.Add((string)null, schema);
+					settings.Schemas.Add(null, schema);
 					settings.ValidationEventHandler +=new ValidationEventHandler(settings_ValidationEventHandler);
 					settings.ValidationType = ValidationType.Schema;
 					schemaReader.Close();

@@ -229,7 +229,7 @@ namespace Ralnevan.SimpleDB
 					// The 'script' attribute as an element
 					if (fieldItem.FieldProperties.Exists(Format.SCRIPT_ELEMENT))
 					{
-						x.WriteElementString(SCRIPT_ELEMENT, (string)fieldItem.FieldProperties[Format.SCRIPT_ELEMENT].Value);
+						x.WriteElementString(SCRIPT_ELEMENT, fieldItem.FieldProperties[Format.SCRIPT_ELEMENT].Value);
 					}
 
 					// </field>

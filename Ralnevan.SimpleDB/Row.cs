@@ -278,7 +278,7 @@ namespace Ralnevan.SimpleDB
     /// <returns>Return the column format string.</returns>
     public string GetColumnFormat(int index)
     {
-      return (string)_columns[index].Format;
+      return _columns[index].Format;
     }
     
     /// <summary>

@@ -226,8 +226,7 @@ namespace Ralnevan.SimpleDB
 		/// <returns>Column name</returns>
 		public string GetColumnName(int index)
 		{
-			Column column = (Column)this._columns[index];
-			return column.Name;
+			return this._columns[index].Name;
 		}
 
 		/// <summary>
@@ -237,7 +236,7 @@ namespace Ralnevan.SimpleDB
 		/// <returns>Column format</returns>
 		public string GetColumnFormat(int index)
 		{
-			return (string)this._columns[index].Format;
+			return this._columns[index].Format;
 		}
 
 		/// <summary>
@@ -349,7 +348,7 @@ namespace Ralnevan.SimpleDB
 				{
 					x.WriteStartElement("column");
 					x.WriteAttributeString("name", column.Name);
-					format = (string)column.Format;
+					format = column.Format;
 					x.WriteAttributeString("format", format);
 
 					if (column.SortNumeric)
@@ -525,7 +524,7 @@ namespace Ralnevan.SimpleDB
 							if (colNode.FirstChild != null)
 								value = colNode.FirstChild.Value;
 							
-							string format = (string)colListId[colName].Format;
+							string format = colListId[colName].Format;
 							
 							// Add column to rows
 							object dobj = null;
@@ -653,7 +652,7 @@ namespace Ralnevan.SimpleDB
 						string colName = colList[colIndex].Name;
 						string value = colNode.FirstChild == null ? null : colNode.FirstChild.Value;
 
-						string format = (string)colListId[colName].Format;
+						string format = colListId[colName].Format;
 
 						// Add column to rows
 						object dobj = ResolveDataType((Column.ColumnFormat)format, value);
