@@ -52,11 +52,9 @@ namespace Ralnevan.SimpleDB
       this._columns = parent.Columns.ToArray ();
 
       //Construct and initialize with null values
-      object value;
       foreach (Column column in _columns)
       {
-        value = null;
-        _row.Add(column.Name, value);
+        _row.Add(column.Name, null);
       }
       //Auto mark as clean
       if (IsDirty) MarkClean();

@@ -734,9 +734,7 @@ namespace Ralnevan.SimpleDB
 				// Only if 'locked' is present
 				if (dataTable.ExtendedProperties.ContainsKey("locked"))
 				{
-					bool locked = false;
-					locked = (bool)dataTable.ExtendedProperties["locked"];
-					returnTable.Locked = locked;
+					returnTable.Locked = (bool)dataTable.ExtendedProperties["locked"];
 				}
 
 				// Create rows
