@@ -356,10 +356,10 @@ namespace Ralnevan.SimpleDB
 
 				using(StringReader xmlTextReader = new StringReader(xmlText))
 				{
-					XmlReader cust = XmlReader.Create(xmlTextReader, settings);
+					XmlReader reader = XmlReader.Create(xmlTextReader, settings);
 					XmlDocument doc = new XmlDocument();
 					
-					doc.Load(cust);
+					doc.Load(reader);
 					xmlTextReader.Close();
 
 					_xmlIsValid = true;

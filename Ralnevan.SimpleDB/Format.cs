@@ -335,10 +335,10 @@ namespace Ralnevan.SimpleDB
 						Field fieldItem = new Field(name);
 
 						// Add the script element - If found
-						XmlNode fieldChildren = item.SelectSingleNode(SCRIPT_ELEMENT);
-						if (fieldChildren != null)
+						XmlNode scriptNode = item.SelectSingleNode(SCRIPT_ELEMENT);
+						if (scriptNode != null)
 						{
-							fieldItem.FieldProperties.Add(SCRIPT_ELEMENT, new FieldProperty(SCRIPT_ELEMENT, fieldChildren.InnerText));
+							fieldItem.FieldProperties.Add(SCRIPT_ELEMENT, new FieldProperty(SCRIPT_ELEMENT, scriptNode.InnerText));
 						}
 
 						// All other attribute names and values

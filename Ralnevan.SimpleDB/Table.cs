@@ -741,20 +741,20 @@ namespace Ralnevan.SimpleDB
 				List<Row> rows = new List<Row>();
 				int rowCount = 0;
 				Row row;
-				foreach(DataRow dchild in dataTable.Rows)
+				foreach(DataRow dataRow in dataTable.Rows)
 				{
-					if ((dchild.RowState != DataRowState.Deleted) && (dchild.RowState != DataRowState.Detached))
+					if ((dataRow.RowState != DataRowState.Deleted) && (dataRow.RowState != DataRowState.Detached))
 					{
 						Dictionary<string, object> colDict = new Dictionary<string, object>();
 						foreach (DataColumn dc in dataTable.Columns)
 						{
-							if (dchild[dc] is System.DBNull)
+							if (dataRow[dc] is System.DBNull)
 							{
 								colDict.Add(dc.Caption, null);
 							}
 							else
 							{
-								colDict.Add(dc.Caption, dchild[dc]);
+								colDict.Add(dc.Caption, dataRow[dc]);
 							}
 						}
 						row = new Row(returnTable, (rowCount++), colDict);
