@@ -498,7 +498,7 @@ namespace Ralnevan.SimpleDB
 
 			#endregion
 
-			#region Darewise operators
+			#region Conversion operators
 
 			public static explicit operator ColumnFormat (string formatStr)
 			{
