@@ -348,7 +348,7 @@ namespace Ralnevan.SimpleDB
 				using (StringReader schemaReader = new StringReader(xmlSchemaText))
 				{
 					XmlReader schema = XmlReader.Create(schemaReader);
-					settings.Schemas.Add((string)null, schema);
+					settings.Schemas.Add(null, schema);
 					settings.ValidationEventHandler +=new ValidationEventHandler(settings_ValidationEventHandler);
 					settings.ValidationType = ValidationType.Schema;
 					schemaReader.Close();
@@ -356,10 +356,10 @@ namespace Ralnevan.SimpleDB
 
 				using(StringReader xmlTextReader = new StringReader(xmlText))
 				{
-					XmlReader cust = XmlReader.Create(xmlTextReader, settings);
+					XmlReader reader = XmlReader.Create(xmlTextReader, settings);
 					XmlDocument doc = new XmlDocument();
 					
-					doc.Load(cust);
+					doc.Load(reader);
 					xmlTextReader.Close();
 
 					_xmlIsValid = true;
