@@ -1,4 +1,4 @@
-// Stands in for the printer's render engine, the IRenderEngine (part 005) that the label designer's host
+// Stands in for the printer's render engine, the IRenderEngine that the label designer's host
 // hands to CanvasCtl; the real one belongs to the printer host, which is not in the tree. It draws one
 // field from its FieldPropertyList (keys are the field's XML property names, case-insensitive) black on
 // white with GDI+: text, text boxes, shape outlines, the image file, and for barcodes a plain bar or cell
