@@ -192,8 +192,7 @@ namespace Ralnevan.Data {
             aept.Columns.AddRange(cols.ToArray());
             aept.BeginLoadData();
             foreach (Row r in tbl.Rows) {
-                object[] foo = r.GetItemArray();
-                aept.Rows.Add(foo);
+                aept.Rows.Add(r.GetItemArray());
             }
             aept.EndLoadData();
             aept.LoggingEnabled = true;
