@@ -631,10 +631,10 @@ namespace Ralnevan.Data {
                 if (matchesDisplayColumn) {
                     e.Paint(e.CellBounds, DataGridViewPaintParts.All & ~DataGridViewPaintParts.ContentForeground);
 
-                    Font y = new Font(this.Font, FontStyle.Bold);
-                    SizeF textSize = e.Graphics.MeasureString(Columns[e.ColumnIndex].HeaderText, y);
+                    Font boldFont = new Font(this.Font, FontStyle.Bold);
+                    SizeF textSize = e.Graphics.MeasureString(Columns[e.ColumnIndex].HeaderText, boldFont);
                     float fYCoord = e.CellBounds.Height / 2 - textSize.Height / 2;
-                    e.Graphics.DrawString(Columns[e.ColumnIndex].HeaderText, y, new SolidBrush(Color.Black), e.CellBounds.X + 2, fYCoord + 2);
+                    e.Graphics.DrawString(Columns[e.ColumnIndex].HeaderText, boldFont, new SolidBrush(Color.Black), e.CellBounds.X + 2, fYCoord + 2);
 
                     e.Handled = true;
                 }
@@ -1061,7 +1061,7 @@ namespace Ralnevan.Data {
 
                     _SourceTable.CaseSensitive = oldCaseSensitivity;
                 }
-                catch (EvaluateException eex) {
+                catch (EvaluateException) {
                     _SourceTable.CaseSensitive = oldCaseSensitivity;
                     continue;
                 }
