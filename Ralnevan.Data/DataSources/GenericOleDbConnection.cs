@@ -220,8 +220,7 @@ namespace Ralnevan.Data.DataSources
 		/// <returns>A filled datatable with the returned results</returns>
 		public DataTable GetData()
 		{          
-			string selectCommand = this.SelectCommand;
-			return GetData(selectCommand, this.TableName);
+			return GetData(this.SelectCommand, this.TableName);
 		}
 
         /// <summary>
@@ -277,8 +276,7 @@ namespace Ralnevan.Data.DataSources
 			using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
 			{
-	            GenericOleDbConnection csv = s.Deserialize(reader)as GenericOleDbConnection;
-	            return csv;
+	            return s.Deserialize(reader) as GenericOleDbConnection;
 			}
 		}
 	}
