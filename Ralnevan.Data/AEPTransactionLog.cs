@@ -491,8 +491,6 @@ namespace Ralnevan.Data
             if (!_doLog || e.Row.RowState == DataRowState.Detached)
                 return;
 
-            int rowHandle = _sourceTable.Rows.IndexOf(e.Row);
-
             int columnIndex = _sourceTable.Columns.IndexOf(e.Column);
             List<TransactionRecord.ChangedFieldData> fields = new List<TransactionRecord.ChangedFieldData>();
             fields.Add(TransactionRecord.ChangedFieldData.Create(e.Column.Table.Columns.IndexOf(e.Column), e.Row, e.Row[columnIndex], e.ProposedValue));
