@@ -275,7 +275,7 @@ namespace Ralnevan.Data.DataSources
  
                         start1 = cells[2, i];
                         end1 = cells[rows + 1, i];
-                        Range cell1 = ((_Worksheet)worksheet).get_Range(start1, end1);
+                        Range cell1 = worksheet.get_Range(start1, end1);
                         Marshal.FinalReleaseComObject(start1);
                         Marshal.FinalReleaseComObject(end1);
                         start1 = null;
@@ -291,7 +291,7 @@ namespace Ralnevan.Data.DataSources
                 Object vstart = cells[2, 1];
                 Object vend = cells[rows + 1, table.Columns.Count];
                 Range writeRange = null;
-                writeRange = ((_Worksheet)worksheet).get_Range(vstart, vend);
+                writeRange = worksheet.get_Range(vstart, vend);
                 Marshal.ReleaseComObject(vstart);
                 Marshal.ReleaseComObject(vend);
                 vstart = null;
@@ -308,7 +308,7 @@ namespace Ralnevan.Data.DataSources
                     Object end3 = null;
                     start3 = cells[2, j];
                     end3 = cells[rows + 1, j];
-                    Range entireRange = ((_Worksheet)worksheet).get_Range(start3, end3);
+                    Range entireRange = worksheet.get_Range(start3, end3);
                     Marshal.FinalReleaseComObject(start3);
                     start3 = null;
                     Marshal.FinalReleaseComObject(end3);
