@@ -151,7 +151,7 @@ namespace Ralnevan.Data.DataSources
                     insertSql += string.Format("[{0}],", dc.ColumnName);
                     string dataType;
 
-                    switch (dc.DataType.Name.ToString().ToLower())
+                    switch (dc.DataType.Name.ToLower())
                     {
                         case "string":
                             dataType = "TEXT";
