@@ -1103,16 +1103,16 @@ namespace Ralnevan.Data {
         public void FindNext() {
         //==================
             if (_dictFoundObjects != null && _dictFoundObjects.Count > 0) {
-                Dictionary<DataRow, List<DataColumn>>.Enumerator _matchEnumerator = _dictFoundObjects.GetEnumerator();
+                Dictionary<DataRow, List<DataColumn>>.Enumerator matchEnumerator = _dictFoundObjects.GetEnumerator();
                 if (_findRowOffset >= _dictFoundObjects.Count) {
                     _findRowOffset = 0;
                 }
 
                 for (int i = -1; i < _findRowOffset; i++) {
-                    _matchEnumerator.MoveNext();
+                    matchEnumerator.MoveNext();
                 }
 
-                List<DataColumn> dataColumns = _matchEnumerator.Current.Value;
+                List<DataColumn> dataColumns = matchEnumerator.Current.Value;
 
                 if (dataColumns == null) {
                     return;
@@ -1125,7 +1125,7 @@ namespace Ralnevan.Data {
                     return;
                 }
 
-                DataRow dataRow = _matchEnumerator.Current.Key;
+                DataRow dataRow = matchEnumerator.Current.Key;
 
                 if (dataRow != null) {
                     for (int i = 0; i < _SourceTable.Rows.Count; i++) {

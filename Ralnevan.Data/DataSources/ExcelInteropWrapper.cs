@@ -241,8 +241,8 @@ namespace Ralnevan.Data.DataSources
                         Object end1 = null;
                         /*** check if the column value is overwrites excel settings to format number formats***/
                         Styles styles = newWorkbook.Styles;
-                        Microsoft.Office.Interop.Excel.Style _cellStyle;
-                        _cellStyle = styles.Add("Style" + i, Missing.Value);
+                        Microsoft.Office.Interop.Excel.Style cellStyle;
+                        cellStyle = styles.Add("Style" + i, Missing.Value);
                         Marshal.ReleaseComObject(styles);
                         styles = null;
 
@@ -254,23 +254,23 @@ namespace Ralnevan.Data.DataSources
                             case "float":
                             case "double":
                             case "decimal":
-                                _cellStyle.NumberFormat = "@";
+                                cellStyle.NumberFormat = "@";
                                 break;
 
                             default:
                                 // if column has long texts or general settings then restore general settings
                                 if (hasLongTexts[c])
                                 {
-                                    _cellStyle.NumberFormat = "General";
+                                    cellStyle.NumberFormat = "General";
                                 }
                                 else
                                 {
-                                    _cellStyle.NumberFormat = "@";
+                                    cellStyle.NumberFormat = "@";
                                 }
                                 break;
                         }
-                        Marshal.ReleaseComObject(_cellStyle);
-                        _cellStyle = null;
+                        Marshal.ReleaseComObject(cellStyle);
+                        cellStyle = null;
  
  
                         start1 = cells[2, i];
