@@ -631,10 +631,10 @@ namespace Ralnevan.Data {
                 if (matchesDisplayColumn) {
                     e.Paint(e.CellBounds, DataGridViewPaintParts.All & ~DataGridViewPaintParts.ContentForeground);
 
-                    Font y = new Font(this.Font, FontStyle.Bold);
-                    SizeF textSize = e.Graphics.MeasureString(Columns[e.ColumnIndex].HeaderText, y);
+                    Font boldFont = new Font(this.Font, FontStyle.Bold);
+                    SizeF textSize = e.Graphics.MeasureString(Columns[e.ColumnIndex].HeaderText, boldFont);
                     float fYCoord = e.CellBounds.Height / 2 - textSize.Height / 2;
-                    e.Graphics.DrawString(Columns[e.ColumnIndex].HeaderText, y, new SolidBrush(Color.Black), e.CellBounds.X + 2, fYCoord + 2);
+                    e.Graphics.DrawString(Columns[e.ColumnIndex].HeaderText, boldFont, new SolidBrush(Color.Black), e.CellBounds.X + 2, fYCoord + 2);
 
                     e.Handled = true;
                 }
@@ -1061,7 +1061,7 @@ namespace Ralnevan.Data {
 
                     _SourceTable.CaseSensitive = oldCaseSensitivity;
                 }
-                catch (EvaluateException eex) {
+                catch (EvaluateException) {
                     _SourceTable.CaseSensitive = oldCaseSensitivity;
                     continue;
                 }
@@ -1103,16 +1103,16 @@ namespace Ralnevan.Data {
         public void FindNext() {
         //==================
             if (_dictFoundObjects != null && _dictFoundObjects.Count > 0) {
-                Dictionary<DataRow, List<DataColumn>>.Enumerator _matchEnumerator = _dictFoundObjects.GetEnumerator();
+                Dictionary<DataRow, List<DataColumn>>.Enumerator matchEnumerator = _dictFoundObjects.GetEnumerator();
                 if (_findRowOffset >= _dictFoundObjects.Count) {
                     _findRowOffset = 0;
                 }
 
                 for (int i = -1; i < _findRowOffset; i++) {
-                    _matchEnumerator.MoveNext();
+                    matchEnumerator.MoveNext();
                 }
 
-                List<DataColumn> dataColumns = _matchEnumerator.Current.Value;
+                List<DataColumn> dataColumns = matchEnumerator.Current.Value;
 
                 if (dataColumns == null) {
                     return;
@@ -1125,7 +1125,7 @@ namespace Ralnevan.Data {
                     return;
                 }
 
-                DataRow dataRow = _matchEnumerator.Current.Key;
+                DataRow dataRow = matchEnumerator.Current.Key;
 
                 if (dataRow != null) {
                     for (int i = 0; i < _SourceTable.Rows.Count; i++) {
