@@ -263,7 +263,7 @@ namespace Ralnevan.Drawing.Fields
 		int IBoxXmlProperties.Thickness
 		{
 			get { return (int) _lineThickness; }
-			set { _lineThickness = (float) value; }
+			set { _lineThickness = value; }
 		}		
 		#endregion
 	}

@@ -224,7 +224,7 @@ namespace Ralnevan.Drawing.Fields
         int IEanUpcBooklandFieldXmlProperties.Height
         {
             get { return (int)_height; }
-            set { _height = (float)value; }
+            set { _height = value; }
         }
 
         [XmlNameMapping("narrowWidth", 2)]

@@ -119,7 +119,7 @@ namespace Ralnevan.Drawing.Fields
         int IBarcodeXmlProperties.Dir
         {
             get { return (int)_direction; }
-            set { _direction = (int)value; }
+            set { _direction = value; }
         }
 
         [XmlNameMapping("anchor", "TOP_LEFT")]

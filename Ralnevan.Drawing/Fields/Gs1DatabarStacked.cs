@@ -161,7 +161,7 @@ namespace Ralnevan.Drawing.Fields
             }
             set
             {
-                _direction = (float)value;
+                _direction = value;
             }
         }
 

@@ -221,8 +221,8 @@ namespace Ralnevan.Drawing.Imaging
 			// For a bitmap, must be rounded to DWORD boundary.  
 			// For a 1bpp DIB, each byte has 8 pixels, so one DWORD is 32 bits=32 pixels.
 			dbmi_copy.biSizeImage = (uint) ( ((w + 7) & 0xFFFFFFF8) * h / 8);
-			dbmi_copy.biXPelsPerMeter = (int) 1000000;
-			dbmi_copy.biYPelsPerMeter = (int) 1000000;
+			dbmi_copy.biXPelsPerMeter = 1000000;
+			dbmi_copy.biYPelsPerMeter = 1000000;
 			uint ncols = (uint) 1 << bpp;
 			dbmi_copy.biClrUsed = ncols;
 			dbmi_copy.biClrImportant = ncols;
