@@ -64,8 +64,7 @@ namespace Ralnevan.Drawing
                     }
                     else
                     {
-                        float result = float.Parse((string)value);
-                        return result;
+                        return float.Parse((string)value);
                     }
 
                 }

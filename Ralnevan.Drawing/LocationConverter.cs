@@ -55,9 +55,7 @@ namespace Ralnevan.Drawing
 					string[] xy = ((string)value).Split(';');
 					float x = float.Parse(xy[0]);
 					float y = float.Parse(xy[1]);
-					PointF p = new PointF(x, y);
-					
-					return p; 
+					return new PointF(x, y);
 				}
 				catch 
 				{

@@ -32,8 +32,7 @@ namespace Ralnevan.Drawing
         {
             if (destinationType == typeof(string) && value != null)
             {
-                string sources = BarcodeBase.Symbologies[value.ToString()];
-                return sources;        
+                return BarcodeBase.Symbologies[value.ToString()];
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
@@ -57,8 +56,7 @@ namespace Ralnevan.Drawing
             {
                 try
                 {
-                    string shortFormatter = BarcodeBase.GetBarcodeXmlName((string)value);
-                    return shortFormatter;
+                    return BarcodeBase.GetBarcodeXmlName((string)value);
                 }
                 catch
                 {
@@ -94,8 +92,7 @@ namespace Ralnevan.Drawing
             }
             
             // Convert to StandardValueCollection
-            TypeConverter.StandardValuesCollection result = new TypeConverter.StandardValuesCollection(source.ToArray());
-            return result;
+            return new TypeConverter.StandardValuesCollection(source.ToArray());
         }
 
         public override bool GetStandardValuesSupported(ITypeDescriptorContext context)

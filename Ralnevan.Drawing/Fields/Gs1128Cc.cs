@@ -150,8 +150,7 @@ namespace Ralnevan.Drawing.Fields
         {
             get
             {
-                string ret = TranslateAnchor(_anchorStyle);
-                return ret;
+                return TranslateAnchor(_anchorStyle);
             }
             set
             {

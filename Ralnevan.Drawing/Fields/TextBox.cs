@@ -521,8 +521,7 @@ namespace Ralnevan.Drawing.Fields
         [XmlNameMapping("anchor", "TOP_LEFT")]
         string ITextBoxXmlProperties.Anchor {
             get {
-                string ret = TranslateAnchor(_anchorStyle);
-                return ret;
+                return TranslateAnchor(_anchorStyle);
             }
             set {
                 _anchorStyle=TranslateAnchor(value);
@@ -676,8 +675,7 @@ namespace Ralnevan.Drawing.Fields
         [XmlNameMapping("align", "TOP_LEFT")]
         string ITextBoxXmlProperties.Align {
             get {
-                string ret = TranslateAnchor(_align);
-                return ret;
+                return TranslateAnchor(_align);
             }
             set {
                 _align=TranslateAnchor(value);

@@ -144,9 +144,7 @@ namespace Ralnevan.Drawing.Imaging
 			int w1 = Right - Left;
 			int h1 = Bottom - Top;
 			Rectangle rc = new Rectangle(x1,y1,w1,h1);
-			Bitmap temp = bmp.Clone(rc,bmp.PixelFormat);
-
-			return temp;
+			return bmp.Clone(rc,bmp.PixelFormat);
 		}
 
 		public static int PixelDepth(PixelFormat format)
