@@ -9,7 +9,7 @@ namespace Ralnevan.Drawing.Localization
         private string _key;
         private bool _isLocalized = false;
         private object _locValue;
-        private bool _isLocalized2 = false;
+        private bool _isTextLocalized = false;
         private string _text = "Default value is {0}.";
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Ralnevan.Drawing.Localization
 
         public string GetComment()
         {
-            if (!_isLocalized2)
+            if (!_isTextLocalized)
             {
                 _text = Localization.GetLocalizedString(String.Format("{0}.text", this.GetType().Name), _text);
             }
