@@ -136,19 +136,19 @@ namespace Ralnevan.Drawing.Imaging
 		/// <param name="trimBitmaps">Crop both bitmaps tight before comparing</param>
 		private CompareResult Compare(Bitmap b1, Bitmap b2, bool trimBitmaps)
 		{
-			Bitmap _bitmap1 = b1;
-			Bitmap _bitmap2 = b2;
+			Bitmap bitmap1 = b1;
+			Bitmap bitmap2 = b2;
 
 			if (trimBitmaps)
 			{
-				_bitmap1 = BitmapUtil.CropTight(b1);
-				_bitmap2 = BitmapUtil.CropTight(b2);
+				bitmap1 = BitmapUtil.CropTight(b1);
+				bitmap2 = BitmapUtil.CropTight(b2);
 			}
 			// Default the result
 			CompareResult result = CompareResult.CompareOk;
 
 			// Test to make sure that we are really comparing the same size bitmaps
-			if (_bitmap1.Size != _bitmap2.Size)
+			if (bitmap1.Size != bitmap2.Size)
 			{
 				result = CompareResult.SizeMismatch;
 			}
@@ -157,9 +157,9 @@ namespace Ralnevan.Drawing.Imaging
 				ImageConverter converter = new ImageConverter();
 
 				byte[] bitmapBytes1 = new Byte[1];
-				bitmapBytes1 = (byte[])converter.ConvertTo(_bitmap1, bitmapBytes1.GetType());
+				bitmapBytes1 = (byte[])converter.ConvertTo(bitmap1, bitmapBytes1.GetType());
 				byte[] bitmapBytes2 = new Byte[1];
-				bitmapBytes2 = (byte[])converter.ConvertTo(_bitmap2, bitmapBytes2.GetType());
+				bitmapBytes2 = (byte[])converter.ConvertTo(bitmap2, bitmapBytes2.GetType());
 
 				System.Security.Cryptography.SHA256Managed sha = new System.Security.Cryptography.SHA256Managed();
 				byte[] hash1 = sha.ComputeHash(bitmapBytes1);
