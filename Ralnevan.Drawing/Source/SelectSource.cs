@@ -17,7 +17,7 @@ namespace Ralnevan.Drawing.Source
             this._source = "select";
         }
 
-        [BindableBase.PropertySortOrder(0x1e), DisplayName("Prompt"), XmlNameMapping("prompt", "")]
+        [BindableBase.PropertySortOrder(30), DisplayName("Prompt"), XmlNameMapping("prompt", "")]
         public string Prompt
         {
             get
@@ -34,7 +34,7 @@ namespace Ralnevan.Drawing.Source
             }
         }
 
-        [BindableBase.PropertySortOrder(0x1f), XmlNameMapping("list", ""), DisplayName("List")]
+        [BindableBase.PropertySortOrder(31), XmlNameMapping("list", ""), DisplayName("List")]
         public string List
         {
             get
@@ -51,7 +51,7 @@ namespace Ralnevan.Drawing.Source
             }
         }
 
-        [XmlNameMapping("index", 1), DisplayName("Index"), BindableBase.PropertySortOrder(0x20)]
+        [XmlNameMapping("index", 1), DisplayName("Index"), BindableBase.PropertySortOrder(32)]
         public int Index
         {
             get
