@@ -25,7 +25,7 @@ namespace Ralnevan.Drawing.Fields
             }
         }
 
-        #region "XanderForm Barcode Settings dialog supporting properties"
+        #region "Barcode Settings dialog supporting properties"
 
         /// <summary>
         /// Barcode symbology identifier
