@@ -409,7 +409,7 @@ namespace Ralnevan.Drawing.Base
         /// <param name="dc"></param>
         protected void Draw(Graphics dc)
         {
-            GraphicsContainer sFont = dc.BeginContainer();
+            GraphicsContainer container = dc.BeginContainer();
             try
             {
                 _preRects = _curRects;
@@ -452,8 +452,8 @@ namespace Ralnevan.Drawing.Base
                 }
                 catch (Exception ex)
                 {
-                    dc.EndContainer(sFont);
-                    sFont = null;
+                    dc.EndContainer(container);
+                    container = null;
 
                     if (ex is ResolverException)
                     {
@@ -472,13 +472,13 @@ namespace Ralnevan.Drawing.Base
             }
             finally
             {
-                if (sFont != null)
+                if (container != null)
                 {
-                    dc.EndContainer(sFont);
+                    dc.EndContainer(container);
                 }
             }
 
-            sFont = dc.BeginContainer();
+            container = dc.BeginContainer();
             try
             {
                 if (!FieldRect.IsEmpty)
@@ -503,7 +503,7 @@ namespace Ralnevan.Drawing.Base
             }
             finally
             {
-                dc.EndContainer(sFont);
+                dc.EndContainer(container);
             }
 
         }
@@ -517,7 +517,7 @@ namespace Ralnevan.Drawing.Base
         {
             _bitmap = null;
             this._size = new Size(Math.Max(_lastSize.Width, 32), Math.Max(_lastSize.Height, 32));
-            GraphicsContainer sFont = dc.BeginContainer();
+            GraphicsContainer container = dc.BeginContainer();
             Matrix myMatrix = new Matrix();
 
 
@@ -534,14 +534,13 @@ namespace Ralnevan.Drawing.Base
             Rectangle rc = new Rectangle(_location, _size);
             dc.FillRectangle(new SolidBrush(Color.FromArgb(20, Color.Red)), rc);
 
-            Point point = rc.Location;
             string errMsg = string.Format("{0}", exc.Message, exc.Source);
             if (errMsg == "EPARAM")
             {
                 errMsg = StringResources.Error_InvalidValue;
             }
             dc.DrawString(errMsg, new Font("Arial", 8), new SolidBrush(Color.Red), rc);
-            dc.EndContainer(sFont);
+            dc.EndContainer(container);
         }
 
 
@@ -697,7 +696,7 @@ namespace Ralnevan.Drawing.Base
         /// <param name="dc">Graphics device for the bounding area.</param>
         public virtual void DrawSolidBoundingRect(Graphics dc)
         {
-            GraphicsContainer sFont = dc.BeginContainer();
+            GraphicsContainer container = dc.BeginContainer();
             try
             {
                 if (!FieldRect.IsEmpty)
@@ -731,12 +730,12 @@ namespace Ralnevan.Drawing.Base
                 finally
                 {
                     if (outlinePen != null)
-                        ((IDisposable)outlinePen).Dispose();
+                        outlinePen.Dispose();
                 }
             }
             finally
             {
-                dc.EndContainer(sFont);
+                dc.EndContainer(container);
             }
         }
 
@@ -769,8 +768,7 @@ namespace Ralnevan.Drawing.Base
         protected virtual Point GetAnchorCrossDrawPoint()
         {
             Point offset = this.GetAnchorOffset();
-            Point drawPoint = new Point(_location.X - offset.X, _location.Y - offset.Y);
-            return drawPoint;
+            return new Point(_location.X - offset.X, _location.Y - offset.Y);
         }
 
         /// <summary>
@@ -809,8 +807,7 @@ namespace Ralnevan.Drawing.Base
         {
             get
             {
-                Rectangle r = new Rectangle(_location.X, _location.Y, _size.Width, _size.Height);
-                return r;
+                return new Rectangle(_location.X, _location.Y, _size.Width, _size.Height);
             }
         }
 
@@ -998,7 +995,7 @@ namespace Ralnevan.Drawing.Base
                 ydelta *= 2.0F;
 
             bool updateX = false, updateY = false;
-            bool keepAspect = false, aspectH = false, aspectW = false, aspectWH = false;
+            bool aspectH = false, aspectW = false, aspectWH = false;
 
             switch (handle)
             {
@@ -1522,11 +1519,6 @@ namespace Ralnevan.Drawing.Base
         /// <param name="rect">Rectangle for clipping.</param>
         public void DrawImage(Graphics g, Bitmap bmp, Rectangle rect)
         {
-            string myType = this.GetType().Name;
-            string myRot = _direction.ToString();
-            string myAnchor = _anchorStyle.ToString();
-            string mySize = _size.ToString();
-
             GraphicsContainer state = g.BeginContainer();
             try
             {
@@ -2037,7 +2029,7 @@ namespace Ralnevan.Drawing.Base
                     {
                         if (_xml2propertyMapping.ContainsKey(kvp.Key))
                         {
-                            PropertyInfo pi = (PropertyInfo)_xml2propertyMapping[kvp.Key];
+                            PropertyInfo pi = _xml2propertyMapping[kvp.Key];
                             if (pi.CanWrite)
                             {
                                 pi.SetValue(field, Convert.ChangeType(kvp.Value, pi.PropertyType), null);
