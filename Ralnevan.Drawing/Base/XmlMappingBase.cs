@@ -204,7 +204,7 @@ namespace Ralnevan.Drawing.Base
 
       try
       {
-        var xPropertyNameToInfoTable = new Dictionary<string, object> ();
+        var xDefaultValueTable = new Dictionary<string, object> ();
         //all the properties in xml file
         var xPropertyInfoTable = new Hashtable ();
 
@@ -220,10 +220,10 @@ namespace Ralnevan.Drawing.Base
           {
             switch (attribute)
             {
-              case XmlNameMappingAttribute attribute1:
+              case XmlNameMappingAttribute mappingAttribute:
                 {
-                  xPropertyInfoTable.Add (attribute1.XmlAttributeName, propertyInfo);
-                  xPropertyNameToInfoTable.Add (attribute1.XmlAttributeName, attribute1.DefaultValue);
+                  xPropertyInfoTable.Add (mappingAttribute.XmlAttributeName, propertyInfo);
+                  xDefaultValueTable.Add (mappingAttribute.XmlAttributeName, mappingAttribute.DefaultValue);
                   break;
                 }
 
@@ -346,7 +346,7 @@ namespace Ralnevan.Drawing.Base
             {
               string name = entry.Key.ToString ();
               var propInfo = (PropertyInfo)entry.Value;
-              var defaultValue = xPropertyNameToInfoTable[name];
+              var defaultValue = xDefaultValueTable[name];
 
               if (defaultValue == null)
               {
@@ -587,7 +587,7 @@ namespace Ralnevan.Drawing.Base
 
       XmlTextWriter tx = new XmlTextWriter (swStringWriter);
 
-      this.WriteXmlResolved ((FieldBase)(object)this, tx);
+      this.WriteXmlResolved ((FieldBase)this, tx);
 
       string ret = swStringWriter.ToString ();
 
