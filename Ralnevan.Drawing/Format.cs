@@ -124,11 +124,11 @@ namespace Ralnevan.Drawing
                 XmlDocument document = new XmlDocument();
                 document.XmlResolver = null;
                 document.LoadXml(xmlFormat);
-                XmlNodeList formatNodes = document.SelectNodes("format");
+                XmlNodeList formatNodes = document.SelectNodes(FORMAT_ELEMENT);
                 if (formatNodes.Count > 0)
                 {
                     XmlNode parent = formatNodes[0];
-                    XmlNode item = parent.Attributes.GetNamedItem("name");
+                    XmlNode item = parent.Attributes.GetNamedItem(FORMAT_NAME_ATTR);
                     string name = string.Empty;
                     if (item != null)
                     {
@@ -137,12 +137,12 @@ namespace Ralnevan.Drawing
                     format = new Format(name) {
                         RaiseListChangedEvents = false
                     };
-                    item = parent.Attributes.GetNamedItem("table");
+                    item = parent.Attributes.GetNamedItem(FORMAT_TABLE_ATTR);
                     if (item != null)
                     {
                         format._table = item.Value;
                     }
-                    item = parent.Attributes.GetNamedItem("selectable");
+                    item = parent.Attributes.GetNamedItem(FORMAT_SELECTABLE_ATTR);
                     if (item != null)
                     {
                         format._selectable = item.Value.ToLower().Equals(bool.TrueString.ToLower());
@@ -155,7 +155,7 @@ namespace Ralnevan.Drawing
                         format._locked = locked;
                     }
                     int width = 0;
-                    item = parent.Attributes.GetNamedItem("design_width");
+                    item = parent.Attributes.GetNamedItem(FORMAT_DESIGNWIDTH_ATTR);
                     if (item != null)
                     {
                         width = int.Parse(item.Value);
@@ -165,7 +165,7 @@ namespace Ralnevan.Drawing
                         format._design_width = width;
                     }
                     int height = 0;
-                    item = parent.Attributes.GetNamedItem("design_height");
+                    item = parent.Attributes.GetNamedItem(FORMAT_DESIGNHEIGHT_ATTR);
                     if (item != null)
                     {
                         height = int.Parse(item.Value);
@@ -174,7 +174,7 @@ namespace Ralnevan.Drawing
                     {
                         format._design_height = height;
                     }
-                    XmlNodeList fieldNodes = parent.SelectNodes("field");
+                    XmlNodeList fieldNodes = parent.SelectNodes(FIELD_ELEMENT);
                     foreach (XmlNode fieldNode in fieldNodes)
                     {
                         try
@@ -509,7 +509,7 @@ namespace Ralnevan.Drawing
 
         public static string[] GetSchemaReservedWords()
         {
-            return new string[] { "name", "table", "selectable", "design_width", "design_height", "timestamp" };
+            return new string[] { FORMAT_NAME_ATTR, FORMAT_TABLE_ATTR, FORMAT_SELECTABLE_ATTR, FORMAT_DESIGNWIDTH_ATTR, FORMAT_DESIGNHEIGHT_ATTR, "timestamp" };
         }
 
         internal bool PushUpdates(Hashtable values)
@@ -748,26 +748,26 @@ namespace Ralnevan.Drawing
             x.Formatting = Formatting.Indented;
             try
             {
-                x.WriteStartElement("format");
+                x.WriteStartElement(FORMAT_ELEMENT);
                 if ((this._name != null) && !(this._name == string.Empty))
                 {
-                    x.WriteAttributeString("name", this._name);
+                    x.WriteAttributeString(FORMAT_NAME_ATTR, this._name);
                 }
                 if ((this._table != null) && !(this._table == string.Empty))
                 {
-                    x.WriteAttributeString("table", this._table);
+                    x.WriteAttributeString(FORMAT_TABLE_ATTR, this._table);
                 }
                 if (!this._selectable)
                 {
-                    x.WriteAttributeString("selectable", this._selectable.ToString().ToLower());
+                    x.WriteAttributeString(FORMAT_SELECTABLE_ATTR, this._selectable.ToString().ToLower());
                 }
                 if (this._design_width != 0)
                 {
-                    x.WriteAttributeString("design_width", this._design_width.ToString());
+                    x.WriteAttributeString(FORMAT_DESIGNWIDTH_ATTR, this._design_width.ToString());
                 }
                 if (this._design_height != 0)
                 {
-                    x.WriteAttributeString("design_height", this._design_height.ToString());
+                    x.WriteAttributeString(FORMAT_DESIGNHEIGHT_ATTR, this._design_height.ToString());
                 }
                 if (this.Locked)
                 {
@@ -818,15 +818,15 @@ namespace Ralnevan.Drawing
             x.Formatting = Formatting.Indented;
             try
             {
-                x.WriteStartElement("format");
-                x.WriteAttributeString("name", "direct print");
+                x.WriteStartElement(FORMAT_ELEMENT);
+                x.WriteAttributeString(FORMAT_NAME_ATTR, "direct print");
                 if (this.DesignWidth > 0)
                 {
-                    x.WriteAttributeString("design_width", this.DesignWidth.ToString());
+                    x.WriteAttributeString(FORMAT_DESIGNWIDTH_ATTR, this.DesignWidth.ToString());
                 }
                 if (this.DesignHeight > 0)
                 {
-                    x.WriteAttributeString("design_height", this.DesignHeight.ToString());
+                    x.WriteAttributeString(FORMAT_DESIGNHEIGHT_ATTR, this.DesignHeight.ToString());
                 }
                 foreach (IField field in this.Fields)
                 {
