@@ -514,7 +514,7 @@ namespace Ralnevan.Drawing
 
         internal bool PushUpdates(Hashtable values)
         {
-            bool flag = false;
+            bool pushed = false;
              
             foreach (IField field in this.Fields)
             {
@@ -528,7 +528,7 @@ namespace Ralnevan.Drawing
                         source.Source.PushText(new object[] { 
                         (message[0] == null) ? "" : message[0].ToString(), (subValues[0] == null) ? "" : subValues[0].ToString(), (subValues[1] == null) ? "" : subValues[1].ToString(), (subValues[2] == null) ? "" : subValues[2].ToString(), (subValues[3] == null) ? "" : subValues[3].ToString(), (subValues[4] == null) ? "" : subValues[4].ToString()
                      });
-                        flag = true;
+                        pushed = true;
                     }
                     FieldBase fieldBase = field as FieldBase;
                     if (fieldBase.RuntimeOverrides == null)
@@ -552,7 +552,7 @@ namespace Ralnevan.Drawing
                     }
                 }
             }
-            return flag;
+            return pushed;
         }
 
         protected void PropertyHasChanged()
