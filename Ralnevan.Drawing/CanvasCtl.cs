@@ -69,7 +69,7 @@ namespace Ralnevan.Drawing
         private List<Point> _alignLines = new List<Point>();
         private List<Point> _anchorAlignLines = new List<Point>();
         private List<Rectangle> _alignRectangles = new List<Rectangle>();
-        private Bitmap _cash = new Bitmap(1, 1);
+        private Bitmap _drawingAreaCache = new Bitmap(1, 1);
         private enumHandleID _currentSizingHandleID = enumHandleID.Empty;
         private bool _isUndoing;
         private bool _isRedoing;
@@ -2184,13 +2184,13 @@ namespace Ralnevan.Drawing
 
         private Bitmap CreateOriginalBitmapDrawingArea(int width, int height, Color backgroudColor)
         {
-            if (_cash.Width == width && _cash.Height == height)
-                return _cash;
+            if (_drawingAreaCache.Width == width && _drawingAreaCache.Height == height)
+                return _drawingAreaCache;
             Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             Graphics resultGraphics = Graphics.FromImage(bitmap);
             using (SolidBrush fillBrush = new SolidBrush(backgroudColor))resultGraphics.Clear(fillBrush.Color);
             resultGraphics.Dispose();
-            _cash = bitmap;
+            _drawingAreaCache = bitmap;
             return bitmap;
         }
 
@@ -3036,10 +3036,10 @@ namespace Ralnevan.Drawing
                 {
                     if (fb is Ralnevan.Drawing.Fields.Text || fb is Ralnevan.Drawing.Fields.TextBox)
                     {
-                        FontBase fBmp = fb is Ralnevan.Drawing.Fields.Text ? ((Ralnevan.Drawing.Fields.Text)fb).Font : ((Ralnevan.Drawing.Fields.TextBox)fb).Font;
-                        if (fBmp is FontScaleable)
+                        FontBase font = fb is Ralnevan.Drawing.Fields.Text ? ((Ralnevan.Drawing.Fields.Text)fb).Font : ((Ralnevan.Drawing.Fields.TextBox)fb).Font;
+                        if (font is FontScaleable)
                         {
-                            string fontname = fBmp.Name;
+                            string fontname = font.Name;
                             if(lst.Contains(fontname) == false)
                                 lst.Add(fontname);
                         }
