@@ -982,7 +982,7 @@ namespace Ralnevan.Drawing
         {
             List<IField> retVal = new List<IField>();
 
-            string[] lines = ((string)Clipboard.GetText()).Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = Clipboard.GetText().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             foreach (string l in lines)
             {
                 IField f = FieldBase.Create(l);
@@ -1349,8 +1349,7 @@ namespace Ralnevan.Drawing
             if (Format.DesignHeight == 0) { Format.DesignHeight = this.DrawingAreaSize.Height; }
             if (Format.DesignWidth == 0) { Format.DesignWidth = this.DrawingAreaSize.Width; }
 
-            string retVal = Format.GetResolvedXml();
-            return retVal;
+            return Format.GetResolvedXml();
         }
 
         private void Format_ListChanged(object sender, ListChangedEventArgs e)
@@ -1626,7 +1625,7 @@ namespace Ralnevan.Drawing
 
             }
 
-            return (Rectangle)Rectangle.FromLTRB(
+            return Rectangle.FromLTRB(
                 System.Convert.ToInt32(xMin),
                 System.Convert.ToInt32(yMin),
                 System.Convert.ToInt32(xMax),
@@ -1646,11 +1645,11 @@ namespace Ralnevan.Drawing
             for (int i = 0; i < corners.Length; i++)
             {
                 corners[i] = new PointF(
-                    (float)(Math.Cos((double)field.Direction) * corners[i].X
-                        - Math.Sin((double)field.Direction) * corners[i].Y
+                    (float)(Math.Cos(field.Direction) * corners[i].X
+                        - Math.Sin(field.Direction) * corners[i].Y
                         + field.Location.X),
-                    (float)(Math.Sin((double)field.Direction) * corners[i].X
-                        + Math.Cos((double)field.Direction) * corners[i].Y
+                    (float)(Math.Sin(field.Direction) * corners[i].X
+                        + Math.Cos(field.Direction) * corners[i].Y
                         + field.Location.Y));
             }
 
@@ -2786,10 +2785,10 @@ namespace Ralnevan.Drawing
 
         private RectangleF GetGroupBoundingRect(IField[] fields)
         {
-            RectangleF r = (RectangleF)Rectangle.Empty;
+            RectangleF r = Rectangle.Empty;
             foreach (IField f in fields)
             {
-                RectangleF bound=(RectangleF)f.BoundingRect;                
+                RectangleF bound=f.BoundingRect;                
                 
                 if (r.IsEmpty == true)
                 {
@@ -2807,7 +2806,7 @@ namespace Ralnevan.Drawing
         {
             RectangleF r = new RectangleF(
                 new PointF(p1.X < p2.X ? p1.X : p2.X, p1.Y < p2.Y ? p1.Y : p2.Y),
-                new SizeF((float)Math.Abs(p1.X - p2.X), (float)Math.Abs(p1.Y - p2.Y)));
+                new SizeF(Math.Abs(p1.X - p2.X), Math.Abs(p1.Y - p2.Y)));
 
             _selectRect = r;
 
@@ -2831,7 +2830,7 @@ namespace Ralnevan.Drawing
 
         private void SelectFieldsByRect(Point p1, Point p2)
         {
-            RectangleF r = (RectangleF)NormalizeRectangle(Rectangle.FromLTRB(p1.X, p1.Y, p2.X, p2.Y));
+            RectangleF r = NormalizeRectangle(Rectangle.FromLTRB(p1.X, p1.Y, p2.X, p2.Y));
 
             foreach (IField f in _format.Fields)
             {
