@@ -126,7 +126,7 @@ namespace Ralnevan.Drawing
             return false;
         }
 
-        public object ConvertTo(ITypeDescriptorContext context, global::System.Globalization.CultureInfo culture, object value, Type destinationType)
+        public object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
         {
             return value;
         }
@@ -140,7 +140,7 @@ namespace Ralnevan.Drawing
             return false;
         }
 
-        public object ConvertFrom(ITypeDescriptorContext context, global::System.Globalization.CultureInfo culture, object value)
+        public object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             if (value is string)
             {

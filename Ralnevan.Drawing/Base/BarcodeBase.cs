@@ -252,9 +252,7 @@ namespace Ralnevan.Drawing.Base
                 if (attributes.Length > 0)
                 {
                     XmlNameMappingAttribute xma = attributes[0] as XmlNameMappingAttribute;
-                    string name = xma.DefaultValue.ToString();
-
-                    return name;
+                    return xma.DefaultValue.ToString();
                 }
                 else
                 {
@@ -275,9 +273,7 @@ namespace Ralnevan.Drawing.Base
                 if (attributes.Length > 0)
                 {
                     FriendlyNameAttribute att = (FriendlyNameAttribute)attributes[0];
-                    string name = att.Name;
-
-                    return name;
+                    return att.Name;
                 }
                 else
                 {

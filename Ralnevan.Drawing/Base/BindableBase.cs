@@ -112,8 +112,7 @@ namespace Ralnevan.Drawing.Base
 
         AttributeCollection ICustomTypeDescriptor.GetAttributes()
         {
-            AttributeCollection ac = TypeDescriptor.GetAttributes(GetType());
-            return ac;
+            return TypeDescriptor.GetAttributes(GetType());
         }
 
         string ICustomTypeDescriptor.GetClassName()

@@ -114,7 +114,7 @@ namespace Ralnevan.Drawing.Base
         _context = context;
         _parent = ((FormatterFunction)context.Instance).Parent;
         _propertName = _parent.GetType().GetProperty("Formatter").Name;
-        InitiatePropertyEditorEventArgs e = new InitiatePropertyEditorEventArgs(context, value, (UITypeEditor)this);
+        InitiatePropertyEditorEventArgs e = new InitiatePropertyEditorEventArgs(context, value, this);
         OnInitPropertyEditor(this, e);
         _editorCtl = (IEditorCtl)e.Editor;
         _editorCtl.Value = (string)value;

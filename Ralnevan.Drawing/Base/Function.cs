@@ -93,11 +93,7 @@ namespace Ralnevan.Drawing.Base
 
         static public Function Factory(string script)
         {
-            Function s = null;
-
-            s = new Function(script);
-
-            return s;
+            return new Function(script);
         }
         #endregion
     }

@@ -453,8 +453,7 @@ namespace Ralnevan.Drawing.Base
                 if (obj.Length > 0)
                 {
                     FriendlyNameAttribute f = (FriendlyNameAttribute)obj[0];
-                    string s = f.Name;
-                    retVal.Add(s);
+                    retVal.Add(f.Name);
                 }
             }
 
@@ -600,9 +599,9 @@ namespace Ralnevan.Drawing.Base
                 {
                     retVal = new TypeConverter.StandardValuesCollection((string[])e.Result);
                 }
-                else if (e.Result is global::System.ComponentModel.TypeConverter.StandardValuesCollection)
+                else if (e.Result is TypeConverter.StandardValuesCollection)
                 {
-                    retVal = (global::System.ComponentModel.TypeConverter.StandardValuesCollection)e.Result;
+                    retVal = (TypeConverter.StandardValuesCollection)e.Result;
                 }
                 else
                 {

@@ -52,7 +52,7 @@ namespace Ralnevan.Drawing.Base
                     sourceName = splitter[0];
 
                     s = SourceBase.GetReplacementSource(((SourceFieldBase)context.Instance).Source, sourceName);
-                    return (object)s;
+                    return s;
                 }
                 catch
                 {
@@ -140,7 +140,6 @@ namespace Ralnevan.Drawing.Base
         {
             if (e.PropertyName == "Source")
             {
-                string text = _source.Source;
                 ResolveEventArgs re = new ResolveEventArgs(enumResolveType.SourceReplace);
                 _source_Resolve(this, re);
                 if (re.Success)
