@@ -13,7 +13,7 @@ namespace Ralnevan.Drawing.Base
 	{
 		private IEditorCtl _editorCtl;
 		private SourceBase _parent;
-		private String _propertName;
+		private String _propertyName;
 		private ITypeDescriptorContext _context;
 		private string[] timeFormats = new string[]{"[%H][20][The hour (24-hour clock) as a decimal number [00,23].]",
 				   "[%I][08][The hour (12-hour clock) asa decimal number [01,12].]",
@@ -111,7 +111,7 @@ namespace Ralnevan.Drawing.Base
 			{
 				_context = context;
 				_parent = ((FormatterFunction)context.Instance).Parent;
-				_propertName = _parent.GetType().GetProperty("Formatter").Name;
+				_propertyName = _parent.GetType().GetProperty("Formatter").Name;
 				InitiatePropertyEditorEventArgs eArgs = new InitiatePropertyEditorEventArgs(context, value, this);
 				OnInitPropertyEditor(this, eArgs);
 				_editorCtl = (IEditorCtl)eArgs.Editor;
@@ -143,7 +143,7 @@ namespace Ralnevan.Drawing.Base
 
 				if (_parent != null)
 				{
-					_editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertName, _parent.Formatter.ToString());
+					_editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertyName, _parent.Formatter.ToString());
 				}
 				else
 				{

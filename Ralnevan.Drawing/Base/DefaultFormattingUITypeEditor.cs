@@ -12,7 +12,7 @@ namespace Ralnevan.Drawing.Base
     #region variables
     private IEditorCtl _editorCtl;
     private SourceBase _parent;
-    private string _propertName;
+    private string _propertyName;
     private string[] dateFormats = new string[] { "[%a][Tue][The locale's abbrivated weekday name. Locale is set in printer setup (Regional/Language/Locale).]",
       "[%A][Tuesday][The locale's full weekday name. Locale is set in printer setup (Regional/Language/Locale).]",
       "[%b][Nov][The locale's abbreviated month name. Locale is set in printer setup (Regional/Language/Locale).]",
@@ -113,7 +113,7 @@ namespace Ralnevan.Drawing.Base
       {
         _context = context;
         _parent = ((FormatterFunction)context.Instance).Parent;
-        _propertName = _parent.GetType().GetProperty("Formatter").Name;
+        _propertyName = _parent.GetType().GetProperty("Formatter").Name;
         InitiatePropertyEditorEventArgs e = new InitiatePropertyEditorEventArgs(context, value, this);
         OnInitPropertyEditor(this, e);
         _editorCtl = (IEditorCtl)e.Editor;
@@ -154,7 +154,7 @@ namespace Ralnevan.Drawing.Base
         _parent.Formatter.Postfix = "";
         if (_parent != null)
         {
-          _editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertName, _parent.Formatter.ToString());
+          _editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertyName, _parent.Formatter.ToString());
         }
         else
         {

@@ -10,7 +10,7 @@ namespace Ralnevan.Drawing.Base
     {
         private IEditorCtl _editorCtl;
         private SourceBase _parent;
-        private string _propertName;
+        private string _propertyName;
 
         #region Overrides of UITypeEditor
 
@@ -28,7 +28,7 @@ namespace Ralnevan.Drawing.Base
                 if (context != null)
                 {
                     _parent = context.Instance as SourceBase;
-                    _propertName = context.PropertyDescriptor.Name;
+                    _propertyName = context.PropertyDescriptor.Name;
                     InitiatePropertyEditorEventArgs ea = new InitiatePropertyEditorEventArgs(context, value, this);
                     OnInitPropertyEditor(this, ea);
                     _editorCtl = (IEditorCtl)ea.Editor;
@@ -65,7 +65,7 @@ namespace Ralnevan.Drawing.Base
         {
             if (_parent != null)
             {
-                _editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertName, _editorCtl.ValueForEvaluation);
+                _editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertyName, _editorCtl.ValueForEvaluation);
             }
             else
             {

@@ -16,7 +16,7 @@ namespace Ralnevan.Drawing.Base
 	{
 		IEditorCtl _editorCtl = null;
 		SourceBase _parent = null;
-		string _propertName = null;
+		string _propertyName = null;
 		ITypeDescriptorContext _context;
 		string[] dateFormats = new string[] 
         {
@@ -129,8 +129,8 @@ namespace Ralnevan.Drawing.Base
         /// <returns>The new value as returned by the editor control.</returns>
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
 		{
-			IWindowsFormsEditorService IEdSvc = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
-			if ( IEdSvc != null && context != null)
+			IWindowsFormsEditorService edSvc = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
+			if ( edSvc != null && context != null)
 			{
 				_context = context;
 				InitiatePropertyEditorEventArgs e = new InitiatePropertyEditorEventArgs(context, value, this);
@@ -141,10 +141,10 @@ namespace Ralnevan.Drawing.Base
 				_editorCtl.Value = (string) value;
 				
 				// Give the editor access to the editor service.
-				_editorCtl.EditorService = IEdSvc;
+				_editorCtl.EditorService = edSvc;
 				
 				// Drop the control.
-				IEdSvc.DropDownControl((Control)_editorCtl);
+				edSvc.DropDownControl((Control)_editorCtl);
 				
 				// Evaluate the return value of the editor.
 				value = _editorCtl.Value;
@@ -185,7 +185,7 @@ namespace Ralnevan.Drawing.Base
 				// This will give the correct lua script back.
 				if (_parent != null )
 				{
-					_editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertName, _parent.Formatter.ToString());
+					_editorCtl.EvaluatedValue = _parent.EvaluateProperty(_propertyName, _parent.Formatter.ToString());
 				}
 				else
 				{
