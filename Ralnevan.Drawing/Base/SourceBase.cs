@@ -619,21 +619,21 @@ namespace Ralnevan.Drawing.Base
         #endregion
 
 
-        #region PropertyCash Object
-        private class PropertyCash
+        #region PropertyCache Object
+        private class PropertyCache
         {
-            private Dictionary<string,Dictionary<string,object>> _cash = new Dictionary<string,Dictionary<string,object>>();
+            private Dictionary<string,Dictionary<string,object>> _cache = new Dictionary<string,Dictionary<string,object>>();
 
-            public PropertyCash(){
+            public PropertyCache(){
             }
 
             public void Add(string sourceTypeName, string propertyName, object value){
                 Dictionary<string,object> pDict = null;
-                if(!_cash.ContainsKey(sourceTypeName)){
-                    _cash.Add(sourceTypeName, new Dictionary<string,object>());
+                if(!_cache.ContainsKey(sourceTypeName)){
+                    _cache.Add(sourceTypeName, new Dictionary<string,object>());
                 }
-                if(_cash.ContainsKey(sourceTypeName)){
-                    pDict = _cash[sourceTypeName];
+                if(_cache.ContainsKey(sourceTypeName)){
+                    pDict = _cache[sourceTypeName];
                     if(pDict.ContainsKey(propertyName))
                     {
                         pDict.Remove(propertyName);
@@ -643,7 +643,7 @@ namespace Ralnevan.Drawing.Base
             }
 
             public object ReadProperty(string sourceTypeName, string propertyName){
-                return _cash[sourceTypeName][propertyName];
+                return _cache[sourceTypeName][propertyName];
             }            
 
         }
