@@ -45,13 +45,13 @@ namespace Ralnevan.Drawing.Base
             /// <summary>
             /// Creates new instance of <see cref="DateFormatterFunction"/> class.
             /// </summary>
-            /// <param name="friedlyName">Friendly name of the formatter template.</param>
+            /// <param name="friendlyName">Friendly name of the formatter template.</param>
             /// <param name="script">Script containing formatter function definition.</param>
             /// <param name="date">Date representation definition.</param>
             /// <param name="dateformat">Date/Time representation definition.</param>
             /// <param name="prefix">Leading text.</param>
             /// <param name="postfix">Trailing text.</param>
-            public DateFormatterFunction(string friedlyName, string script, string date, string dateformat, string prefix, string postfix) : base(friedlyName, script, date, dateformat, prefix, postfix)
+            public DateFormatterFunction(string friendlyName, string script, string date, string dateformat, string prefix, string postfix) : base(friendlyName, script, date, dateformat, prefix, postfix)
             {
             }
 
@@ -141,13 +141,13 @@ namespace Ralnevan.Drawing.Base
             /// <summary>
             /// Creates new instance of <see cref="DefaultFormatterFunction"/> class.
             /// </summary>
-            /// <param name="friedlyName">Friendly name of the formatter template.</param>
+            /// <param name="friendlyName">Friendly name of the formatter template.</param>
             /// <param name="script">Script containing formatter function definition.</param>
             /// <param name="format">Format representation definition.</param>
             /// <param name="dateformat">Date/Time representation definition.</param>
             /// <param name="prefix">Leading text.</param>
             /// <param name="postfix">Trailing text.</param>
-            public DefaultFormatterFunction(string friedlyName, string script, string format, string dateformat, string prefix, string postfix) : base(friedlyName, script, format, dateformat, prefix, postfix)
+            public DefaultFormatterFunction(string friendlyName, string script, string format, string dateformat, string prefix, string postfix) : base(friendlyName, script, format, dateformat, prefix, postfix)
             {
             }
 
@@ -237,13 +237,13 @@ namespace Ralnevan.Drawing.Base
             /// <summary>
             /// Creates new instance of <see cref="NumericFormatterFunction"/> class.
             /// </summary>
-            /// <param name="friedlyName">Friendly name of the formatter template.</param>
+            /// <param name="friendlyName">Friendly name of the formatter template.</param>
             /// <param name="script">Script containing formatter function definition.</param>
             /// <param name="format">Format representation definition.</param>
             /// <param name="dateformat">Date/Time representation definition.</param>
             /// <param name="prefix">Leading text.</param>
             /// <param name="postfix">Trailing text.</param>
-            public NumericFormatterFunction(string friedlyName, string script, string format, string dateformat, string prefix, string postfix) : base(friedlyName, script, format, dateformat, prefix, postfix)
+            public NumericFormatterFunction(string friendlyName, string script, string format, string dateformat, string prefix, string postfix) : base(friendlyName, script, format, dateformat, prefix, postfix)
             {
             }
 
@@ -331,13 +331,13 @@ namespace Ralnevan.Drawing.Base
             /// <summary>
             /// Creates new instance of <see cref="CustomFormatterFunction"/> class.
             /// </summary>
-            /// <param name="friedlyName">Friendly name of the formatter template.</param>
+            /// <param name="friendlyName">Friendly name of the formatter template.</param>
             /// <param name="script">Script containing formatter function definition.</param>
             /// <param name="format">Format representation definition.</param>
             /// <param name="dateformat">Date/Time representation definition.</param>
             /// <param name="prefix">Leading text.</param>
             /// <param name="postfix">Trailing text.</param>
-            public CustomFormatterFunction(string friedlyName, string script, string format, string dateformat, string prefix, string postfix): base(friedlyName, script, format, dateformat, prefix, postfix)
+            public CustomFormatterFunction(string friendlyName, string script, string format, string dateformat, string prefix, string postfix): base(friendlyName, script, format, dateformat, prefix, postfix)
             {
             }
 
@@ -421,13 +421,13 @@ namespace Ralnevan.Drawing.Base
         /// <summary>
         /// Creates new instance of <see cref="FormatterFunction"/> class.
         /// </summary>
-        /// <param name="friedlyName">Friendly name of the formatter template.</param>
+        /// <param name="friendlyName">Friendly name of the formatter template.</param>
         /// <param name="script">Script containing formatter function definition.</param>
         /// <param name="format">Format representation definition.</param>
         /// <param name="dateformat">Date/Time representation definition.</param>
         /// <param name="prefix">Leading text.</param>
         /// <param name="postfix">Trailing text.</param>
-        protected FormatterFunction(string friedlyName, string script, string format, string dateformat, string prefix, string postfix) : this(friedlyName, script)
+        protected FormatterFunction(string friendlyName, string script, string format, string dateformat, string prefix, string postfix) : this(friendlyName, script)
         {
             _format = format;
             _dateformat = dateformat;
@@ -597,14 +597,14 @@ namespace Ralnevan.Drawing.Base
         /// Attempts to construct specific <see cref="FormatterFunction"/>. If no friendly name is
         /// given, it is looked up in the formatter templates. Returns null if script is not set.
         /// </summary>
-        /// <param name="friedlyName">Friendly name of the formatter template.</param>
+        /// <param name="friendlyName">Friendly name of the formatter template.</param>
         /// <param name="script">Script containing formatter function definition.</param>
         /// <param name="format">Format representation definition.</param>
         /// <param name="dateformat">Date/Time representation definition.</param>
         /// <param name="prefix">Leading text.</param>
         /// <param name="postfix">Trailing text.</param>
         /// <returns></returns>
-        public static FormatterFunction Factory(string friedlyName, string script, string format, string dateformat, string prefix, string postfix)
+        public static FormatterFunction Factory(string friendlyName, string script, string format, string dateformat, string prefix, string postfix)
         {
             if (String.IsNullOrEmpty(script))
             {
@@ -621,16 +621,16 @@ namespace Ralnevan.Drawing.Base
                 string[] args = paramlist.Split(',');
 
                 
-                if (friedlyName == null)
+                if (friendlyName == null)
                 {
-                    friedlyName = GetFriendlyName(script);
+                    friendlyName = GetFriendlyName(script);
                 }
 
-                if (friedlyName == null)
+                if (friendlyName == null)
                 {
 
-                    friedlyName = "Custom";
-                    result = new CustomFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
+                    friendlyName = "Custom";
+                    result = new CustomFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
                 } else
                 {
 
@@ -638,34 +638,34 @@ namespace Ralnevan.Drawing.Base
                     {
                         if (args[0].IndexOf(".dateformat") > -1)
                         {
-                            result = new DateFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
+                            result = new DateFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
                         }
                         else if (args[0].IndexOf(".format") > -1)
                         {
-                            result = new DefaultFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
+                            result = new DefaultFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
                         }
                         else
                         {
-                            result = new NumericFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
+                            result = new NumericFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
                         }
                     }
                 }
             }
-            else if (String.IsNullOrEmpty(friedlyName))
+            else if (String.IsNullOrEmpty(friendlyName))
             {
-                friedlyName = "Custom";
+                friendlyName = "Custom";
                 if (String.IsNullOrEmpty(script))
                 {
-                    script = FormatterTemplates[friedlyName].ToString();
+                    script = FormatterTemplates[friendlyName].ToString();
                 }
-                result = new CustomFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
-            } else if (friedlyName.ToLower() == "custom")
+                result = new CustomFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
+            } else if (friendlyName.ToLower() == "custom")
             {
                 if (String.IsNullOrEmpty(script))
                 {
-                    script = FormatterTemplates[friedlyName].ToString();
+                    script = FormatterTemplates[friendlyName].ToString();
                 }
-                result = new CustomFormatterFunction(friedlyName, script, format, dateformat, prefix, postfix);
+                result = new CustomFormatterFunction(friendlyName, script, format, dateformat, prefix, postfix);
             }
             else
             {
