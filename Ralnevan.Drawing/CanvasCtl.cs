@@ -69,7 +69,7 @@ namespace Ralnevan.Drawing
         private List<Point> _alignLines = new List<Point>();
         private List<Point> _anchorAlignLines = new List<Point>();
         private List<Rectangle> _alignRectangles = new List<Rectangle>();
-        private Bitmap _cash = new Bitmap(1, 1);
+        private Bitmap _drawingAreaCache = new Bitmap(1, 1);
         private enumHandleID _currentSizingHandleID = enumHandleID.Empty;
         private bool _isUndoing;
         private bool _isRedoing;
@@ -982,7 +982,7 @@ namespace Ralnevan.Drawing
         {
             List<IField> retVal = new List<IField>();
 
-            string[] lines = ((string)Clipboard.GetText()).Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = Clipboard.GetText().Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             foreach (string l in lines)
             {
                 IField f = FieldBase.Create(l);
@@ -1349,8 +1349,7 @@ namespace Ralnevan.Drawing
             if (Format.DesignHeight == 0) { Format.DesignHeight = this.DrawingAreaSize.Height; }
             if (Format.DesignWidth == 0) { Format.DesignWidth = this.DrawingAreaSize.Width; }
 
-            string retVal = Format.GetResolvedXml();
-            return retVal;
+            return Format.GetResolvedXml();
         }
 
         private void Format_ListChanged(object sender, ListChangedEventArgs e)
@@ -1626,7 +1625,7 @@ namespace Ralnevan.Drawing
 
             }
 
-            return (Rectangle)Rectangle.FromLTRB(
+            return Rectangle.FromLTRB(
                 System.Convert.ToInt32(xMin),
                 System.Convert.ToInt32(yMin),
                 System.Convert.ToInt32(xMax),
@@ -1646,11 +1645,11 @@ namespace Ralnevan.Drawing
             for (int i = 0; i < corners.Length; i++)
             {
                 corners[i] = new PointF(
-                    (float)(Math.Cos((double)field.Direction) * corners[i].X
-                        - Math.Sin((double)field.Direction) * corners[i].Y
+                    (float)(Math.Cos(field.Direction) * corners[i].X
+                        - Math.Sin(field.Direction) * corners[i].Y
                         + field.Location.X),
-                    (float)(Math.Sin((double)field.Direction) * corners[i].X
-                        + Math.Cos((double)field.Direction) * corners[i].Y
+                    (float)(Math.Sin(field.Direction) * corners[i].X
+                        + Math.Cos(field.Direction) * corners[i].Y
                         + field.Location.Y));
             }
 
@@ -2184,13 +2183,13 @@ namespace Ralnevan.Drawing
 
         private Bitmap CreateOriginalBitmapDrawingArea(int width, int height, Color backgroudColor)
         {
-            if (_cash.Width == width && _cash.Height == height)
-                return _cash;
+            if (_drawingAreaCache.Width == width && _drawingAreaCache.Height == height)
+                return _drawingAreaCache;
             Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             Graphics resultGraphics = Graphics.FromImage(bitmap);
             using (SolidBrush fillBrush = new SolidBrush(backgroudColor))resultGraphics.Clear(fillBrush.Color);
             resultGraphics.Dispose();
-            _cash = bitmap;
+            _drawingAreaCache = bitmap;
             return bitmap;
         }
 
@@ -2786,10 +2785,10 @@ namespace Ralnevan.Drawing
 
         private RectangleF GetGroupBoundingRect(IField[] fields)
         {
-            RectangleF r = (RectangleF)Rectangle.Empty;
+            RectangleF r = Rectangle.Empty;
             foreach (IField f in fields)
             {
-                RectangleF bound=(RectangleF)f.BoundingRect;                
+                RectangleF bound=f.BoundingRect;                
                 
                 if (r.IsEmpty == true)
                 {
@@ -2807,7 +2806,7 @@ namespace Ralnevan.Drawing
         {
             RectangleF r = new RectangleF(
                 new PointF(p1.X < p2.X ? p1.X : p2.X, p1.Y < p2.Y ? p1.Y : p2.Y),
-                new SizeF((float)Math.Abs(p1.X - p2.X), (float)Math.Abs(p1.Y - p2.Y)));
+                new SizeF(Math.Abs(p1.X - p2.X), Math.Abs(p1.Y - p2.Y)));
 
             _selectRect = r;
 
@@ -2831,7 +2830,7 @@ namespace Ralnevan.Drawing
 
         private void SelectFieldsByRect(Point p1, Point p2)
         {
-            RectangleF r = (RectangleF)NormalizeRectangle(Rectangle.FromLTRB(p1.X, p1.Y, p2.X, p2.Y));
+            RectangleF r = NormalizeRectangle(Rectangle.FromLTRB(p1.X, p1.Y, p2.X, p2.Y));
 
             foreach (IField f in _format.Fields)
             {
@@ -3036,10 +3035,10 @@ namespace Ralnevan.Drawing
                 {
                     if (fb is Ralnevan.Drawing.Fields.Text || fb is Ralnevan.Drawing.Fields.TextBox)
                     {
-                        FontBase fBmp = fb is Ralnevan.Drawing.Fields.Text ? ((Ralnevan.Drawing.Fields.Text)fb).Font : ((Ralnevan.Drawing.Fields.TextBox)fb).Font;
-                        if (fBmp is FontScaleable)
+                        FontBase font = fb is Ralnevan.Drawing.Fields.Text ? ((Ralnevan.Drawing.Fields.Text)fb).Font : ((Ralnevan.Drawing.Fields.TextBox)fb).Font;
+                        if (font is FontScaleable)
                         {
-                            string fontname = fBmp.Name;
+                            string fontname = font.Name;
                             if(lst.Contains(fontname) == false)
                                 lst.Add(fontname);
                         }

@@ -453,8 +453,7 @@ namespace Ralnevan.Drawing.Base
                 if (obj.Length > 0)
                 {
                     FriendlyNameAttribute f = (FriendlyNameAttribute)obj[0];
-                    string s = f.Name;
-                    retVal.Add(s);
+                    retVal.Add(f.Name);
                 }
             }
 
@@ -600,9 +599,9 @@ namespace Ralnevan.Drawing.Base
                 {
                     retVal = new TypeConverter.StandardValuesCollection((string[])e.Result);
                 }
-                else if (e.Result is global::System.ComponentModel.TypeConverter.StandardValuesCollection)
+                else if (e.Result is TypeConverter.StandardValuesCollection)
                 {
-                    retVal = (global::System.ComponentModel.TypeConverter.StandardValuesCollection)e.Result;
+                    retVal = (TypeConverter.StandardValuesCollection)e.Result;
                 }
                 else
                 {
@@ -620,21 +619,21 @@ namespace Ralnevan.Drawing.Base
         #endregion
 
 
-        #region PropertyCash Object
-        private class PropertyCash
+        #region PropertyCache Object
+        private class PropertyCache
         {
-            private Dictionary<string,Dictionary<string,object>> _cash = new Dictionary<string,Dictionary<string,object>>();
+            private Dictionary<string,Dictionary<string,object>> _cache = new Dictionary<string,Dictionary<string,object>>();
 
-            public PropertyCash(){
+            public PropertyCache(){
             }
 
             public void Add(string sourceTypeName, string propertyName, object value){
                 Dictionary<string,object> pDict = null;
-                if(!_cash.ContainsKey(sourceTypeName)){
-                    _cash.Add(sourceTypeName, new Dictionary<string,object>());
+                if(!_cache.ContainsKey(sourceTypeName)){
+                    _cache.Add(sourceTypeName, new Dictionary<string,object>());
                 }
-                if(_cash.ContainsKey(sourceTypeName)){
-                    pDict = _cash[sourceTypeName];
+                if(_cache.ContainsKey(sourceTypeName)){
+                    pDict = _cache[sourceTypeName];
                     if(pDict.ContainsKey(propertyName))
                     {
                         pDict.Remove(propertyName);
@@ -644,7 +643,7 @@ namespace Ralnevan.Drawing.Base
             }
 
             public object ReadProperty(string sourceTypeName, string propertyName){
-                return _cash[sourceTypeName][propertyName];
+                return _cache[sourceTypeName][propertyName];
             }            
 
         }
