@@ -131,11 +131,11 @@ namespace Ralnevan.Package
 
                     byte[] trailer = new byte[0];
                     MemoryStream ms = new MemoryStream(data);
-                    int trailerOffset = (int)(ms.Length - 72);
+                    int trailerOffset = (int)(ms.Length - PackageReader.LanTrailer.TrailerLength);
                     PackageReader.LanTrailer favTrailer = PackageReader.StructReader<PackageReader.LanTrailer>.FromStream(ms, ref trailerOffset);
-                    if (favTrailer.TrailerVersion == 0xA && favTrailer.Size == 72)
+                    if (favTrailer.TrailerVersion == PackageReader.LanTrailer.TrailerVersion10 && favTrailer.Size == PackageReader.LanTrailer.TrailerLength)
                     {
-                        trailer = new byte[72];
+                        trailer = new byte[PackageReader.LanTrailer.TrailerLength];
                     }
 
                     byte[] lanData = new byte[data.Length - entrySize - trailer.Length];
@@ -243,7 +243,7 @@ namespace Ralnevan.Package
             {
                 PkgItem pkgi = new PkgItem();
 
-                enumEntryType isComp = (enumEntryType)(item.CompType == enumCompType.NO_COMP ? 0 : 0x80000000);
+                enumEntryType isComp = item.CompType == enumCompType.NO_COMP ? enumEntryType.Empty : enumEntryType.COMP_ENT_FLG;
 
                 if (item is Boot)
                 {
