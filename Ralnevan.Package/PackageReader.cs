@@ -858,7 +858,7 @@ namespace Ralnevan.Package
                     fs.Position = offset;
                     KernelHeader kernelHeader = StructReader<KernelHeader>.FromStream(fs, ref offset);
 
-                    if (fs.Length >= kernelHeader.Length && kernelHeader.VersionMajor == 1)
+                    if (fs.Length >= kernelHeader.Length && kernelHeader.VersionMajor == KernelHeader.HeaderVersionMajor)
                     {
                         description = string.Format("Kernel:{0} {1}/{2}", kernelHeader.Name, GetString(kernelHeader.Platform), GetDateTimeFromEpochTime(kernelHeader.Comptime).ToString());
                         fileName = kernelHeader.Name + ".bin";
@@ -875,7 +875,7 @@ namespace Ralnevan.Package
                         BootHeader bootHeader = StructReader<BootHeader>.FromStream(fs, ref offset);
                         magicSig = GetString(bootHeader.MagicSig);
 
-                        if (fs.Length >= bootHeader.Length && magicSig == "BOOT" && bootHeader.VersionMajor == 1)
+                        if (fs.Length >= bootHeader.Length && magicSig == BootHeader.HeaderMagicSig && bootHeader.VersionMajor == BootHeader.HeaderVersionMajor)
                         {
 
                             description = string.Format("Boot:{0}/{1}", GetString(bootHeader.Platform).Trim(), GetDateTimeFromEpochTime(bootHeader.Comptime).ToString());
@@ -894,7 +894,7 @@ namespace Ralnevan.Package
                         LanHeader lanHeader = StructReader<LanHeader>.FromStream(fs, ref offset);
                         magicSig = GetString(lanHeader.MagicSig);
 
-                        if (fs.Length >= lanHeader.Length && magicSig == "LAN " && lanHeader.VersionMajor == 1)
+                        if (fs.Length >= lanHeader.Length && magicSig == LanHeader.HeaderMagicSig && lanHeader.VersionMajor == LanHeader.HeaderVersionMajor)
                         {
                             offset = (int)lanHeader.Length;
 
@@ -926,7 +926,7 @@ namespace Ralnevan.Package
 
                         magicSig = GetString(wlanHeader.MagicSig);
 
-                        if (fs.Length >= wlanHeader.Length && magicSig == "WLAN" && wlanHeader.VersionMajor == 1)
+                        if (fs.Length >= wlanHeader.Length && magicSig == WLanHeader.HeaderMagicSig && wlanHeader.VersionMajor == WLanHeader.HeaderVersionMajor)
                         {
                             fileName = string.Format("{0}_WLAN.bin", GetString(wlanHeader.Platform).Trim());
                             description = string.Format("WLAN:{0} f/w", GetString(wlanHeader.Platform).Trim());
