@@ -97,26 +97,26 @@ namespace Ralnevan.Package
                 {
                     byte[] data = item.GetData();
 
-                    byte[] kdEntry = new byte[entrySize];
-                    byte[] kdData = new byte[data.Length - kdEntry.Length];
+                    byte[] entryHeader = new byte[entrySize];
+                    byte[] imageData = new byte[data.Length - entryHeader.Length];
 
-                    Array.Copy(data, 0, kdEntry, 0, kdEntry.Length);
-                    Array.Copy(data, kdEntry.Length, kdData, 0, kdData.Length);
+                    Array.Copy(data, 0, entryHeader, 0, entryHeader.Length);
+                    Array.Copy(data, entryHeader.Length, imageData, 0, imageData.Length);
 
                     List<byte> pkgEntry = new List<byte>();
 
                     //compress
-                    item.CompType = compressEntry(item, ref kdData, ref pkgEntry, kdEntry.Length);
+                    item.CompType = compressEntry(item, ref imageData, ref pkgEntry, entryHeader.Length);
 
-                    pkgEntry.AddRange(kdEntry);
-                    pkgEntry.AddRange(kdData);
+                    pkgEntry.AddRange(entryHeader);
+                    pkgEntry.AddRange(imageData);
 
                     pkgEntries.Add(pkgEntry.ToArray());
                 }
                 else if (item is Lan)
                 {
                     entrySize = Marshal.SizeOf(typeof(PackageReader.LanHeader));
-                    byte[] kdEntry = new byte[entrySize];
+                    byte[] entryHeader = new byte[entrySize];
 
                     byte[] data = item.GetData();
                     List<byte> pkgEntry = new List<byte>();
@@ -132,22 +132,22 @@ namespace Ralnevan.Package
                     byte[] trailer = new byte[0];
                     MemoryStream ms = new MemoryStream(data);
                     int trailerOffset = (int)(ms.Length - PackageReader.LanTrailer.TrailerLength);
-                    PackageReader.LanTrailer favTrailer = PackageReader.StructReader<PackageReader.LanTrailer>.FromStream(ms, ref trailerOffset);
-                    if (favTrailer.TrailerVersion == PackageReader.LanTrailer.TrailerVersion10 && favTrailer.Size == PackageReader.LanTrailer.TrailerLength)
+                    PackageReader.LanTrailer lanTrailer = PackageReader.StructReader<PackageReader.LanTrailer>.FromStream(ms, ref trailerOffset);
+                    if (lanTrailer.TrailerVersion == PackageReader.LanTrailer.TrailerVersion10 && lanTrailer.Size == PackageReader.LanTrailer.TrailerLength)
                     {
                         trailer = new byte[PackageReader.LanTrailer.TrailerLength];
                     }
 
                     byte[] lanData = new byte[data.Length - entrySize - trailer.Length];
 
-                    Array.Copy(data, 0, kdEntry, 0, kdEntry.Length);
-                    Array.Copy(data, kdEntry.Length, lanData, 0, lanData.Length);
-                    Array.Copy(data, kdEntry.Length + lanData.Length, trailer, 0, trailer.Length);
+                    Array.Copy(data, 0, entryHeader, 0, entryHeader.Length);
+                    Array.Copy(data, entryHeader.Length, lanData, 0, lanData.Length);
+                    Array.Copy(data, entryHeader.Length + lanData.Length, trailer, 0, trailer.Length);
 
                     //Compress
                     item.CompType = compressEntry(item, ref lanData, ref pkgEntry, entrySize);
 
-                    pkgEntry.AddRange(kdEntry);
+                    pkgEntry.AddRange(entryHeader);
                     pkgEntry.AddRange(lanData);
                     pkgEntry.AddRange(trailer);
 
@@ -299,7 +299,7 @@ namespace Ralnevan.Package
             return pkg.ToArray();
         }
 
-        private static enumCompType compressEntry(PackageItem item, ref byte[] data, ref List<byte> tmp, int entSize)
+        private static enumCompType compressEntry(PackageItem item, ref byte[] data, ref List<byte> pkgEntry, int entSize)
         {
             if (item.CompType == enumCompType.ZLIB)
             {
@@ -317,16 +317,16 @@ namespace Ralnevan.Package
                     data[0] = 0x78;
                     data[1] = 0x01;
                     zlibStream.Read(data, 2, (int)zlibStream.Length);
-                    uint headerOffset = (uint)(Marshal.SizeOf(typeof(CompHeader)) + entSize);
-                    uint blockSize = (uint)Marshal.SizeOf(typeof(CompHeader));
+                    uint dataOffset = (uint)(Marshal.SizeOf(typeof(CompHeader)) + entSize);
+                    uint headerOffset = (uint)Marshal.SizeOf(typeof(CompHeader));
 
                     //Write Compression checksum in last 4 bytes
                     data[data.Length - 4] = (byte)(crc >> 24);
                     data[data.Length - 3] = (byte)(crc >> 16 & 0xFF);
                     data[data.Length - 2] = (byte)(crc >> 8 & 0xFF);
                     data[data.Length - 1] = (byte)(crc & 0xFF);
-                    CompHeader compHeader = new CompHeader(headerOffset, (uint)data.Length, Adler32.Calc(data), (uint)item.CompType, blockSize, 10000);
-                    tmp.AddRange(compHeader.ToBytes());
+                    CompHeader compHeader = new CompHeader(dataOffset, (uint)data.Length, Adler32.Calc(data), (uint)item.CompType, headerOffset, 10000);
+                    pkgEntry.AddRange(compHeader.ToBytes());
                     return enumCompType.ZLIB;
                 }
             }
