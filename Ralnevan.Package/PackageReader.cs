@@ -695,8 +695,8 @@ namespace Ralnevan.Package
                         if ((itemHeader.EntryType & enumEntryType.COMP_ENT_FLG) != 0)
                         {
                             //also get the compression type
-                            int offset1 = itemHeader.Offset;
-                            PackageBuilder.CompHeader ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref offset1);
+                            int compHeaderOffset = itemHeader.Offset;
+                            PackageBuilder.CompHeader ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref compHeaderOffset);
                             info[i].cType = ch.CompType;
                         }
                     }
@@ -724,7 +724,7 @@ namespace Ralnevan.Package
         void Read(FileStream fs)
         {
             Int32 offset = 0;
-            int tmpFileCount = 0;
+            int luaCount = 0;
             string description = null;
             string fileName = null;
             bool invalidFormat = true;
@@ -757,16 +757,16 @@ namespace Ralnevan.Package
 
                         enumEntryType type = (itemHeader.EntryType & (enumEntryType)0x7FFFFFFF);
 
-                        int offset1;
-                        int trailerOffset = 0;
+                        int resourceOffset;
+                        int compHeaderOffset = 0;
                         // Skip to the item
                         offset = itemHeader.Offset;
 
                         if (compressed == true)
                         {
-                            trailerOffset = offset;
+                            compHeaderOffset = offset;
                             ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref offset);
-                            offset = trailerOffset + (int)ch.Value.HeaderOffs;
+                            offset = compHeaderOffset + (int)ch.Value.HeaderOffs;
                         }
 
                         switch (type)
@@ -774,52 +774,52 @@ namespace Ralnevan.Package
                             case enumEntryType.LUAC_ENT:
                                 LuacHeader luacHeader = StructReader<LuacHeader>.FromStream(fs, ref offset);
 
-                                offset1 = (compressed) ? (trailerOffset + (int)ch.Value.Data) : itemHeader.Offset + luacHeader.Data;
+                                resourceOffset = (compressed) ? (compHeaderOffset + (int)ch.Value.Data) : itemHeader.Offset + luacHeader.Data;
 
-                                _resources.Add(new ResourceWrapper(type, "Install script:", string.Format("{0}.lua", ++tmpFileCount), _pkgPath, offset1, (int)luacHeader.Datalen, luacHeader.Crc, luacHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, "Install script:", string.Format("{0}.lua", ++luaCount), _pkgPath, resourceOffset, (int)luacHeader.Datalen, luacHeader.Crc, luacHeader, ch, trailer));
                                 break;
                             case enumEntryType.FILE_ENT:
-                                int offset2 = offset;
+                                int fileHeaderOffset = offset;
                                 FileHeader fileHeader = StructReader<FileHeader>.FromStream(fs, ref offset);
 
-                                offset1 = (compressed) ? (trailerOffset + (int)ch.Value.Data) : itemHeader.Offset + fileHeader.Data;
+                                resourceOffset = (compressed) ? (compHeaderOffset + (int)ch.Value.Data) : itemHeader.Offset + fileHeader.Data;
 
-                                string strPathOffset = ByteToNullTerminatedStr(fs, offset2 + (int)fileHeader.PathOffs);
-                                string strUserOffset = ByteToNullTerminatedStr(fs, offset2 + (int)fileHeader.UserOffs);
+                                string filePath = ByteToNullTerminatedStr(fs, fileHeaderOffset + fileHeader.PathOffs);
+                                string user = ByteToNullTerminatedStr(fs, fileHeaderOffset + (int)fileHeader.UserOffs);
 
-                                ResourceWrapper resourceFile = new ResourceWrapper(type, string.Format("File:{0}", strPathOffset), strPathOffset, _pkgPath, offset1, (int)fileHeader.Datalen, fileHeader.Crc, fileHeader, ch, trailer);
-                                if (strUserOffset.StartsWith("c", StringComparison.CurrentCultureIgnoreCase) == true)
+                                ResourceWrapper resourceFile = new ResourceWrapper(type, string.Format("File:{0}", filePath), filePath, _pkgPath, resourceOffset, (int)fileHeader.Datalen, fileHeader.Crc, fileHeader, ch, trailer);
+                                if (user.StartsWith("c", StringComparison.CurrentCultureIgnoreCase) == true)
                                 {
-                                    strUserOffset = strUserOffset.Substring(1);
+                                    user = user.Substring(1);
                                     resourceFile.Properties.Add("compile", true);
                                 }
-                                resourceFile.Properties.Add("user", strUserOffset);
+                                resourceFile.Properties.Add("user", user);
 
                                 _resources.Add(resourceFile);
                                 break;
                             case enumEntryType.KERN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 KernelHeader kernelHeader = StructReader<KernelHeader>.FromStream(fs, ref offset);
 
                                 description = string.Format("Kernel:{0} {1}/{2}", kernelHeader.Name, GetString(kernelHeader.Platform), GetDateTimeFromEpochTime(kernelHeader.Comptime).ToString());
                                 fileName = kernelHeader.Name + ".bin";
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)kernelHeader.Length, kernelHeader.Crc, kernelHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)kernelHeader.Length, kernelHeader.Crc, kernelHeader, ch, trailer));
                                 break;
                             case enumEntryType.BOOT_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 BootHeader bootHeader = StructReader<BootHeader>.FromStream(fs, ref offset);
 
                                 description = string.Format("Boot:{0}/{1}", GetString(bootHeader.Platform).Trim(), GetDateTimeFromEpochTime(bootHeader.Comptime).ToString());
                                 fileName = GetString(bootHeader.Platform).Trim() + "_boot.bin";
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)bootHeader.Length, bootHeader.Crc, bootHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)bootHeader.Length, bootHeader.Crc, bootHeader, ch, trailer));
                                 break;
                             case enumEntryType.LAN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 LanHeader lanHeader = StructReader<LanHeader>.FromStream(fs, ref offset);
 
-                                offset = (int)(compressed ? (trailerOffset + ch.Value.Data + ch.Value.Datalen) : (offset1 + lanHeader.Length));
+                                offset = (int)(compressed ? (compHeaderOffset + ch.Value.Data + ch.Value.Datalen) : (resourceOffset + lanHeader.Length));
 
                                 LanTrailer lanTrailer = StructReader<LanTrailer>.FromStream(fs, ref offset);
 
@@ -836,16 +836,16 @@ namespace Ralnevan.Package
                                     description = string.Format("LAN:{0} f/w", GetString(lanHeader.Platform).Trim());
                                 }
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)lanHeader.Length, lanHeader.Crc, lanHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)lanHeader.Length, lanHeader.Crc, lanHeader, ch, trailer));
                                 break;
                             case enumEntryType.WLAN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 WLanHeader wlanHeader = StructReader<WLanHeader>.FromStream(fs, ref offset);
 
                                 fileName = string.Format("{0}_WLAN.bin", GetString(wlanHeader.Platform).Trim());
                                 description = string.Format("WLAN:{0} f/w", GetString(wlanHeader.Platform).Trim());
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)wlanHeader.Length, wlanHeader.Crc, wlanHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)wlanHeader.Length, wlanHeader.Crc, wlanHeader, ch, trailer));
                                 break;
                         }
                     }
