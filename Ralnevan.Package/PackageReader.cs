@@ -495,15 +495,15 @@ namespace Ralnevan.Package
                 try
                 {
                     byte[] prependBytes;
-                    byte[] appendBytes;
-                    byte[] appendBytes2;
+                    byte[] trailerBytes;
+                    byte[] headerBytes;
 
                     using (FileStream fs = new System.IO.FileStream(_pkgPath, FileMode.Open, FileAccess.Read))
                     {
                         int offset = 0;
-                        int offset2 = 0;
+                        int headerLength = 0;
                         int length = _length;
-                        int length2 = _trailer.Length();
+                        int trailerLength = _trailer.Length();
                         Type structType = _resourceHeader.GetType();
                         if (structType == typeof(LuacHeader))
                         {
@@ -521,20 +521,20 @@ namespace Ralnevan.Package
                             structType == typeof(WLanHeader))
                         {
                             // count both header size and offset
-                            offset2 = Marshal.SizeOf(_resourceHeader);
+                            headerLength = Marshal.SizeOf(_resourceHeader);
 
-                            length -= offset2;
+                            length -= headerLength;
                         }
 
                         fs.Position = _offset - offset;
 
                         prependBytes = new byte[offset];
-                        appendBytes2 = new byte[offset2];
+                        headerBytes = new byte[headerLength];
                         retBytes = new byte[length];
-                        appendBytes = new byte[length2];
+                        trailerBytes = new byte[trailerLength];
 
                         fs.Read(prependBytes, 0, prependBytes.Length);
-                        fs.Read(appendBytes2, 0, appendBytes2.Length);
+                        fs.Read(headerBytes, 0, headerBytes.Length);
                         if (_ch == null)
                         {
                             fs.Read(retBytes, 0, retBytes.Length);
@@ -558,23 +558,23 @@ namespace Ralnevan.Package
 
 
                         }
-                        fs.Read(appendBytes, 0, appendBytes.Length);
+                        fs.Read(trailerBytes, 0, trailerBytes.Length);
 
 
                         if (header != null && trailer != null)
                         {
-                            header = new byte[prependBytes.Length + appendBytes2.Length];
+                            header = new byte[prependBytes.Length + headerBytes.Length];
                             prependBytes.CopyTo(header, 0);
-                            appendBytes2.CopyTo(header, prependBytes.Length);
+                            headerBytes.CopyTo(header, prependBytes.Length);
 
-                            trailer = appendBytes;
+                            trailer = trailerBytes;
                         }
                         else
                         {
-                            byte[] alltogether = new byte[appendBytes2.Length + retBytes.Length + appendBytes.Length];
-                            appendBytes2.CopyTo(alltogether, 0);
-                            retBytes.CopyTo(alltogether, appendBytes2.Length);
-                            appendBytes.CopyTo(alltogether, appendBytes2.Length + retBytes.Length);
+                            byte[] alltogether = new byte[headerBytes.Length + retBytes.Length + trailerBytes.Length];
+                            headerBytes.CopyTo(alltogether, 0);
+                            retBytes.CopyTo(alltogether, headerBytes.Length);
+                            trailerBytes.CopyTo(alltogether, headerBytes.Length + retBytes.Length);
                             retBytes = alltogether;
                         }
 
