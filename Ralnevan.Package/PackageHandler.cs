@@ -88,10 +88,10 @@ namespace Ralnevan.Package
                 case enumEntryType.FILE_ENT:
                     {
                         PackageReader.FileHeader fh = (PackageReader.FileHeader)rw.Struct;
-                        int tgtLen = (int)(fh.Data - fh.UserOffs);
-                        string target = System.Text.Encoding.UTF8.GetString(pkgdata, rw.ResourceOffset - tgtLen, tgtLen - 1);
+                        int userLength = (int)(fh.Data - fh.UserOffs);
+                        string user = System.Text.Encoding.UTF8.GetString(pkgdata, rw.ResourceOffset - userLength, userLength - 1);
                         string mode = Convert.ToString(fh.Mode, 8).PadLeft(4, '0');
-                        pkgItem = new File(rw.GetData(), rw.Path, mode, target);
+                        pkgItem = new File(rw.GetData(), rw.Path, mode, user);
                         pkgItem.Path = rw.Path;
                         pkgItemWrapper = new PackageItemWrapperFile((File)pkgItem);
                     } break;
