@@ -44,13 +44,11 @@ namespace Ralnevan.Package
                 {
                     if (r.StructType == typeof(PackageReader.LuacHeader))
                     {
-                        string first = "first.lua";
-                        xw.WriteValue(first);
+                        xw.WriteValue("first.lua");
                     }
                 }
                 else if (r.Path != null && r.StructType == typeof(PackageReader.FileHeader))
                 {
-                    PackageReader.FileHeader fh = (PackageReader.FileHeader)r.Struct;
                     xw.WriteValue(r.Path);
                 }
                 xw.WriteEndElement();
@@ -101,27 +99,26 @@ namespace Ralnevan.Package
                 if (r.Path == null)
                 {
                     // FirstLua
-                    string first = "first.lua";
-                    filePath = Path.Combine(rootPath, first);
+                    filePath = Path.Combine(rootPath, "first.lua");
                 }
                 else
                 {
                     filePath = Path.Combine(filePath, r.Path.Trim("/".ToCharArray()).Replace('/', Path.DirectorySeparatorChar));
                 }
-                bool cbr = false;
+                bool cancelled = false;
                 // if it is not cancelled, will do the rest of next steps.
                 if (beforeExpandingFileCallback != null)
                 {
                     try
                     {
-                        cbr = beforeExpandingFileCallback(r);
+                        cancelled = beforeExpandingFileCallback(r);
                     }
                     catch (Exception)
                     {
                         
                     }
                 }
-                if (!cbr)
+                if (!cancelled)
                 {
                     // data for checksum
                     List<byte> checkSumList = new List<byte>(PackageBuilder.CString(r.Path, Encoding.UTF8));
