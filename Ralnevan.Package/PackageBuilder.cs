@@ -337,9 +337,7 @@ namespace Ralnevan.Package
         public static byte[] CString(string data, Encoding encoding)
         {
             data += "\x00";
-            byte[] packageData = encoding.GetBytes(data);
-            Encoding.Default.GetBytes(data);
-            return packageData;
+            return encoding.GetBytes(data);
         }
 
         private static int CopyBytes(byte[] src, byte[] dst, int dstOffset)

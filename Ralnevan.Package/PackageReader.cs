@@ -376,9 +376,7 @@ namespace Ralnevan.Package
                 T retStruct = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
                 handle.Free();
 
-                retStruct = (T)EndianConvert(retStruct);
-
-                return retStruct;
+                return (T)EndianConvert(retStruct);
             }
             private static Int32 SwapInt(Int32 source)
             {
