@@ -376,9 +376,7 @@ namespace Ralnevan.Package
                 T retStruct = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
                 handle.Free();
 
-                retStruct = (T)EndianConvert(retStruct);
-
-                return retStruct;
+                return (T)EndianConvert(retStruct);
             }
             private static Int32 SwapInt(Int32 source)
             {
@@ -495,15 +493,15 @@ namespace Ralnevan.Package
                 try
                 {
                     byte[] prependBytes;
-                    byte[] appendBytes;
-                    byte[] appendBytes2;
+                    byte[] trailerBytes;
+                    byte[] headerBytes;
 
                     using (FileStream fs = new System.IO.FileStream(_pkgPath, FileMode.Open, FileAccess.Read))
                     {
                         int offset = 0;
-                        int offset2 = 0;
+                        int headerLength = 0;
                         int length = _length;
-                        int length2 = _trailer.Length();
+                        int trailerLength = _trailer.Length();
                         Type structType = _resourceHeader.GetType();
                         if (structType == typeof(LuacHeader))
                         {
@@ -521,20 +519,20 @@ namespace Ralnevan.Package
                             structType == typeof(WLanHeader))
                         {
                             // count both header size and offset
-                            offset2 = Marshal.SizeOf(_resourceHeader);
+                            headerLength = Marshal.SizeOf(_resourceHeader);
 
-                            length -= offset2;
+                            length -= headerLength;
                         }
 
                         fs.Position = _offset - offset;
 
                         prependBytes = new byte[offset];
-                        appendBytes2 = new byte[offset2];
+                        headerBytes = new byte[headerLength];
                         retBytes = new byte[length];
-                        appendBytes = new byte[length2];
+                        trailerBytes = new byte[trailerLength];
 
                         fs.Read(prependBytes, 0, prependBytes.Length);
-                        fs.Read(appendBytes2, 0, appendBytes2.Length);
+                        fs.Read(headerBytes, 0, headerBytes.Length);
                         if (_ch == null)
                         {
                             fs.Read(retBytes, 0, retBytes.Length);
@@ -558,23 +556,23 @@ namespace Ralnevan.Package
 
 
                         }
-                        fs.Read(appendBytes, 0, appendBytes.Length);
+                        fs.Read(trailerBytes, 0, trailerBytes.Length);
 
 
                         if (header != null && trailer != null)
                         {
-                            header = new byte[prependBytes.Length + appendBytes2.Length];
+                            header = new byte[prependBytes.Length + headerBytes.Length];
                             prependBytes.CopyTo(header, 0);
-                            appendBytes2.CopyTo(header, prependBytes.Length);
+                            headerBytes.CopyTo(header, prependBytes.Length);
 
-                            trailer = appendBytes;
+                            trailer = trailerBytes;
                         }
                         else
                         {
-                            byte[] alltogether = new byte[appendBytes2.Length + retBytes.Length + appendBytes.Length];
-                            appendBytes2.CopyTo(alltogether, 0);
-                            retBytes.CopyTo(alltogether, appendBytes2.Length);
-                            appendBytes.CopyTo(alltogether, appendBytes2.Length + retBytes.Length);
+                            byte[] alltogether = new byte[headerBytes.Length + retBytes.Length + trailerBytes.Length];
+                            headerBytes.CopyTo(alltogether, 0);
+                            retBytes.CopyTo(alltogether, headerBytes.Length);
+                            trailerBytes.CopyTo(alltogether, headerBytes.Length + retBytes.Length);
                             retBytes = alltogether;
                         }
 
@@ -695,8 +693,8 @@ namespace Ralnevan.Package
                         if ((itemHeader.EntryType & enumEntryType.COMP_ENT_FLG) != 0)
                         {
                             //also get the compression type
-                            int offset1 = itemHeader.Offset;
-                            PackageBuilder.CompHeader ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref offset1);
+                            int compHeaderOffset = itemHeader.Offset;
+                            PackageBuilder.CompHeader ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref compHeaderOffset);
                             info[i].cType = ch.CompType;
                         }
                     }
@@ -724,7 +722,7 @@ namespace Ralnevan.Package
         void Read(FileStream fs)
         {
             Int32 offset = 0;
-            int tmpFileCount = 0;
+            int luaCount = 0;
             string description = null;
             string fileName = null;
             bool invalidFormat = true;
@@ -757,16 +755,16 @@ namespace Ralnevan.Package
 
                         enumEntryType type = (itemHeader.EntryType & (enumEntryType)0x7FFFFFFF);
 
-                        int offset1;
-                        int trailerOffset = 0;
+                        int resourceOffset;
+                        int compHeaderOffset = 0;
                         // Skip to the item
                         offset = itemHeader.Offset;
 
                         if (compressed == true)
                         {
-                            trailerOffset = offset;
+                            compHeaderOffset = offset;
                             ch = StructReader<PackageBuilder.CompHeader>.FromStream(fs, ref offset);
-                            offset = trailerOffset + (int)ch.Value.HeaderOffs;
+                            offset = compHeaderOffset + (int)ch.Value.HeaderOffs;
                         }
 
                         switch (type)
@@ -774,52 +772,52 @@ namespace Ralnevan.Package
                             case enumEntryType.LUAC_ENT:
                                 LuacHeader luacHeader = StructReader<LuacHeader>.FromStream(fs, ref offset);
 
-                                offset1 = (compressed) ? (trailerOffset + (int)ch.Value.Data) : itemHeader.Offset + luacHeader.Data;
+                                resourceOffset = (compressed) ? (compHeaderOffset + (int)ch.Value.Data) : itemHeader.Offset + luacHeader.Data;
 
-                                _resources.Add(new ResourceWrapper(type, "Install script:", string.Format("{0}.lua", ++tmpFileCount), _pkgPath, offset1, (int)luacHeader.Datalen, luacHeader.Crc, luacHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, "Install script:", string.Format("{0}.lua", ++luaCount), _pkgPath, resourceOffset, (int)luacHeader.Datalen, luacHeader.Crc, luacHeader, ch, trailer));
                                 break;
                             case enumEntryType.FILE_ENT:
-                                int offset2 = offset;
+                                int fileHeaderOffset = offset;
                                 FileHeader fileHeader = StructReader<FileHeader>.FromStream(fs, ref offset);
 
-                                offset1 = (compressed) ? (trailerOffset + (int)ch.Value.Data) : itemHeader.Offset + fileHeader.Data;
+                                resourceOffset = (compressed) ? (compHeaderOffset + (int)ch.Value.Data) : itemHeader.Offset + fileHeader.Data;
 
-                                string strPathOffset = ByteToNullTerminatedStr(fs, offset2 + (int)fileHeader.PathOffs);
-                                string strUserOffset = ByteToNullTerminatedStr(fs, offset2 + (int)fileHeader.UserOffs);
+                                string filePath = ByteToNullTerminatedStr(fs, fileHeaderOffset + fileHeader.PathOffs);
+                                string user = ByteToNullTerminatedStr(fs, fileHeaderOffset + (int)fileHeader.UserOffs);
 
-                                ResourceWrapper resourceFile = new ResourceWrapper(type, string.Format("File:{0}", strPathOffset), strPathOffset, _pkgPath, offset1, (int)fileHeader.Datalen, fileHeader.Crc, fileHeader, ch, trailer);
-                                if (strUserOffset.StartsWith("c", StringComparison.CurrentCultureIgnoreCase) == true)
+                                ResourceWrapper resourceFile = new ResourceWrapper(type, string.Format("File:{0}", filePath), filePath, _pkgPath, resourceOffset, (int)fileHeader.Datalen, fileHeader.Crc, fileHeader, ch, trailer);
+                                if (user.StartsWith("c", StringComparison.CurrentCultureIgnoreCase) == true)
                                 {
-                                    strUserOffset = strUserOffset.Substring(1);
+                                    user = user.Substring(1);
                                     resourceFile.Properties.Add("compile", true);
                                 }
-                                resourceFile.Properties.Add("user", strUserOffset);
+                                resourceFile.Properties.Add("user", user);
 
                                 _resources.Add(resourceFile);
                                 break;
                             case enumEntryType.KERN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 KernelHeader kernelHeader = StructReader<KernelHeader>.FromStream(fs, ref offset);
 
                                 description = string.Format("Kernel:{0} {1}/{2}", kernelHeader.Name, GetString(kernelHeader.Platform), GetDateTimeFromEpochTime(kernelHeader.Comptime).ToString());
                                 fileName = kernelHeader.Name + ".bin";
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)kernelHeader.Length, kernelHeader.Crc, kernelHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)kernelHeader.Length, kernelHeader.Crc, kernelHeader, ch, trailer));
                                 break;
                             case enumEntryType.BOOT_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 BootHeader bootHeader = StructReader<BootHeader>.FromStream(fs, ref offset);
 
                                 description = string.Format("Boot:{0}/{1}", GetString(bootHeader.Platform).Trim(), GetDateTimeFromEpochTime(bootHeader.Comptime).ToString());
                                 fileName = GetString(bootHeader.Platform).Trim() + "_boot.bin";
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)bootHeader.Length, bootHeader.Crc, bootHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)bootHeader.Length, bootHeader.Crc, bootHeader, ch, trailer));
                                 break;
                             case enumEntryType.LAN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 LanHeader lanHeader = StructReader<LanHeader>.FromStream(fs, ref offset);
 
-                                offset = (int)(compressed ? (trailerOffset + ch.Value.Data + ch.Value.Datalen) : (offset1 + lanHeader.Length));
+                                offset = (int)(compressed ? (compHeaderOffset + ch.Value.Data + ch.Value.Datalen) : (resourceOffset + lanHeader.Length));
 
                                 LanTrailer lanTrailer = StructReader<LanTrailer>.FromStream(fs, ref offset);
 
@@ -836,16 +834,16 @@ namespace Ralnevan.Package
                                     description = string.Format("LAN:{0} f/w", GetString(lanHeader.Platform).Trim());
                                 }
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)lanHeader.Length, lanHeader.Crc, lanHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)lanHeader.Length, lanHeader.Crc, lanHeader, ch, trailer));
                                 break;
                             case enumEntryType.WLAN_ENT:
-                                offset1 = (compressed) ? offset : itemHeader.Offset;
+                                resourceOffset = (compressed) ? offset : itemHeader.Offset;
                                 WLanHeader wlanHeader = StructReader<WLanHeader>.FromStream(fs, ref offset);
 
                                 fileName = string.Format("{0}_WLAN.bin", GetString(wlanHeader.Platform).Trim());
                                 description = string.Format("WLAN:{0} f/w", GetString(wlanHeader.Platform).Trim());
 
-                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, offset1, (int)wlanHeader.Length, wlanHeader.Crc, wlanHeader, ch, trailer));
+                                _resources.Add(new ResourceWrapper(type, description, fileName, _pkgPath, resourceOffset, (int)wlanHeader.Length, wlanHeader.Crc, wlanHeader, ch, trailer));
                                 break;
                         }
                     }
@@ -858,7 +856,7 @@ namespace Ralnevan.Package
                     fs.Position = offset;
                     KernelHeader kernelHeader = StructReader<KernelHeader>.FromStream(fs, ref offset);
 
-                    if (fs.Length >= kernelHeader.Length && kernelHeader.VersionMajor == 1)
+                    if (fs.Length >= kernelHeader.Length && kernelHeader.VersionMajor == KernelHeader.HeaderVersionMajor)
                     {
                         description = string.Format("Kernel:{0} {1}/{2}", kernelHeader.Name, GetString(kernelHeader.Platform), GetDateTimeFromEpochTime(kernelHeader.Comptime).ToString());
                         fileName = kernelHeader.Name + ".bin";
@@ -875,7 +873,7 @@ namespace Ralnevan.Package
                         BootHeader bootHeader = StructReader<BootHeader>.FromStream(fs, ref offset);
                         magicSig = GetString(bootHeader.MagicSig);
 
-                        if (fs.Length >= bootHeader.Length && magicSig == "BOOT" && bootHeader.VersionMajor == 1)
+                        if (fs.Length >= bootHeader.Length && magicSig == BootHeader.HeaderMagicSig && bootHeader.VersionMajor == BootHeader.HeaderVersionMajor)
                         {
 
                             description = string.Format("Boot:{0}/{1}", GetString(bootHeader.Platform).Trim(), GetDateTimeFromEpochTime(bootHeader.Comptime).ToString());
@@ -894,7 +892,7 @@ namespace Ralnevan.Package
                         LanHeader lanHeader = StructReader<LanHeader>.FromStream(fs, ref offset);
                         magicSig = GetString(lanHeader.MagicSig);
 
-                        if (fs.Length >= lanHeader.Length && magicSig == "LAN " && lanHeader.VersionMajor == 1)
+                        if (fs.Length >= lanHeader.Length && magicSig == LanHeader.HeaderMagicSig && lanHeader.VersionMajor == LanHeader.HeaderVersionMajor)
                         {
                             offset = (int)lanHeader.Length;
 
@@ -926,7 +924,7 @@ namespace Ralnevan.Package
 
                         magicSig = GetString(wlanHeader.MagicSig);
 
-                        if (fs.Length >= wlanHeader.Length && magicSig == "WLAN" && wlanHeader.VersionMajor == 1)
+                        if (fs.Length >= wlanHeader.Length && magicSig == WLanHeader.HeaderMagicSig && wlanHeader.VersionMajor == WLanHeader.HeaderVersionMajor)
                         {
                             fileName = string.Format("{0}_WLAN.bin", GetString(wlanHeader.Platform).Trim());
                             description = string.Format("WLAN:{0} f/w", GetString(wlanHeader.Platform).Trim());
