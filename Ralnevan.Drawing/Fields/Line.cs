@@ -217,8 +217,7 @@ namespace Ralnevan.Drawing.Fields
 
 				float differenceX = (float)point.X - _sizingStartPoint.X;
 				float differenceY = (float)point.Y - _sizingStartPoint.Y;
-				RectangleF rectRet = new RectangleF();
-				rectRet = _sizingStartRect;
+				RectangleF rectRet = _sizingStartRect;
 
 				switch (handle)
 				{
@@ -237,8 +236,6 @@ namespace Ralnevan.Drawing.Fields
 
 		protected override void ManageSize(RectangleF rect)
 		{
-			RectangleF previousRect = new RectangleF(_location, _delta);
-
 			_delta.Width = Convert.ToInt32(rect.Size.Width);
 			_delta.Height = Convert.ToInt32(rect.Size.Height);
 			ResetSize();
